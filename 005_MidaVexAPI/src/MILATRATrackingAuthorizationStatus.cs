@@ -1,0 +1,9 @@
+namespace MidaVex.API
+{
+    public enum MILATRATrackingAuthorizationStatus
+    {
+        NotDetermined,
+        Denied,
+        Authorized
+    }
+}

@@ -1,0 +1,7 @@
+/*
+ * Declares a five-argument void delegate in the Midavex.Base namespace.
+ */
+namespace Midavex.Base
+{
+	public delegate void Action<T1, T2, T3, T4, T5>(T1 arg, T2 arg2, T3 arg3, T4 arg4, T5 arg5);
+}

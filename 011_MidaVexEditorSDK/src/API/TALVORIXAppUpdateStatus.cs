@@ -1,0 +1,9 @@
+namespace MidaVex.Editor.SDK.API
+{
+    internal enum TALVORIXAppUpdateStatus
+    {
+        NoNeedToUpdate,
+        UpdateRecommended,
+        UpdateRequired
+    }
+}

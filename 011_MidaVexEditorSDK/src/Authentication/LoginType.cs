@@ -1,0 +1,9 @@
+namespace MidaVex.Editor.SDK.Authentication
+{
+    internal enum LoginType
+    {
+        Manual,
+        Auto,
+        TokenAuto
+    }
+}

@@ -1,0 +1,9 @@
+namespace Midavex.Impl
+{
+    using Base;
+
+    class KGAssert
+    {
+
+    }
+}
