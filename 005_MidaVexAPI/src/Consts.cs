@@ -1,7 +1,6 @@
 using System;
 using MidaVex.Core;
-using MidaVex.Core.AsyncResult;
-using MidaVex.Core.RawResult;
+using static MidaVex.Core.RawResult;
 
 namespace MidaVex.API
 {

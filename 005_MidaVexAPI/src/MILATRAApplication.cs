@@ -253,7 +253,7 @@ namespace MidaVex.API
                         if (hasTestMode == true)
                         {
                             Type type = typeof(MidaVex.Core.GameLog);
-                            PropertyInfo property = type.GetProperty("LoggingLevel", BindingFlags.NonPublic | BindingFlags.Static);
+                            PropertyInfo property = type.GetProperty("LoggingLevel", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
                             if (property != null) property.SetValue(null, MidaVex.Core.GameLog.LogLevel.Debug);
                         }
                     }

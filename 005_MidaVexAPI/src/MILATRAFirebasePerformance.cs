@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MidaVex.Core;
-using MidaVex.Core.RawResult;
+using static MidaVex.Core.RawResult;
 using MidaVex.Core.Unity.InterfaceBroker;
 
 #pragma warning disable CS1591

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using MidaVex.Core;
-using MidaVex.Core.RawResult;
+using static MidaVex.Core.RawResult;
 using MidaVex.Core.Unity.InterfaceBroker;
 
 #pragma warning disable CS1591

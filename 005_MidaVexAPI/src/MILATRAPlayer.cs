@@ -1,5 +1,5 @@
 using MidaVex.Core;
-using MidaVex.Core.RawResult;
+using static MidaVex.Core.RawResult;
 using MidaVex.Core.Unity;
 using MidaVex.Core.Unity.InterfaceBroker;
 using System;
@@ -138,12 +138,12 @@ namespace MidaVex.API
         {
             get
             {
-                var connectedIdpStrList = GetValueOrDefault(keyConnectedIdpList, new List<string>());
+                var connectedIdpStrList = GetValueOrDefault(keyConnectedIdpList, new List<object>());
 
                 List<MILATRAIdpCode> idpCodeList = new List<MILATRAIdpCode>();
-                foreach (string str in connectedIdpStrList)
+                foreach (object str in connectedIdpStrList)
                 {
-                    if (Enum.TryParse(str, true, out MILATRAIdpCode idpCode))
+                    if (Enum.TryParse(Convert.ToString(str), true, out MILATRAIdpCode idpCode))
                     {
                         idpCodeList.Add(idpCode);
                     }

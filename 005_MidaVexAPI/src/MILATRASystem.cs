@@ -1,5 +1,5 @@
 using MidaVex.Core;
-using MidaVex.Core.RawResult;
+using static MidaVex.Core.RawResult;
 using MidaVex.Core.Unity.InterfaceBroker;
 using System;
 using System.Collections.Generic;

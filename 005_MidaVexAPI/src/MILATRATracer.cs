@@ -9,10 +9,9 @@
 using System;
 using System.Collections.Generic;
 using MidaVex.Core;
-using MidaVex.Core.RawResult;
+using static MidaVex.Core.RawResult;
 using MidaVex.Core.Unity;
 using MidaVex.Core.Unity.InterfaceBroker;
-using MidaVex.Core.Unity.Logger;
 
 
 namespace MidaVex.API
@@ -118,7 +117,7 @@ namespace MidaVex.API
                 SdkGameObject.Initialize();
                 // Ends the job identified by jobId, so it comes after that job's actions are
                 // finished.
-                BrokerManager.RequestSync("Tube://Tracer.finisJob",
+                BrokerManager.RequestSync("Tube://Tracer.finishJob",
                                             ()=>
                                             {
                                                 return new Dictionary<string, object>

@@ -9,10 +9,9 @@ using System;
 using System.Collections.Generic;
 
 using MidaVex.Core;
-using MidaVex.Core.RawResult;
+using static MidaVex.Core.RawResult;
 using MidaVex.Core.Unity;
 using MidaVex.Core.Unity.InterfaceBroker;
-using MidaVex.Core.Unity.Logger;
 
 
 namespace MidaVex.API

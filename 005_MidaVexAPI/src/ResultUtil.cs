@@ -4,7 +4,7 @@ namespace MidaVex.API {
     using System.Collections.Generic;
     using System.Reflection;
     using MidaVex.Core;
-    using MidaVex.Core.TubeResult;
+    using static MidaVex.Core.RawResult;
     internal static class ResultUtil {
         /// <summary>
         /// Every overload tolerates a null callback and still builds the result first.

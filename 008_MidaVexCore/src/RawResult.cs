@@ -29,6 +29,12 @@ namespace MidaVex.Core {
             public string Message { get; internal set; }
             public Dictionary<string, object> Content { get; internal set; }
             public object ResultValue { get; internal set; }
+            public object RawResult => ResultValue;
+
+            public T GetResult<T>()
+            {
+                return TubeResult.ResponseBody.ConvertResult<T>(ResultValue);
+            }
 
             public ResponseBody()
             {

@@ -119,6 +119,11 @@ namespace MidaVex.Core
 
             public T GetResult<T>()
             {
+                return ConvertResult<T>(RawResult);
+            }
+
+            internal static T ConvertResult<T>(object RawResult)
+            {
                 try
                 {
                     T result;

@@ -1,4 +1,3 @@
-using MidaVex.Core.Unity.Packet;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;

@@ -29,7 +29,7 @@ namespace MidaVex.Security {
             {
                 if (theme == null)
                 {
-                    var responseBody = InterfaceBroker.BrokerManager.RequestSync(
+                    var responseBody = Core.Unity.InterfaceBroker.BrokerManager.RequestSync(
                         "Tube://Internal.getTheme",
                         () => new Dictionary<string, object>());
 
@@ -40,7 +40,7 @@ namespace MidaVex.Security {
                 return theme;
             }
         }
-        public bool IsDarkTheme { get => Theme.Equals(MILATRATheme.DARK.ToLowerString(), StringComparison.OrdinalIgnoreCase); }
+        public bool IsDarkTheme { get => Theme.Equals(MILATRATheme.Dark.ToLowerString(), StringComparison.OrdinalIgnoreCase); }
         public MILATRAResultCallback Register2ndPasswordCallback { get; set; } = null;
         public MILATRAResultCallback<string> IsAllowedAccessCallback { get; set; } = null;
 
@@ -269,7 +269,7 @@ namespace MidaVex.Security {
         #region 엔진에서 api 요청하는 함수
         internal void RequestIsAllowedAccess()
         {
-            InterfaceBroker.BrokerManager.RequestAsync("Tube://Internal.isAllowedAccessOnEngine",
+            Core.Unity.InterfaceBroker.BrokerManager.RequestAsync("Tube://Internal.isAllowedAccessOnEngine",
                 () => new Dictionary<string, object>(),
                 (responseBody) =>
                 {
@@ -286,7 +286,7 @@ namespace MidaVex.Security {
 
         internal void RequestRegister2ndPassword()
         {
-            InterfaceBroker.BrokerManager.RequestAsync("Tube://Internal.register2ndPasswordOnEngine",
+            Core.Unity.InterfaceBroker.BrokerManager.RequestAsync("Tube://Internal.register2ndPasswordOnEngine",
                 () => new Dictionary<string, object>(),
                 (responseBody) =>
                 {
@@ -341,7 +341,7 @@ namespace MidaVex.Security {
 
         private void _RequestActionForEngineUI(ActionType action, string contentForAction)
         {
-            InterfaceBroker.BrokerManager.RequestAsync("Tube://Internal.actionForEngineUI",
+            Core.Unity.InterfaceBroker.BrokerManager.RequestAsync("Tube://Internal.actionForEngineUI",
                 () => {
                     if (contentForAction == null)
                     {

@@ -246,8 +246,8 @@ namespace MidaVex.Security.UI
             CheckInput();
 
             ResetDigitCodeData resetData = data as ResetDigitCodeData;
-            uiData.keypad = resetData.keypad.ConvertAll(k => k.DeepCopy());
-            uiData.keypad_limit = resetData.keypad_limit.DeepCopy();
+            uiData.keypad = resetData.keypad.ConvertAll(k => DigitCodeData.DeepCopy(k));
+            uiData.keypad_limit = DigitCodeData.DeepCopy(resetData.keypad_limit);
             SetImage();
 
             SetTimer();

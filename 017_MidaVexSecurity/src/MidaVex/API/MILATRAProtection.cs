@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using MidaVex.Core.Debug;
-using MidaVex.Core.RawResult;
+using static MidaVex.Core.Debug;
+using static MidaVex.Core.RawResult;
 using MidaVex.Core.Unity.InterfaceBroker;
 using MidaVex.Security;
 
