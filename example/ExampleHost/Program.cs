@@ -12,7 +12,7 @@ using UnityEngine;
 namespace ExampleHost
 {
     /// <summary>What a game's script can call besides the SDK.</summary>
-    public class Globals
+    public partial class Globals
     {
         /// <summary>Runs the given seconds of frames, so that callbacks arrive before the next line.</summary>
         public void Wait(float seconds) => Program.RunFrames(seconds);
@@ -21,6 +21,12 @@ namespace ExampleHost
     public static class Program
     {
         const float FrameTime = 1f / 60f;
+        // The namespaces a game's script sees.
+        static readonly string[] Imports =
+        {
+            "System", "System.Collections.Generic", "System.Linq", "UnityEngine",
+            "MidaVex.API", "MidaVex.Internal",
+        };
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static double nextFrameAt;
 
@@ -38,7 +44,7 @@ namespace ExampleHost
 
             var options = ScriptOptions.Default
                 .AddReferences(AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.Location != ""))
-                .AddImports("System", "System.Collections.Generic", "System.Linq", "UnityEngine", "MidaVex.API", "MidaVex.Internal");
+                .AddImports(Imports);
 
             var lines = new BlockingCollection<string>();
             new Thread(() =>
