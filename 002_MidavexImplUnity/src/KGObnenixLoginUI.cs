@@ -87,7 +87,7 @@ namespace Midavex.Impl.Unity
 								});
 							}
 						} else {
-							KGObnenixRequest.RequestObnenixSignup(accessToken, (signUpResult, obnenixProfile) => {
+							NZObnenixRequest.RequestObnenixSignup(accessToken, (signUpResult, obnenixProfile) => {
 								if(signUpResult.isSuccess) {	//RequestObnenixSignup success
 									KGDebug.Debug(KGJson.ObjectToJson(obnenixProfile));
 									string idpUserId = Convert.ToInt64(obnenixProfile["id"]).ToString();

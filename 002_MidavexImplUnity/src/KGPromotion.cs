@@ -56,7 +56,7 @@ namespace Midavex.Impl.Unity {
             }
 
 			public void OnPromotionClicked() {
-				if (promotion.applyType == Impl.KGPromotion.KGPromotionApplyType.Implicit) {
+				if (promotion.applyType == Impl.KGPromotion.KGPromotionApplyType.Click) {
 	                Impl.KGPromotion.Apply(promotion.sequence, (result) => {
 	                    if (result.isSuccess) {
 							isApplied = true;
@@ -86,7 +86,7 @@ namespace Midavex.Impl.Unity {
 	            Destroy(this.gameObject);
 	        }
 			void Start() {
-				if (promotion != null && promotion.applyType == Impl.KGPromotion.KGPromotionApplyType.Explicit) {
+				if (promotion != null && promotion.applyType == Impl.KGPromotion.KGPromotionApplyType.Show) {
 					KGDebug.Debug ("Impl.KGPromotion.Apply");
 					Impl.KGPromotion.Apply(promotion.sequence, (result) => {
 						if (result.isSuccess) {
@@ -124,7 +124,7 @@ namespace Midavex.Impl.Unity {
 	                    imageUrl = promotion.portraitImageUrl;
 	                }
 	                StartCoroutine(LoadImage(imageUrl));
-	                if (promotion.applyType == NZPromotion.NZPromotionApplyType.Explicit) {
+	                if (promotion.applyType == NZPromotion.NZPromotionApplyType.Show) {
 	                    promotion.Apply((_) => {
 	                    });
 	                }

@@ -7,6 +7,7 @@ using UnityEngine.Events;
 using Midavex.Base;
 using Midavex.Base.Unity;
 using Midavex.Impl.Internal;
+using Midavex.Impl.Obnenix;
 
 namespace Midavex.Impl.Unity
 {

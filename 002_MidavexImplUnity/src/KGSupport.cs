@@ -38,6 +38,39 @@ namespace Midavex.Impl.Unity {
 				};
 			});
 		}
+
+		/// <summary>
+		/// 공지사항: one notice by its key. The mockup shows the same web view.
+		/// </summary>
+		[ResponseId("deepLinkUrl")]
+		public static void ShowNoticeView(string noticeKey, Action<NZResult, string> callback) {
+			ShowNoticeView(callback);
+		}
+		#endregion
+
+		#region ShowCommunityView
+		/// <summary>
+		/// Community (main page, a page code or an article) and gacha odds pages: the same web view mockup.
+		/// </summary>
+		[ResponseId("deepLinkUrl")]
+		public static void ShowCommunityView(Action<NZResult, string> callback) {
+			ShowNoticeView(callback);
+		}
+
+		[ResponseId("deepLinkUrl")]
+		public static void ShowCommunityView(string pageCode, Action<NZResult, string> callback) {
+			ShowNoticeView(callback);
+		}
+
+		[ResponseId("deepLinkUrl")]
+		public static void ShowCommunityView(long articleId, Action<NZResult, string> callback) {
+			ShowNoticeView(callback);
+		}
+
+		[ResponseId("deepLinkUrl")]
+		public static void ShowGachaOddsView(Action<NZResult, string> callback) {
+			ShowNoticeView(callback);
+		}
 		#endregion
 
 		#region ShowEventView

@@ -40,7 +40,8 @@ namespace MidaVex.API
 		QA,
 		QAGlobal,
 		Sandbox,
-		Alpha
+		Alpha,
+		Local
 	}
 
 	/**

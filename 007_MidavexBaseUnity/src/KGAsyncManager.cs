@@ -138,7 +138,7 @@ namespace Midavex.Base.Unity
             }
         }
 
-        private void ThreadProc(Object obj)
+        private void ThreadProc(object obj)
         {
             KGDebug.Enter("KGAsyncManager::ThreadProc(" + workingThreadCount + ")");
 

@@ -12,7 +12,7 @@ namespace MidaVex.Core
          * 주어진 key 에 해당하는 값을 타입에 맞게 리턴함.
          * - AniDict은 object를 전달하며, int 값은 long으로 리턴되기 때문에 타입을 예상해서 변환해주어야 함.
          */
-        public static T GetValueOrDefault<T>(this IDictionary<string, object> dict, string key, T defaultValue)
+        public static T GetValueOrDefault<T>(this IDictionary<string, object> dict, string key, T defaultValue = default)
         {
             if (typeof(T).IsEnum)
             {

@@ -181,7 +181,7 @@ namespace MidaVex.Core
                 {
                     var frame = stackTrace.GetFrame(i);
                     var method = frame.GetMethod();
-                    var str = "Namespace:" + method.DeclaringType.Namespace + ", Class Name:" + method.DeclaringType.Name + ", Method Name:" + method.Name;
+                    var str = "Namespace:" + method?.DeclaringType?.Namespace + ", Class Name:" + method?.DeclaringType?.Name + ", Method Name:" + method?.Name;
                     stackTraceString += str + "\n";
                 }
                 LogFunc(logLevel, msg, stackTraceString);

@@ -2,7 +2,7 @@ namespace MidaVex.Editor.Core
 {
     internal enum TALVORIXServerType
     {
-        Live, LiveGlobal, QA, QAGlobal, Sandbox, Alpha
+        Live, LiveGlobal, QA, QAGlobal, Sandbox, Alpha, Release, Development, Local
     }
 
     internal enum TALVORIXLogLevel
@@ -12,6 +12,6 @@ namespace MidaVex.Editor.Core
 
     internal enum TALVORIXIdpCode
     {
-        Guest, Obnenix, Facebook, Google, SigninWithApple, Twitter
+        Guest, Obnenix, Facebook, Google, SigninWithApple, Twitter, ObnenixCapri, Zd3, Siwa, SignInWithApple, Self
     }
 }

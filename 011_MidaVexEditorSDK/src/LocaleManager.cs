@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
-using MidaVex.Editor.Extension;
 using MidaVex.Editor.Core.Unity.Util;
 
 namespace MidaVex.Editor.SDK

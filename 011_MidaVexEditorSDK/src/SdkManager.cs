@@ -137,7 +137,7 @@ namespace MidaVex.Editor.SDK
                         {
                             WebSocketManager.Instance.IsReconnect = false;
                             IdpAccount lastLoginIdpAccount = IdpAuthManager.Instance.LoadIdpAccount(false);
-                            var handleLoginResult = await AuthManager.Instance.HandleLoginResultAsync(lastLoginIdpAccount, autoLoginResult);
+                            var handleLoginResult = await AuthManager.Instance.HandleLoginResultAsync(lastLoginIdpAccount, autoLoginResult, true);
                             if (!handleLoginResult.IsSuccess)
                             {
                                 await OnLoginFailed(handleLoginResult, lastLoginIdpAccount);

@@ -16,7 +16,7 @@ namespace Midavex.Impl {
 
 		public string memberKey {
 			get {
-				return this.GetValueOrDefault (keyMemberKey, null);
+				return this.GetValueOrDefault (keyMemberKey, (string)null);
 
 			}
 		}

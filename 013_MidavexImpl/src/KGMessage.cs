@@ -37,13 +37,13 @@ namespace Midavex.Impl {
 
 		public string messageId {
 			get {
-				return this.GetValueOrDefault (keyMailId, null);
+				return this.GetValueOrDefault (keyMailId, (string)null);
 			}
 		}
 
 		public string messageBoxId {
 			get {
-				return this.GetValueOrDefault (keyMailboxId, null);
+				return this.GetValueOrDefault (keyMailboxId, (string)null);
 			}
 		}
 
@@ -59,25 +59,25 @@ namespace Midavex.Impl {
 
 		public string senderId {
 			get {
-				return this.GetValueOrDefault (keySenderId, null);
+				return this.GetValueOrDefault (keySenderId, (string)null);
 			}
 		}
 
 		public string title {
 			get {
-				return this.GetValueOrDefault (keyTitle, null);
+				return this.GetValueOrDefault (keyTitle, (string)null);
 			}
 		}
 
 		public string body {
 			get {
-				return this.GetValueOrDefault (keyBody, null);
+				return this.GetValueOrDefault (keyBody, (string)null);
 			}
 		}
 
 		public List<KGItem> items {
 			get {
-				List<Dictionary<string, object>> itemDics = this.GetValueOrDefault (keyItems, null);
+				List<Dictionary<string, object>> itemDics = this.GetValueOrDefault (keyItems, (List<Dictionary<string, object>>)null);
 
 				if (itemDics != null) {
 					List<KGItem> result = new List<KGItem> ();
@@ -107,7 +107,7 @@ namespace Midavex.Impl {
 
 		public Dictionary<string, object> resourceMap {
 			get {
-				return this.GetValueOrDefault(keyResourceMap, null);
+				return this.GetValueOrDefault(keyResourceMap, (Dictionary<string, object>)null);
 			}
 		}
 

@@ -2,9 +2,6 @@ using Midavex.Impl.Internal;
 using System;
 using System.Collections.Generic;
 using KGDebug = Midavex.Base.KGDebug;
-using KGLocalStorage = Midavex.Base.KGLocalStorage;
-using KGNetwork = Midavex.Base.KGNetwork;
-using KGSystemInfo = Midavex.Impl.Internal.KGSystemInfo;
 
 #pragma warning disable 162
 

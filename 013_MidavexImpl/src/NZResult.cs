@@ -74,6 +74,14 @@ namespace Midavex.Impl
             public const int MessageBoxIdNotFound = 463;
         }
 
+        /// <summary>Codes under the names the Obnenix callers use.</summary>
+        public enum Code
+        {
+            KGAPIResponseParseException = NZResultCode.ServerInvalidResponse,
+            KGNotLoggedIn = NZResultCode.NotAuthorized,
+            KGPlatformUnsupport = NZResultCode.NotSupported,
+        }
+
         public int code
         {
             get { return this.GetValueOrDefault(keyCode, 9999); }

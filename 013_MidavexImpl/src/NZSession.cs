@@ -21,7 +21,7 @@ namespace Midavex.Impl {
             if(NZCore.instance.AssertCallback<NZResult, Dictionary<string, object>>(!string.IsNullOrEmpty(uri), new NZResult(4000, "request is null"), null, callback))
                 return;
 
-            var request = new NZSessionRequest(uri, header, body);
+            var request = new NZSessionRequest(uri, "", header, body);
             NZCore.instance.SendRequest(request, callback);
         }
 

@@ -30,14 +30,17 @@ namespace Midavex.Impl
                 {
                     TReturn result;
 
-                    // long and int go through Convert rather than an unboxing cast, so a boxed
-                    // double 3.0 read as int gives 3, and a stored null gives 0 rather than the
-                    // default. Only InvalidCastException falls back to the default; a
-                    // FormatException or OverflowException from Convert reaches the caller.
+                    // long, int and float go through Convert rather than an unboxing cast, so a boxed
+                    // double 3.0 read as int gives 3, a JSON integer read as float keeps its value, and
+                    // a stored null gives 0 rather than the default. Only InvalidCastException falls
+                    // back to the default; a FormatException or OverflowException from Convert reaches
+                    // the caller.
                     if (typeof(TReturn) == typeof(long))
                         result = (TReturn) (object) Convert.ToInt64(value);
                     else if (typeof(TReturn) == typeof(int))
                         result = (TReturn) (object) Convert.ToInt32(value);
+                    else if (typeof(TReturn) == typeof(float))
+                        result = (TReturn) (object) Convert.ToSingle(value);
                     else
                         result = (TReturn) value;
 

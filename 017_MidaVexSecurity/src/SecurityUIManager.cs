@@ -257,7 +257,7 @@ namespace MidaVex.Security {
                         currentUI = managedUIs.LastOrDefault();
                     }
 
-                    currentUI.ResetDigitCode(data);
+                    currentUI?.ResetDigitCode(data);
                 }
                 else
                 {

@@ -12,7 +12,7 @@ using UnityEngine.UIElements;
 namespace MidaVex.Setting
 {
     [CustomEditor(typeof(Configuration))]
-    internal sealed class ConfigurationEditor : Editor
+    internal sealed class ConfigurationEditor : UnityEditor.Editor
     {
         private SerializedProperty propertyCoreSettings;
         private SerializedProperty propertyAppGroupSettings;

@@ -93,14 +93,14 @@ namespace MidaVex.Setting
 		{
 			EditorApplication.delayCall += () =>
 			{
-                Debug.Log("EditorManager : InitializeOnLoad");
+                UnityEngine.Debug.Log("EditorManager : InitializeOnLoad");
                 Initialize();
 			};
 			EditorApplication.playModeStateChanged += state =>
 			{
 				if (state == PlayModeStateChange.EnteredEditMode)
 				{
-                    Debug.Log("EditorManager : EnteredEditMode");
+                    UnityEngine.Debug.Log("EditorManager : EnteredEditMode");
                     Initialize();
 				}
 			};
@@ -112,10 +112,10 @@ namespace MidaVex.Setting
             DisplayWelcomeScreenOnStart();
 
 			// activate game log.
-            GameLog.Initialize(isLocalCollecting : Application.isEditor, logLevel : GameLog.LogLevel.Verbose,
-                        unityLogCallback: (logLevel, log, metadata) =>
+            GameLog.Initialize(isEditor : Application.isEditor, logLevel : GameLog.LogLevel.Verbose,
+                        logFunc: (logLevel, log, metadata) =>
                         {
-                            if (logLevel == GameLog.LogLevel.Critical)
+                            if (logLevel == GameLog.LogLevel.Exception)
                             {
                                 UnityEngine.Debug.LogError(log);
                                 UnityEngine.Debug.Log(metadata);
@@ -470,7 +470,7 @@ namespace MidaVex.Setting
         /// </summary>
         public static void UpdateMarketForTargetPlatform()
         {
-            var market = configuration.core.market;
+            var market = GetConfiguration().core.market;
 
             if (EditorUserBuildSettings.activeBuildTarget == BuildTarget.Android)
             {

@@ -25,7 +25,7 @@ namespace ExampleHost
         static readonly string[] Imports =
         {
             "System", "System.Collections.Generic", "System.Linq", "UnityEngine",
-            "MidaVex.API", "MidaVex.Internal",
+            "MidaVex.API", "MidaVex.Internal", "UnityEditor", "MidaVex.Setting",
         };
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static double nextFrameAt;
@@ -41,6 +41,7 @@ namespace ExampleHost
 
             foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "MidaVex*.dll"))
                 Assembly.LoadFrom(file);
+            Globals.StartEditor();
 
             var options = ScriptOptions.Default
                 .AddReferences(AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.Location != ""))

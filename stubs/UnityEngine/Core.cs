@@ -11,7 +11,7 @@ namespace UnityEngine
     public class Object
     {
         internal bool destroyed;
-        public string name { get; set; } = "";
+        public virtual string name { get; set; } = "";
 
         public static bool operator ==(Object a, Object b)
         {
@@ -145,7 +145,9 @@ namespace UnityEngine
             return component != null;
         }
 
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        // On a placeholder that has none, the component is added to the object itself.
+        public T GetComponentInChildren<T>(bool includeInactive = false) =>
+            GetComponentsInChildren<T>(includeInactive) is var found && (found.Length > 0 || !placeholder) ? found.FirstOrDefault() : GetComponent<T>();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -216,6 +218,8 @@ namespace UnityEngine
     {
         GameObject gameObject_;
         public GameObject gameObject { get => gameObject_; internal set => gameObject_ = value; }
+        // As in Unity, a component's name is its GameObject's name.
+        public override string name { get => gameObject_ != null ? gameObject_.name : base.name; set { if (gameObject_ != null) gameObject_.name = value; else base.name = value; } }
         public Transform transform => gameObject?.transform;
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
@@ -247,7 +251,12 @@ namespace UnityEngine
             p?.children.Add(this);
         }
 
-        public Transform GetChild(int index) => children[index];
+        // On a placeholder the missing children are made on demand, named by their index.
+        public Transform GetChild(int index)
+        {
+            while (gameObject.placeholder && children.Count <= index) Find(children.Count.ToString());
+            return children[index];
+        }
         public void SetAsLastSibling() { if (parent != null) { parent.children.Remove(this); parent.children.Add(this); } }
         public void SetAsFirstSibling() { if (parent != null) { parent.children.Remove(this); parent.children.Insert(0, this); } }
         public int GetSiblingIndex() => parent?.children.IndexOf(this) ?? 0;
@@ -318,7 +327,7 @@ namespace UnityEngine
         }
     }
 
-    public class MonoBehaviour : Behaviour
+    public partial class MonoBehaviour : Behaviour
     {
         internal bool started;
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();

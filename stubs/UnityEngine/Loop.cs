@@ -50,7 +50,7 @@ namespace UnityEngine
         public float progress => isDone ? 1f : 0f;
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed partial class Coroutine : YieldInstruction
     {
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         float resumeAt = -1f;
@@ -106,7 +106,7 @@ namespace UnityEngine
         public static string ProjectFolder { get; set; } = Directory.GetCurrentDirectory();
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.LinuxEditor;
 
-        /// <summary>One frame: Start once, then Update and LateUpdate of every active behaviour, then coroutines.</summary>
+        /// <summary>One frame: Start once, then Update, LateUpdate and OnGUI of every active behaviour, then coroutines.</summary>
         public static void Step(float deltaTime = 1f / 60f)
         {
             Time.deltaTime = deltaTime;
@@ -121,12 +121,17 @@ namespace UnityEngine
             }
             foreach (var b in behaviours.Where(b => b.isActiveAndEnabled && b.started)) b.SendEvent("Update");
             foreach (var b in behaviours.Where(b => b.isActiveAndEnabled && b.started)) b.SendEvent("LateUpdate");
+            foreach (var b in behaviours.Where(b => b.isActiveAndEnabled && b.started)) StandInGUI.Draw(b);
             foreach (var b in behaviours.Where(b => b.gameObject != null && b.gameObject.activeInHierarchy))
             {
                 foreach (var c in b.coroutines.ToList()) c.Step(Time.time);
                 b.coroutines.RemoveAll(c => c.done);
             }
+            Stepped?.Invoke();
         }
+
+        /// <summary>Raised at the end of every frame (the Editor stand-in runs its update and delayCall callbacks here).</summary>
+        public static event Action Stepped;
 
         /// <summary>Runs frames for the given seconds of game time.</summary>
         public static void Run(float seconds, float deltaTime = 1f / 60f)

@@ -57,7 +57,7 @@ namespace UnityEngine.UI
         public Texture texture { get; set; }
     }
 
-    public class Text : MaskableGraphic
+    public partial class Text : MaskableGraphic
     {
         public string text { get; set; } = "";
     }

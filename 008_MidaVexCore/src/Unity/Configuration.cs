@@ -22,6 +22,7 @@ namespace MidaVex.Core.Unity
             public string iOSMarket = "";
             public string windowsMarket = "";
             public ServerType serverType = ServerType.Stage;
+            public string localServerUrl = ""; // the platform server's address for ServerType.Local
             public LogLevel logLevel = LogLevel.Debug;
             public Theme theme = Theme.Light;
         }

@@ -136,7 +136,7 @@ namespace MidaVex.Editor.SDK.API
 
         private static void Initialize()
         {
-            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(3).ToTubeScheme("IsLoggedIn"),
+            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(8).ToTubeScheme("IsLoggedIn"),
                 (InterfaceRequest interfaceRequest) =>
                 {
                     var data = new Dictionary<string, object>
@@ -147,7 +147,7 @@ namespace MidaVex.Editor.SDK.API
                     return result?.ToTubeProtocol(interfaceRequest);
                 });
 
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(3).ToTubeScheme("Login"), async (InterfaceRequest interfaceRequest, Action<string> callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(8).ToTubeScheme("Login"), async (InterfaceRequest interfaceRequest, Action<string> callback) =>
             {
                 var parameters = interfaceRequest.Parameters;
                 var idpCode = parameters.GetValueOrDefault("idpCode", string.Empty);
@@ -155,7 +155,7 @@ namespace MidaVex.Editor.SDK.API
                 callback(result?.ToTubeProtocol(interfaceRequest));
             });
 
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(3).ToTubeScheme("Connect"), async (InterfaceRequest interfaceRequest, Action<string> callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(8).ToTubeScheme("Connect"), async (InterfaceRequest interfaceRequest, Action<string> callback) =>
             {
                 var parameters = interfaceRequest.Parameters;
                 var idpCode = parameters.GetValueOrDefault("idpCode", string.Empty);
@@ -163,7 +163,7 @@ namespace MidaVex.Editor.SDK.API
                 callback(result?.ToTubeProtocol(interfaceRequest));
             });
 
-            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(3).ToTubeScheme("CurrentPlayer"), (InterfaceRequest interfaceRequest) =>
+            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(8).ToTubeScheme("CurrentPlayer"), (InterfaceRequest interfaceRequest) =>
             {
                 var data = new Dictionary<string, object>
                 {
@@ -173,7 +173,7 @@ namespace MidaVex.Editor.SDK.API
                 return result?.ToTubeProtocol(interfaceRequest);
             });
 
-            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(3).ToTubeScheme("AccessToken"), (InterfaceRequest interfaceRequest) =>
+            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(8).ToTubeScheme("AccessToken"), (InterfaceRequest interfaceRequest) =>
             {
                 var data = new Dictionary<string, object>
                 {
@@ -183,7 +183,7 @@ namespace MidaVex.Editor.SDK.API
                 return result?.ToTubeProtocol(interfaceRequest);
             });
 
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(3).ToTubeScheme("Logout"), async (InterfaceRequest interfaceRequest, Action<string> callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(8).ToTubeScheme("Logout"), async (InterfaceRequest interfaceRequest, Action<string> callback) =>
             {
                 var parameters = interfaceRequest.Parameters;
                 var showUI = parameters.GetValueOrDefault("showUI", false);
@@ -191,7 +191,7 @@ namespace MidaVex.Editor.SDK.API
                 callback(result?.ToTubeProtocol(interfaceRequest));
             });
 
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(3).ToTubeScheme("Unregister"), async (InterfaceRequest interfaceRequest, Action<string> callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(8).ToTubeScheme("Unregister"), async (InterfaceRequest interfaceRequest, Action<string> callback) =>
             {
                 var parameters = interfaceRequest.Parameters;
                 var showUI = parameters.GetValueOrDefault("showUI", false);

@@ -4,7 +4,6 @@ using MidaVex.Editor.Core;
 using MidaVex.Editor.Core.Unity.InterfaceBroker;
 using MidaVex.Editor.Core.Util;
 using MidaVex.Editor.SDK.Authentication;
-using MidaVex.Editor.SDK.Ranking;
 
 namespace MidaVex.Editor.SDK.API
 {

@@ -33,7 +33,7 @@ namespace MidaVex.Editor.SDK.API
         private static void Initialize()
         {
             InterfaceBrokerManager.Instance.RegisterSyncDelegate(
-                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(3), "InitSDK"),
+                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(8), "InitSDK"),
                 (interfaceRequest) =>
                 {
                     var parameters = interfaceRequest.Parameters;
@@ -73,7 +73,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             );
             InterfaceBrokerManager.Instance.RegisterAsyncDelegate(
-                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(3), "AppGroupInfos"),
+                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(8), "AppGroupInfos"),
                 async (interfaceRequest, callback) =>
                 {
                     SdkResult<List<TALVORIXAppInfo>> appGroupInfosResult = await AppGroupInfosAsync();
@@ -94,7 +94,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             );
             InterfaceBrokerManager.Instance.RegisterAsyncDelegate(
-                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(3), "Start"),
+                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(8), "Start"),
                 async (interfaceRequest, callback) =>
                 {
                     var parameters = interfaceRequest.Parameters;
@@ -106,7 +106,7 @@ namespace MidaVex.Editor.SDK.API
             );
 
             InterfaceBrokerManager.Instance.RegisterSyncDelegate(
-                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(3), "IsEvaluationState"),
+                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(8), "IsEvaluationState"),
                 (interfaceRequest) =>
                 {
                     var content = new Dictionary<string, object>
@@ -118,7 +118,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             );
             InterfaceBrokerManager.Instance.RegisterSyncDelegate(
-                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(3), "GameServerAddress"),
+                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(8), "GameServerAddress"),
                 (interfaceRequest) =>
                 {
                     var content = new Dictionary<string, object>
@@ -130,7 +130,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             );
             InterfaceBrokerManager.Instance.RegisterSyncDelegate(
-                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(3), "CdnAddress"),
+                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(8), "CdnAddress"),
                 (interfaceRequest) =>
                 {
                     var content = new Dictionary<string, object>
@@ -142,7 +142,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             );
             InterfaceBrokerManager.Instance.RegisterSyncDelegate(
-                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(3), "AppUpdateStatus"),
+                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(8), "AppUpdateStatus"),
                 (interfaceRequest) =>
                 {
                     var content = new Dictionary<string, object>
@@ -154,7 +154,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             );
             InterfaceBrokerManager.Instance.RegisterSyncDelegate(
-                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(3), "MarketUrl"),
+                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(8), "MarketUrl"),
                 (interfaceRequest) =>
                 {
                     var content = new Dictionary<string, object>
@@ -166,7 +166,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             );
             InterfaceBrokerManager.Instance.RegisterSyncDelegate(
-                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(3), "OptionValue"),
+                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(8), "OptionValue"),
                 (interfaceRequest) =>
                 {
                     var parameters = interfaceRequest.Parameters;
@@ -180,7 +180,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             );
             InterfaceBrokerManager.Instance.RegisterAsyncDelegate(
-                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(3), "CustomOptionValue"),
+                InterfaceBrokerExt.ToTubeScheme(TAG.Substring(8), "CustomOptionValue"),
                 async (interfaceRequest, callback) =>
                 {
                     var parameters = interfaceRequest.Parameters;

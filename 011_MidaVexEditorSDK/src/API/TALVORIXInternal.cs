@@ -14,7 +14,7 @@ namespace MidaVex.Editor.SDK.API
         private static void Initialize()
         {
             // AccessTokenExpiryTime
-            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(3).ToTubeScheme("GetAccessTokenExpiryTime"), (interfaceRequest) =>
+            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(8).ToTubeScheme("GetAccessTokenExpiryTime"), (interfaceRequest) =>
             {
                 var dic = new Dictionary<string, object>
                 {
@@ -28,6 +28,6 @@ namespace MidaVex.Editor.SDK.API
         /// <summary>
         /// AccessTokenExpiryTime.
         /// </summary>
-        public static long AccessTokenExpiryTime { get => Core.Util.LazySingleton<Manager.SdkManager>.Instance.Player?.LoginData?.AccessTokenExpiryTime ?? 0L; }
+        public static long AccessTokenExpiryTime { get => Core.Util.LazySingleton<SdkManager>.Instance.Player?.LoginData?.AccessTokenExpiryTime ?? 0L; }
     }
 }

@@ -16,7 +16,7 @@ namespace MidaVex.Editor.SDK.API
 
         private static void Initialize()
         {
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(3).ToTubeScheme(nameof(SubmitScore)), async (interfaceRequest, callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(8).ToTubeScheme("SubmitScore"), async (interfaceRequest, callback) =>
             {
                 var parameters = interfaceRequest.Parameters;
                 var leaderboardId = parameters.GetValueOrDefault("leaderboardId", string.Empty);
@@ -27,7 +27,7 @@ namespace MidaVex.Editor.SDK.API
                 callback.Invoke(result?.ToTubeProtocol(interfaceRequest));
             });
 
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(3).ToTubeScheme(nameof(AccumulateScore)), async (interfaceRequest, callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(8).ToTubeScheme("AccumulateScore"), async (interfaceRequest, callback) =>
             {
                 var parameters = interfaceRequest.Parameters;
                 var leaderboardId = parameters.GetValueOrDefault("leaderboardId", string.Empty);
@@ -38,7 +38,7 @@ namespace MidaVex.Editor.SDK.API
                 callback.Invoke(result?.ToTubeProtocol(interfaceRequest));
             });
 
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(3).ToTubeScheme(nameof(SetProperties)), async (interfaceRequest, callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(8).ToTubeScheme("SetProperties"), async (interfaceRequest, callback) =>
             {
                 var parameters = interfaceRequest.Parameters;
                 var subkey = parameters.GetValueOrDefault<string>("subkey", null);
@@ -48,7 +48,7 @@ namespace MidaVex.Editor.SDK.API
                 callback.Invoke(result?.ToTubeProtocol(interfaceRequest));
             });
             
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(3).ToTubeScheme(nameof(MyRanking)), async (interfaceRequest, callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(8).ToTubeScheme("MyRanking"), async (interfaceRequest, callback) =>
             {
                 var parameters = interfaceRequest.Parameters;
                 var leaderboardId = parameters.GetValueOrDefault("leaderboardId", string.Empty);
@@ -72,7 +72,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             });
             
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(3).ToTubeScheme(nameof(FriendRankings)), async (interfaceRequest, callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(8).ToTubeScheme("FriendRankings"), async (interfaceRequest, callback) =>
             {
                 var parameters = interfaceRequest.Parameters;
                 var leaderboardId = parameters.GetValueOrDefault("leaderboardId", string.Empty);
@@ -102,7 +102,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             });
             
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(3).ToTubeScheme(nameof(PlayerRankings)), async (interfaceRequest, callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(8).ToTubeScheme("PlayerRankings"), async (interfaceRequest, callback) =>
             {
                 var parameters = interfaceRequest.Parameters;
                 var leaderboardId = parameters.GetValueOrDefault("leaderboardId", string.Empty);
@@ -133,7 +133,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             });
             
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(3).ToTubeScheme(nameof(Rankings)), async (interfaceRequest, callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(TAG.Substring(8).ToTubeScheme("Rankings"), async (interfaceRequest, callback) =>
             {
                 var parameters = interfaceRequest.Parameters;
                 var leaderboardId = parameters.GetValueOrDefault("leaderboardId", string.Empty);

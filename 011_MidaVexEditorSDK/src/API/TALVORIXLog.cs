@@ -26,7 +26,7 @@ namespace MidaVex.Editor.SDK.API
         {
             var manager = InterfaceBrokerManager.Instance;
             manager.RegisterAsyncDelegate(
-                TAG.Substring(3).ToTubeScheme("Send"),
+                TAG.Substring(8).ToTubeScheme("Send"),
                 async (interfaceRequest, callback) =>
                 {
                     var parameters = interfaceRequest.Parameters;

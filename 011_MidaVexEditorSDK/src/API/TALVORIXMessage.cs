@@ -118,7 +118,7 @@ namespace MidaVex.Editor.SDK.API
         {
             var manager = InterfaceBrokerManager.Instance;
             manager.RegisterAsyncDelegate(
-                TAG.Substring(3).ToTubeScheme("List"),
+                TAG.Substring(8).ToTubeScheme("List"),
                 async (interfaceRequest, callback) =>
                 {
                     var parameters = interfaceRequest.Parameters;
@@ -145,7 +145,7 @@ namespace MidaVex.Editor.SDK.API
                 });
 
             manager.RegisterAsyncDelegate(
-                TAG.Substring(3).ToTubeScheme("UnreadCount"),
+                TAG.Substring(8).ToTubeScheme("UnreadCount"),
                 async (interfaceRequest, callback) =>
                 {
                     var parameters = interfaceRequest.Parameters;
@@ -169,7 +169,7 @@ namespace MidaVex.Editor.SDK.API
                 });
 
             manager.RegisterAsyncDelegate(
-                TAG.Substring(3).ToTubeScheme("ReadMessages"),
+                TAG.Substring(8).ToTubeScheme("ReadMessages"),
                 async (interfaceRequest, callback) =>
                 {
                     var parameters = interfaceRequest.Parameters;
@@ -185,7 +185,7 @@ namespace MidaVex.Editor.SDK.API
                 });
 
             manager.RegisterAsyncDelegate(
-                TAG.Substring(3).ToTubeScheme("DeleteMessages"),
+                TAG.Substring(8).ToTubeScheme("DeleteMessages"),
                 async (interfaceRequest, callback) =>
                 {
                     var parameters = interfaceRequest.Parameters;
@@ -201,7 +201,7 @@ namespace MidaVex.Editor.SDK.API
                 });
 
             manager.RegisterSyncDelegate(
-                TAG.Substring(3).ToTubeScheme("UpdateAction"),
+                TAG.Substring(8).ToTubeScheme("UpdateAction"),
                 (interfaceRequest) =>
                 {
                     UpdateAction();

@@ -18,7 +18,7 @@ namespace MidaVex.Editor.SDK.API
         private static void Initialize()
         {
             // ShowSettingAsync    
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(nameof(TALVORIXObnenixTalk).Substring(3).ToTubeScheme("ShowSetting"), async (interfaceRequest, callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(nameof(TALVORIXObnenixTalk).Substring(8).ToTubeScheme("ShowSetting"), async (interfaceRequest, callback) =>
             {
                 var showSettingResult = await ShowSettingAsync();
                 if (showSettingResult.IsSuccess)
@@ -37,7 +37,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             });
             // TalkProfileAsync
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(nameof(TALVORIXObnenixTalk).Substring(3).ToTubeScheme("TalkProfile"), async (interfaceRequest, callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(nameof(TALVORIXObnenixTalk).Substring(8).ToTubeScheme("TalkProfile"), async (interfaceRequest, callback) =>
             {
                 var talkProfileResult = await TalkProfileAsync();
                 if (talkProfileResult.IsSuccess)
@@ -56,7 +56,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             });
             // Friends
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(nameof(TALVORIXObnenixTalk).Substring(3).ToTubeScheme("Friends"), async (interfaceRequest, callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(nameof(TALVORIXObnenixTalk).Substring(8).ToTubeScheme("Friends"), async (interfaceRequest, callback) =>
             {
                 var friendsResult = await FriendsAsync();
                 if(friendsResult.IsSuccess)
@@ -81,7 +81,7 @@ namespace MidaVex.Editor.SDK.API
                 }
             });
             // SendGameMessageAsync
-            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(nameof(TALVORIXObnenixTalk).Substring(3).ToTubeScheme("SendGameMessage"), async (interfaceRequest, callback) =>
+            InterfaceBrokerManager.Instance.RegisterAsyncDelegate(nameof(TALVORIXObnenixTalk).Substring(8).ToTubeScheme("SendGameMessage"), async (interfaceRequest, callback) =>
             {
                 var parameters = interfaceRequest.Parameters;
                 var obnenixProfileDic = parameters.GetValueOrDefault("obnenixProfile", new Dictionary<string, object>());

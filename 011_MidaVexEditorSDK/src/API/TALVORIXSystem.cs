@@ -12,7 +12,7 @@ namespace MidaVex.Editor.SDK.API
         //-------------------------------------------------------------------------------------------------------------
         static void Initialize()
         {
-            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(3).ToTubeScheme("DeviceId"), (interfaceRequest) =>
+            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(8).ToTubeScheme("DeviceId"), (interfaceRequest) =>
             {
                 var resultDict = new Dictionary<string, object> {
                     { InterfaceBrokerManager.KeyResult, DeviceId }
@@ -21,7 +21,7 @@ namespace MidaVex.Editor.SDK.API
                 return result?.ToTubeProtocol(interfaceRequest);
             });
 
-            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(3).ToTubeScheme("NetworkType"), (interfaceRequest) =>
+            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(8).ToTubeScheme("NetworkType"), (interfaceRequest) =>
             {
                 var resultDict = new Dictionary<string, object> {
                     { InterfaceBrokerManager.KeyResult, NetworkType }
@@ -30,7 +30,7 @@ namespace MidaVex.Editor.SDK.API
                 return result?.ToTubeProtocol(interfaceRequest);
             });
 
-            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(3).ToTubeScheme("IsNetworkConnected"), (interfaceRequest) =>
+            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(8).ToTubeScheme("IsNetworkConnected"), (interfaceRequest) =>
             {
                 var resultDict = new Dictionary<string, object> {
                     { InterfaceBrokerManager.KeyResult, IsNetworkConnected }
@@ -39,7 +39,7 @@ namespace MidaVex.Editor.SDK.API
                 return result?.ToTubeProtocol(interfaceRequest);
             });
 
-            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(3).ToTubeScheme("CountryCode"), (interfaceRequest) =>
+            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(8).ToTubeScheme("CountryCode"), (interfaceRequest) =>
             {
                 var resultDict = new Dictionary<string, object> {
                     { InterfaceBrokerManager.KeyResult, CountryCode }
@@ -48,7 +48,7 @@ namespace MidaVex.Editor.SDK.API
                 return result?.ToTubeProtocol(interfaceRequest);
             });
 
-            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(3).ToTubeScheme("LanguageCode"), (interfaceRequest) =>
+            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(8).ToTubeScheme("LanguageCode"), (interfaceRequest) =>
             {
                 var resultDict = new Dictionary<string, object> {
                     { InterfaceBrokerManager.KeyResult, LanguageCode }
@@ -57,7 +57,7 @@ namespace MidaVex.Editor.SDK.API
                 return result?.ToTubeProtocol(interfaceRequest);
             });
 
-            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(3).ToTubeScheme("DeviceModel"), (interfaceRequest) =>
+            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(8).ToTubeScheme("DeviceModel"), (interfaceRequest) =>
             {
                 var resultDict = new Dictionary<string, object> {
                     { InterfaceBrokerManager.KeyResult, DeviceModel }
@@ -66,7 +66,7 @@ namespace MidaVex.Editor.SDK.API
                 return result?.ToTubeProtocol(interfaceRequest);
             });
 
-            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(3).ToTubeScheme("OsName"), (interfaceRequest) =>
+            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(8).ToTubeScheme("OsName"), (interfaceRequest) =>
             {
                 var resultDict = new Dictionary<string, object> {
                     { InterfaceBrokerManager.KeyResult, OsName }
@@ -75,7 +75,7 @@ namespace MidaVex.Editor.SDK.API
                 return result?.ToTubeProtocol(interfaceRequest);
             });
 
-            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(3).ToTubeScheme("GeoCountryCode"), (interfaceRequest) =>
+            InterfaceBrokerManager.Instance.RegisterSyncDelegate(TAG.Substring(8).ToTubeScheme("GeoCountryCode"), (interfaceRequest) =>
             {
                 var resultDict = new Dictionary<string, object> {
                     { InterfaceBrokerManager.KeyResult, GeoCountryCode }

@@ -19,7 +19,8 @@ namespace MidaVex.Editor.SDK.Agreement
         public enum AgreementCheckType
         {
             Login,
-            Connection
+            Connection,
+            Info
         }
         private static readonly string TAG = typeof(AgreementManager).Name;
         private static readonly string prefName = "Agreement";

@@ -109,7 +109,7 @@ namespace MidaVex.Editor.SDK.Infodesk
                         return GetValueOrDefault(keyMessage, string.Empty);
                     }
 
-                    string langCode = Util.LazySingleton<LocaleManager>.Instance.LanguageCode;
+                    string langCode = Core.Util.LazySingleton<LocaleManager>.Instance.LanguageCode;
                     string msg = messageOrgDict.TryGetValue(langCode, out System.Object msgValue) ? msgValue as string : null;
                     if(string.IsNullOrEmpty(msg))
                     {

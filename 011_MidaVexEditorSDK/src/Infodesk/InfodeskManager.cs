@@ -129,10 +129,7 @@ namespace MidaVex.Editor.SDK.Infodesk
                     {
                         EditorUtil.QuitEditorPlay();
                     }
-                    else
-                    {
-                        return noticeResult;
-                    }
+                    return noticeResult;
                 }
             }
 
@@ -144,10 +141,7 @@ namespace MidaVex.Editor.SDK.Infodesk
                 {
                     EditorUtil.QuitEditorPlay();
                 }
-                else
-                {
-                    return checkResult;
-                }
+                return checkResult;
             }
 
             return SdkResult<Nothing>.MakeSuccessResult();
@@ -389,7 +383,7 @@ namespace MidaVex.Editor.SDK.Infodesk
                 if (isCancel)
                 {
                     OnlineAlarmManager.Instance.StopOnlineAlarmTimer(notificationId);
-                    return;
+                    continue;
                 }
 
                 long exposeStartTime = alarm.ExposeStartTime;

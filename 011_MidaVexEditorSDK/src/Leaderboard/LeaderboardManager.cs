@@ -5,7 +5,7 @@ using MidaVex.Editor.Core;
 using MidaVex.Editor.Core.Server;
 using MidaVex.Editor.Core.Util;
 using MidaVex.Editor.SDK.API;
-using MidaVex.Editor.SDK.API.TALVORIXLeaderboard;
+using static MidaVex.Editor.SDK.API.TALVORIXLeaderboard;
 using MidaVex.Editor.SDK.Authentication;
 using MidaVex.Editor.SDK.Infodesk;
 using MidaVex.Editor.SDK.ObnenixTalk;

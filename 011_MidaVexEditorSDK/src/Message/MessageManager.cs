@@ -46,7 +46,7 @@ namespace MidaVex.Editor.SDK.Message
 
 			ClearCacheData();
 
-			SdkResult<Core.Server.ServerResponse> serverResult = await Service.MessageService.GetListAsync(messageBoxId, states, pageKey, count);
+			SdkResult<Core.Server.ServerResponse> serverResult = await MessageService.GetListAsync(messageBoxId, states, pageKey, count);
 
 			if (serverResult.IsSuccess)
 			{
@@ -76,7 +76,7 @@ namespace MidaVex.Editor.SDK.Message
 					return SdkResult<int>.MakeSuccessResult(messageCount.Count);
 			}
 
-			SdkResult<Core.Server.ServerResponse> serverResult = await Service.MessageService.GetUnreadCountAsync(messageBoxId);
+			SdkResult<Core.Server.ServerResponse> serverResult = await MessageService.GetUnreadCountAsync(messageBoxId);
 
 			if (serverResult.IsSuccess)
 			{
@@ -112,7 +112,7 @@ namespace MidaVex.Editor.SDK.Message
 
 			List<string> messageIds = messages.ConvertAll(message => message.MessageId);
 
-			var serverResult = await Service.MessageService.FinishAsync(messageIds);
+			var serverResult = await MessageService.FinishAsync(messageIds);
 
 			if (serverResult.IsSuccess)
 			{
@@ -142,7 +142,7 @@ namespace MidaVex.Editor.SDK.Message
 
 			List<string> messageIds = messages.ConvertAll(message => message.MessageId);
 
-			var serverResult = await Service.MessageService.MarkAsReadAsync(messageIds);
+			var serverResult = await MessageService.MarkAsReadAsync(messageIds);
 
 			if (serverResult.IsSuccess)
 			{

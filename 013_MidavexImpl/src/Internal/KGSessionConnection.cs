@@ -10,7 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Security;
 using Midavex.Base;
-using Midavex.Base.WebSocketSharp;
+using WebSocketSharp;
 
 namespace Midavex.Impl.Internal
 {
@@ -80,9 +80,9 @@ namespace Midavex.Impl.Internal
 			}
 
 			KGDebug.Verbose ("WebSocket::ConnectAsync : begin");
-			ws.ServerCertificateValidationCallback += (a, b, c, d) => d == SslPolicyErrors.None;
+			if (ws.IsSecure) ws.SslConfiguration.ServerCertificateValidationCallback += (a, b, c, d) => d == SslPolicyErrors.None;
 			ws.Log.Level = LogLevel.Trace;
-			ws.Log.SetOutput((a, b) => KGDebug.Verbose(a.Message));
+			ws.Log.Output = (a, b) => KGDebug.Verbose(a.Message);
 			// This returns at once, and the result arrives later through one of the handlers
 			// registered above.
 			ws.ConnectAsync ();

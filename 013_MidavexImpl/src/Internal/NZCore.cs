@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Midavex.Impl.Common;
-using Midavex.Impl.Facebook;
 using Midavex.Impl.Obnenix;
 using AOT;
 using System.Runtime.InteropServices;

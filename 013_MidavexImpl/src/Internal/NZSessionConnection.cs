@@ -7,11 +7,11 @@ using System.Threading;
 
 using AOT;
 using Midavex.Base;
-using Midavex.Base.WebSocketSharp;
+using WebSocketSharp;
 using UnityEngine;
 
 using Debug = Midavex.Base.KGDebug;
-using ErrorEventArgs = Midavex.Base.WebSocketSharp.ErrorEventArgs;
+using ErrorEventArgs = WebSocketSharp.ErrorEventArgs;
 
 namespace Midavex.Impl.Internal
 {
@@ -114,15 +114,15 @@ namespace Midavex.Impl.Internal
                 }
 
                 Debug.Verbose("WebSocket::ConnectAsync : begin");
-                ws.ServerCertificateValidationCallback =
+                if (ws.IsSecure) ws.SslConfiguration.ServerCertificateValidationCallback =
                     (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
-                ws.Log.Level = Midavex.Base.WebSocketSharp.LogLevel.Trace;
-                ws.Log.SetOutput((logData, path) =>
+                ws.Log.Level = WebSocketSharp.LogLevel.Trace;
+                ws.Log.Output = ((logData, path) =>
                 {
                     Debug.Verbose(logData.Message);
                 });
 
-                ws.ConnectAsync();
+                var socket = ws; ThreadPool.QueueUserWorkItem(_ => socket.Connect()); // ConnectAsync/CloseAsync use delegate BeginInvoke, which Mono has and .NET lacks
             }
         }
 
@@ -135,7 +135,7 @@ namespace Midavex.Impl.Internal
                 if (ws != null)
                 {
                     Debug.Debug("WebSocket::CloseSession : ");
-                    ws.CloseAsync();
+                    var socket = ws; ThreadPool.QueueUserWorkItem(_ => socket.Close());
                 }
                 ws = null;
             }
@@ -205,7 +205,7 @@ namespace Midavex.Impl.Internal
             onMessage(data);
         }
 
-        private void OnError(System.Object sender, Midavex.Base.WebSocketSharp.ErrorEventArgs errorEventArgs)
+        private void OnError(System.Object sender, WebSocketSharp.ErrorEventArgs errorEventArgs)
         {
             Debug.Error("NZSessionConnection::OnError : " + errorEventArgs.Message.ToString());
             onError();

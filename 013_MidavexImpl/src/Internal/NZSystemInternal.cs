@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Runtime.InteropServices;
-using SimpleJson;
 using System.Globalization;
 using UnityEngine;
 using Midavex.Base;

@@ -15,6 +15,7 @@ namespace Midavex.Impl.Internal
         private Action<NZResult, Dictionary<string, object>> _callback;
         private Timer _timer;
         private Action<NZTransaction> _timeoutHandler;
+        private static readonly Random random = new Random();
 
         public int transactionNo
         {
@@ -41,7 +42,7 @@ namespace Midavex.Impl.Internal
 
         internal NZTransaction(NZSessionRequest request, Action<NZResult, Dictionary<string, object>> callback)
         {
-            _transactionNo = new Random(Convert.ToInt32(DateTime.Now.Ticks % Int32.MaxValue)).Next();
+            lock (random) _transactionNo = random.Next();
             _transactionNo++; // To distinguish from server notification
             request.transactionNo = _transactionNo;
 

@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Threading;
-using SimpleJson;
 using Midavex.Base;
 
 namespace Midavex.Impl.Internal
@@ -86,7 +85,7 @@ namespace Midavex.Impl.Internal
 
                     if(this.connectionListener != null)
                     {
-                        this.connectionListener(x.isSuccess? PririLixerver.PririLixerverConnectionState.Connected : PririLixerver.PririLixerverConnectionState.Error, x);
+                        this.connectionListener(x.isSuccess? PririLixerver.PririLixerverConnectionState.Connected : PririLixerver.PririLixerverConnectionState.ConnectionFailed, x);
                     }
                 }
             );

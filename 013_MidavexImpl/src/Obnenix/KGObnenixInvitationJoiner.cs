@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using Midavex.Base;
-using Midavex.Impl.Common.NZWWW;
+using Midavex.Impl.Common; using static Midavex.Impl.Common.NZWWW;
 using Midavex.Impl.Internal;
 
 namespace Midavex.Impl.Obnenix

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using AOT;
 using Midavex.Base;
-using Midavex.Impl.Common.NZWWW;
+using Midavex.Impl.Common; using static Midavex.Impl.Common.NZWWW;
 using Midavex.Impl.Internal;
 
 namespace Midavex.Impl.Obnenix

@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using MidaVex.Core;
-using MidaVex.Core.Unity.Configuration;
+using static MidaVex.Core.Unity.Configuration;
 using MidaVex.Setting;
 using UnityEditor;
 using UnityEngine;

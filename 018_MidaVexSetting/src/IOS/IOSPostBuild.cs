@@ -25,8 +25,7 @@ namespace MidaVex.Setting.IOS
 		[PostProcessBuild(999)]
 		public static void OnPostprocessBuild(BuildTarget buildTarget, string buildPath)
 		{
-			// This check uses the editor's active build target, not the buildTarget argument.
-			if (EditorUserBuildSettings.activeBuildTarget == BuildTarget.iOS)
+			if (buildTarget == BuildTarget.iOS)
 			{
 				GameLog.Verbose(TAG, nameof(OnPostprocessBuild));
 

@@ -14,7 +14,7 @@ namespace MidaVex.Setting.Windows
         [PostProcessBuild(1000)]
         public static void OnPostprocessBuild(BuildTarget buildTarget, string buildPath)
         {
-            if(EditorUserBuildSettings.activeBuildTarget == BuildTarget.StandaloneWindows || EditorUserBuildSettings.activeBuildTarget == BuildTarget.StandaloneWindows64)
+            if(buildTarget == BuildTarget.StandaloneWindows || buildTarget == BuildTarget.StandaloneWindows64)
             {
                 GameLog.Verbose(TAG, "OnPostprocessBuild");
 

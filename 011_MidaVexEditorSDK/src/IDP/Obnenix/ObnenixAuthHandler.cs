@@ -3,7 +3,7 @@ using MidaVex.Editor.Core;
 using MidaVex.Editor.Core.Util;
 using MidaVex.Editor.SDK.Agreement;
 using MidaVex.Editor.SDK.Authentication;
-using MidaVex.Editor.WebSocketSharp;
+using WebSocketSharp;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-using MidaVex.Core.Unity.Configuration;
+using static MidaVex.Core.Unity.Configuration;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.UIElements;

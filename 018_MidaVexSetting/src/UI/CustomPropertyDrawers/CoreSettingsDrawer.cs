@@ -1,5 +1,5 @@
 using System.Text.RegularExpressions;
-using MidaVex.Core.Unity.Configuration;
+using static MidaVex.Core.Unity.Configuration;
 using UnityEditor;
 using UnityEditor.UIElements;
 using UnityEngine;

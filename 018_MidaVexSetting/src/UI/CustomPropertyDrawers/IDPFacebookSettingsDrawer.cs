@@ -3,7 +3,7 @@
  * the drawer looks up four child properties by their serialized field names and adds one default
  * PropertyField for each, in that order, to a plain container.
  */
-using MidaVex.Core.Unity.Configuration;
+using static MidaVex.Core.Unity.Configuration;
 using UnityEditor;
 using UnityEditor.UIElements;
 using UnityEngine.UIElements;

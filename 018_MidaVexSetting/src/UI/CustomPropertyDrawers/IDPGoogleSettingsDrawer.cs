@@ -5,7 +5,7 @@
  * other fields are plain PropertyFields bound to child properties that are looked up by serialized
  * name.
  */
-using MidaVex.Core.Unity.Configuration;
+using static MidaVex.Core.Unity.Configuration;
 using UnityEditor;
 using UnityEditor.UIElements;
 using UnityEngine.UIElements;

@@ -2,7 +2,7 @@
  * Draws IDPObnenixSettings in the inspector as a container that holds a single PropertyField for
  * its jsKey child property.
  */
-using MidaVex.Core.Unity.Configuration;
+using static MidaVex.Core.Unity.Configuration;
 using UnityEditor;
 using UnityEditor.UIElements;
 using UnityEngine.UIElements;

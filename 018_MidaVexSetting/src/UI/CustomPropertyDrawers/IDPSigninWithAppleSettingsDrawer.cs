@@ -2,7 +2,7 @@
  * Draws IDPSigninWithAppleSettings in the inspector as a container with one PropertyField bound to
  * its clientId child property, which is looked up by serialized name each time the GUI is created.
  */
-using MidaVex.Core.Unity.Configuration;
+using static MidaVex.Core.Unity.Configuration;
 using UnityEditor;
 using UnityEditor.UIElements;
 using UnityEngine;

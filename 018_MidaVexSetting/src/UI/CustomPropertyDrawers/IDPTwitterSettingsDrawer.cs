@@ -4,7 +4,7 @@
  * Unlike the Google drawer, this drawer takes the URL scheme as typed and does not derive it from
  * another field.
  */
-using MidaVex.Core.Unity.Configuration;
+using static MidaVex.Core.Unity.Configuration;
 using UnityEditor;
 using UnityEditor.UIElements;
 using UnityEngine.UIElements;

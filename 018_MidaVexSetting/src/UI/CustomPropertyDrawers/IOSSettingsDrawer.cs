@@ -5,7 +5,7 @@
  * the serialized permissions array and then shows or hides the box.
  */
 using System.Linq;
-using MidaVex.Core.Unity.Configuration;
+using static MidaVex.Core.Unity.Configuration;
 using UnityEditor;
 using UnityEditor.UIElements;
 using UnityEngine;

@@ -6,7 +6,7 @@
  * while downloading and updating both open the download dialog.
  */
 using System.IO;
-using MidaVex.Core.Unity.Configuration;
+using static MidaVex.Core.Unity.Configuration;
 using MidaVex.Setting.Windows;
 using UnityEditor;
 using UnityEditor.UIElements;
