@@ -55,7 +55,7 @@ namespace Midavex.SDK
         {
             get
             {
-                string status = GetValueOrDefault(keyAppUpdateStatus, string.Empty);
+                string status = this.GetValueOrDefault(keyAppUpdateStatus, string.Empty);
                 switch (status)
                 {
                     case "noNeedToUpdate":
@@ -74,7 +74,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyAppServiceStatus, KGInfodeskAppServiceStatus.Open);
+                return this.GetValueOrDefault(keyAppServiceStatus, KGInfodeskAppServiceStatus.Open);
             }
         }
 
@@ -82,7 +82,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyAppLatestVersion, "0.0.0");
+                return this.GetValueOrDefault(keyAppLatestVersion, "0.0.0");
             }
         }
 
@@ -90,7 +90,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyMarketUrl, (string)null);
+                return this.GetValueOrDefault(keyMarketUrl, (string)null);
             }
         }
 
@@ -108,7 +108,7 @@ namespace Midavex.SDK
 
         private void BuildSubitems()
         {
-            this.appOption = new KGObject<string, object>(GetValueOrDefault(keyAppOption, new Dictionary<string, object>()));
+            this.appOption = new KGObject<string, object>(this.GetValueOrDefault(keyAppOption, new Dictionary<string, object>()));
         }
 
         public static KGResult RegisterWhitelist(string deviceNickname)

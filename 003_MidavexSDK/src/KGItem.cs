@@ -18,7 +18,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyItemId, (string)null);
+                return this.GetValueOrDefault(keyItemId, (string)null);
             }
         }
 
@@ -26,7 +26,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyItemCode, (string)null);
+                return this.GetValueOrDefault(keyItemCode, (string)null);
             }
         }
 
@@ -34,7 +34,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyQuantity, 0L);
+                return this.GetValueOrDefault(keyQuantity, 0L);
             }
         }
 
@@ -42,7 +42,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyValidateTime, 0L);
+                return this.GetValueOrDefault(keyValidateTime, 0L);
             }
         }
 
@@ -50,7 +50,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyExpiryTime, 0L);
+                return this.GetValueOrDefault(keyExpiryTime, 0L);
             }
         }
 
@@ -58,7 +58,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyState, KGItemState.Expired);
+                return this.GetValueOrDefault(keyState, KGItemState.Expired);
             }
         }
 

@@ -3,6 +3,7 @@ using Midavex.Base.Unity;
 using Midavex.Impl;
 using Midavex.Internal;
 using Midavex.SDK.Internal;
+using KGJson = Midavex.Base.KGJson;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,7 +35,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyMemberKey, (string)null);
+                return this.GetValueOrDefault(keyMemberKey, (string)null);
             }
         }
 

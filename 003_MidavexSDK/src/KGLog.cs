@@ -5,6 +5,7 @@ using Midavex.Base.Unity;
 using Midavex.Impl;
 using Midavex.Internal;
 using Midavex.SDK.Internal;
+using KGJson = Midavex.Base.KGJson;
 
 namespace Midavex.SDK
 {
@@ -264,6 +265,17 @@ namespace Midavex.SDK
         }
 
         private static int ExceptionLogPerc = 100;
+
+        /// <summary>
+        /// After start: the share (0 to 100) of exceptions to log, from the app option "exceptionLogPerc" when the
+        /// infodesk carries it; otherwise the share stays as it is.
+        /// </summary>
+        internal static void UpdateExceptionLogPerc()
+        {
+            int perc;
+            if (int.TryParse(KGAppOption.GetValue("exceptionLogPerc"), out perc))
+                ExceptionLogPerc = Math.Max(0, Math.Min(100, perc));
+        }
 
         internal static void WriteBasicLogForException(string code, string tag1, string tag2, Dictionary<string, object> body)
         {

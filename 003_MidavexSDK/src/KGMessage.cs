@@ -3,6 +3,7 @@ using Midavex.Base.Unity;
 using Midavex.Impl;
 using Midavex.Internal;
 using Midavex.SDK.Internal;
+using KGJson = Midavex.Base.KGJson;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -45,7 +46,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyMessageId, (string)null);
+                return this.GetValueOrDefault(keyMessageId, (string)null);
             }
         }
 
@@ -53,7 +54,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyMessageBoxId, (string)null);
+                return this.GetValueOrDefault(keyMessageBoxId, (string)null);
             }
         }
 
@@ -61,7 +62,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyMessageState, KGMessageState.Expired);
+                return this.GetValueOrDefault(keyMessageState, KGMessageState.Expired);
             }
         }
 
@@ -69,7 +70,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keySenderId, (string)null);
+                return this.GetValueOrDefault(keySenderId, (string)null);
             }
         }
 
@@ -77,7 +78,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyTitle, (string)null);
+                return this.GetValueOrDefault(keyTitle, (string)null);
             }
         }
 
@@ -85,7 +86,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyBody, (string)null);
+                return this.GetValueOrDefault(keyBody, (string)null);
             }
         }
 
@@ -95,7 +96,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyReadTime, 0L);
+                return this.GetValueOrDefault(keyReadTime, 0L);
             }
         }
 
@@ -103,7 +104,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyExpiryTime, 0L);
+                return this.GetValueOrDefault(keyExpiryTime, 0L);
             }
         }
 
@@ -111,7 +112,7 @@ namespace Midavex.SDK
         {
             get
             {
-                return GetValueOrDefault(keyResourceMap, (Dictionary<string, object>)null);
+                return this.GetValueOrDefault(keyResourceMap, (Dictionary<string, object>)null);
             }
         }
 
@@ -123,11 +124,11 @@ namespace Midavex.SDK
         private void BuildSubitems()
         {
             this.items = new List<KGItem>();
-            Dictionary<string, object>[] messageItems = GetValueOrDefault(keyItems, new Dictionary<string, object>[0]);
+            Dictionary<string, object>[] messageItems = this.GetValueOrDefault(keyItems, new Dictionary<string, object>[0]);
             foreach (var item in messageItems)
                 this.items.Add(new KGItem(item));
 
-            var mailObject = GetValueOrDefault(keyMessage, new Dictionary<string, object>());
+            var mailObject = this.GetValueOrDefault(keyMessage, new Dictionary<string, object>());
             foreach (var kv in mailObject)
             {
                 this[kv.Key] = kv.Value;

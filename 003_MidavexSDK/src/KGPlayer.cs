@@ -3,6 +3,7 @@ using Midavex.Impl;
 using Midavex.Internal;
 using Midavex.SDK;
 using Midavex.SDK.Internal;
+using KGJson = Midavex.Base.KGJson;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

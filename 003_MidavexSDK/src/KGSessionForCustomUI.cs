@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 
 using Midavex.Internal;
+using Logger = Midavex.Internal.Logger;
 
 namespace Midavex.SDK
 {

@@ -1,3 +1,4 @@
+using Midavex.Base;
 using UnityEngine;
 using System;
 using System.Collections.Generic;

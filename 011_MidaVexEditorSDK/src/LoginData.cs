@@ -85,7 +85,7 @@ namespace MidaVex.Editor.SDK
             get {
                 return StringUtil.ToStringList(DictionaryUtil.GetValueOrDefault<List<object>>(PlayerData, keyConnectedIdpSet, new List<object>()));
             }
-            set { PlayerData[keyConnectedIdpSet] = value; }
+            set { PlayerData[keyConnectedIdpSet] = new List<object>(value); }
         }
 
         //Tokens

@@ -1,6 +1,7 @@
 /*
  * Holds the SDK's app settings as a string-keyed dictionary and derives the infodesk, session and
- * open API addresses from the chosen server environment. Values are kept as strings and read back
+ * open API addresses from the chosen server environment (or takes them from its "serverInfo" entry, when that
+ * names them). Values are kept as strings and read back
  * through typed properties that parse them; unrecognized environments fall back to Real and
  * unrecognized debug levels to None. It can be built from explicit arguments, from the platform's
  * shared JSON data or from an existing dictionary, and can later be overridden key by key. Every
@@ -31,6 +32,7 @@ namespace Midavex.Impl
         private static readonly string keyInfodeskUrl = "infodeskUrl";
         private static readonly string keySessionUrl = "sessionUrl";
         private static readonly string keyOpenApiUrl = "openApiUrl";
+        private static readonly string keyServerInfo = "serverInfo";
 
         public string appId
         {
@@ -87,11 +89,23 @@ namespace Midavex.Impl
         private static readonly string openApiUrlReal = "https://openapi.gameplatform.example";
 
         /// <summary>
+        /// An address the "serverInfo" entry (a dictionary of infodeskUrl, sessionUrl and openApiUrl) names stands
+        /// before the server type's own, so a game's settings can point the SDK at another server, such as one on this
+        /// machine.
+        /// </summary>
+        string ServerInfoUrl(string key)
+        {
+            var serverInfo = this.GetValueOrDefault<string, Dictionary<string, object>>(keyServerInfo, null);
+            return serverInfo != null && serverInfo.ContainsKey(key) ? serverInfo[key] as string : null;
+        }
+
+        /// <summary>
         /// The trailing Real return covers values outside the four members, such as an out-of-range
         /// cast integer; SessionUrl and OpenApiUrl fall back the same way.
         /// </summary>
         string InfodeskUrl(KGServerType serverType)
         {
+            if (ServerInfoUrl(keyInfodeskUrl) != null) return ServerInfoUrl(keyInfodeskUrl);
             if (serverType == KGServerType.Real) return infodeskUrlReal;
             if (serverType == KGServerType.QA) return infodeskUrlQA;
             if (serverType == KGServerType.Sandbox) return infodeskUrlSandbox;
@@ -102,6 +116,7 @@ namespace Midavex.Impl
 
         string SessionUrl(KGServerType serverType)
         {
+            if (ServerInfoUrl(keySessionUrl) != null) return ServerInfoUrl(keySessionUrl);
             if (serverType == KGServerType.Real) return sessionUrlReal;
             if (serverType == KGServerType.QA) return sessionUrlQA;
             if (serverType == KGServerType.Sandbox) return sessionUrlSandbox;
@@ -112,6 +127,7 @@ namespace Midavex.Impl
 
         string OpenApiUrl(KGServerType serverType)
         {
+            if (ServerInfoUrl(keyOpenApiUrl) != null) return ServerInfoUrl(keyOpenApiUrl);
             if (serverType == KGServerType.Real) return openApiUrlReal;
             if (serverType == KGServerType.QA) return openApiUrlQA;
             if (serverType == KGServerType.Sandbox) return openApiUrlSandbox;
@@ -174,8 +190,8 @@ namespace Midavex.Impl
         }
 
         /// <summary>
-        /// These address entries are written from serverType by the constructors and by Override,
-        /// overwriting any value supplied for these keys.
+        /// These address entries are written from serverType (or serverInfo) by the constructors and by
+        /// Override, overwriting any value supplied for these keys.
         /// </summary>
         internal string infodeskUrl
         {

@@ -56,6 +56,12 @@ namespace Midavex.Impl
             return _dictionary;
         }
 
+        /// <summary>The dictionary as JSON (the public SDK parses it back into its own models).</summary>
+        public virtual string AsJson(bool detailed = true)
+        {
+            return KGJson.ObjectToJson(_dictionary);
+        }
+
         public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
         {
             return _dictionary.GetEnumerator();

@@ -1,3 +1,4 @@
+using Midavex.Base;
 using System.Collections.Generic;
 
 namespace Midavex.SDK.Obnenix

@@ -287,6 +287,9 @@ namespace MidaVex.Setting
                 case Configuration.ServerType.Alpha:
                     infodeskUrl = "https://alpha-infodesk.example";
                     break;
+                case Configuration.ServerType.Local:
+                    infodeskUrl = core.localServerUrl.TrimEnd('/');
+                    break;
             }
             var fullUrl = $"{infodeskUrl}/v2/app?appId={core.appId}&appVer={core.appVersion}&market={core.market}&sdkVer={SdkVersion.Version}&os=android&lang=kr&deviceId=tempdeviceid";
             using (var request = UnityWebRequest.Get(fullUrl))

@@ -20,6 +20,7 @@ namespace PlatformServer
 
         public string Url { get; }
         public PlatformData Data { get; }
+        public PlayerState Players { get; private set; }
 
         private StandInServer(WebApplication app, PlatformData data)
         {
@@ -49,10 +50,13 @@ namespace PlatformServer
 
             var api = new Api(data, logRequests);
             InfodeskArea.Map(app, data);
+            DownloadArea.Map(app, dataFile);
             UtilArea.Register(api, data);
+            var players = PlayerState.Register(api, app, data);
+            KGStartArea.Map(app, api, data);
             api.Map(app);
             app.StartAsync().GetAwaiter().GetResult();
-            return new StandInServer(app, data);
+            return new StandInServer(app, data) { Players = players };
         }
 
         /// <summary>Waits until the process is asked to stop (Ctrl-C, SIGTERM).</summary>

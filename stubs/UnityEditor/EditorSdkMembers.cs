@@ -20,7 +20,7 @@ namespace UnityEditor
             {
                 if (playing == value)
                     return;
-                playing = value;
+                playing = UnityEngine.Application.isPlaying = value;
                 UnityEngine.Debug.Log($"[EditorApplication] play mode {(value ? "entered" : "exited")}");
                 if (value)
                 {

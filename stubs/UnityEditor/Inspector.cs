@@ -214,7 +214,7 @@ namespace UnityEditor.UIElements
     {
         public static void Bind(this VisualElement element, SerializedObject obj)
         {
-            if (element is PropertyField field) field.NotifyChanged();
+            if (element is PropertyField field) field.Bound();
             foreach (var child in element.Children().ToList()) child.Bind(obj);
         }
 

@@ -26,7 +26,7 @@ namespace UnityEngine
     {
         public static RuntimePlatform platform => StandInHost.Platform;
         public static bool isEditor => platform == RuntimePlatform.LinuxEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor;
-        public static bool isPlaying => true;
+        public static bool isPlaying { get; internal set; } = true; // false while the Editor stand-in is in edit mode
         public static string dataPath => Path.Combine(StandInHost.ProjectFolder, "Assets");
         public static string persistentDataPath => Folder(Path.Combine(StandInHost.ProjectFolder, "Library", "PersistentData"));
         public static string temporaryCachePath => Folder(Path.Combine(StandInHost.ProjectFolder, "Temp"));

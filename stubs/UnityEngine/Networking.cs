@@ -112,7 +112,7 @@ namespace UnityEngine.Networking
         {
             if (operation != null) return operation;
             operation = new UnityWebRequestAsyncOperation { webRequest = this };
-            Http.Send(new HttpRequestMessage(new HttpMethod(method), url), (status, reason, body, failure) =>
+            Http.Send(new HttpRequestMessage(new HttpMethod(method), StandInNetwork.Resolve(url)), (status, reason, body, failure) =>
             {
                 responseCode = status;
                 if (failure != null)

@@ -44,13 +44,13 @@ namespace MidaVex.Editor.Tests
 
         public StandInServer Server { get; }
 
-        public EditorHost(string serviceStatus = "open", bool serverRunning = true)
+        public EditorHost(string serviceStatus = "open", bool serverRunning = true, string data = null)
         {
             StandInHost.ProjectFolder = Path.Combine(Root, "example", "GameProject");
             Directory.CreateDirectory(folder);
             PreferenceUtil.Root = Path.Combine(folder, "prefs");
             var dataFile = Path.Combine(folder, "data.json");
-            File.WriteAllText(dataFile, string.Format(DataTemplate, serviceStatus));
+            File.WriteAllText(dataFile, data ?? string.Format(DataTemplate, serviceStatus));
             Server = StandInServer.Start(0, dataFile);
             SdkGameObject.Config.core.serverType = MidaVex.Core.Unity.Configuration.ServerType.Local;
             SdkGameObject.Config.core.localServerUrl = Server.Url;

@@ -140,7 +140,7 @@ namespace MidaVex.Windows.Tests
             var shown = Text("PopupRestrictLayout_EN/ContentLayout/TimeGuide/Text");
             Assert.Matches(@"^Try again in 00m (29|30)s$", shown);
             StandInHost.Run(2f);
-            Assert.Equal($"Try again in 00m {int.Parse(shown.Substring(16, 2)) - 2}s", Text("PopupRestrictLayout_EN/ContentLayout/TimeGuide/Text"));
+            Assert.Equal($"Try again in 00m {int.Parse(shown.Substring(17, 2)) - 2}s", Text("PopupRestrictLayout_EN/ContentLayout/TimeGuide/Text"));
             StandInHost.Run(30f); // at 0 the popup sends restrict_access: a new password screen
             Assert.Equal("InputPasswordUI", ScreenNames());
 

@@ -79,6 +79,7 @@ namespace MidaVex.Core.Unity
         public class IDPObnenixSettings
         {
             public string jsKey = "";
+            public string signInUrl = ""; // the Obnenix sign-in and API address in the Editor (empty: the service's own)
         }
 
         [Serializable]
@@ -99,6 +100,7 @@ namespace MidaVex.Core.Unity
             public string appTitle = "";
             public string clientToken = "";
             public List<string> permissions = new List<string>();
+            public string signInUrl = ""; // the Facebook sign-in and Graph API address in the Editor (empty: the service's own)
         }
 
         [Serializable]

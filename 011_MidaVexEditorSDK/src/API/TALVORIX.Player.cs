@@ -25,7 +25,7 @@ namespace MidaVex.Editor.SDK.API
         private TALVORIXPlayer(LocalPlayer player)
         {
             PlayerId = player.LoginData.PlayerId;
-            if (player.IdpAccount.IdpCodeEnum == TALVORIXIdpCode.ObnenixCapri)
+            if (player.IdpAccount.IdpCodeEnum == TALVORIXIdpCode.Obnenix)
                 IdpProfile = new TALVORIXObnenixProfile(player.IdpAccount);
             else
                 IdpProfile = new TALVORIXIdpProfile(player.IdpAccount);
@@ -34,15 +34,15 @@ namespace MidaVex.Editor.SDK.API
                 switch (serverString)
                 {
                     case "zd3":
-                        return TALVORIXIdpCode.Zd3;
+                        return TALVORIXIdpCode.Guest;
                     case "kakaocapri":
-                        return TALVORIXIdpCode.ObnenixCapri;
+                        return TALVORIXIdpCode.Obnenix;
                     case "facebook":
                         return TALVORIXIdpCode.Facebook;
                     case "google":
                         return TALVORIXIdpCode.Google;
                     case "siwa":
-                        return TALVORIXIdpCode.Siwa;
+                        return TALVORIXIdpCode.SigninWithApple;
                     case "twitter":
                         return TALVORIXIdpCode.Twitter;
                     default:
@@ -82,7 +82,7 @@ namespace MidaVex.Editor.SDK.API
                     if (profile.TryGetValue(keyIdpCode, out var code))
                     {
                         var value = Convert.ToString(code);
-                        if (string.Equals(value, TALVORIXIdpCode.ObnenixCapri.ToLowerString(), StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(value, TALVORIXIdpCode.Obnenix.ToLowerString(), StringComparison.OrdinalIgnoreCase))
                         {
                             if (isFriend)
                                 return new TALVORIXObnenixFriendProfile(profile);
@@ -123,7 +123,7 @@ namespace MidaVex.Editor.SDK.API
                 }
                 return result;
             }
-            private set => this[keyConnectedIdpList] = value.Select(e => e.ToLowerString()).ToList();
+            private set => this[keyConnectedIdpList] = value.Select(e => (object)e.ToLowerString()).ToList();
         }
 
         public string MemberKey

@@ -79,7 +79,7 @@ namespace MidaVex.Editor.SDK.Agreement
                 { ServerConstants.keyCountry, LazySingleton<LocaleManager>.Instance.CountryCode },
                 { ServerConstants.keyLanguage, LazySingleton<LocaleManager>.Instance.LanguageCode }
             };
-            var uselessTermList = agreemeContent.GetValueOrDefault(keyUselessTermsList, new List<string>());
+            var uselessTermList = agreemeContent.GetValueOrDefault(keyUselessTermsList, new List<object>()).ToStringList();
             foreach (var term in uselessTermList)
             {
                 agreementParameters[term] = "y";
@@ -104,6 +104,7 @@ namespace MidaVex.Editor.SDK.Agreement
                 else if(string.Equals(response, "close", System.StringComparison.OrdinalIgnoreCase)) 
                 {
                     EditorUtil.QuitEditorPlay();
+                    tcs.SetResult(new SdkResult<string>(ResultCode.UserCanceled, string.Empty, null));
                 }
                 else
                 {

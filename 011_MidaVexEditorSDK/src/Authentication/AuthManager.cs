@@ -486,8 +486,6 @@ namespace MidaVex.Editor.SDK.Authentication
 
             GameLog.Information(TAG, $"HandleLoginResultAsync - {loginResult}");
 
-            await LogoutAsync(idpAccount);
-
             if (errorCode == ResultCode.Punishment
                 || errorCode == ResultCode.Lockout)
             {

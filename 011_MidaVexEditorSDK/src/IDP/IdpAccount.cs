@@ -83,7 +83,7 @@ namespace MidaVex.Editor.SDK.IDP
                         return "facebook";
                     case TALVORIXIdpCode.Google:
                         return "google";
-                    case TALVORIXIdpCode.SignInWithApple:
+                    case TALVORIXIdpCode.SigninWithApple:
                         return "siwa";
                     case TALVORIXIdpCode.Twitter:
                         return "twitter";

@@ -95,7 +95,7 @@ namespace MidaVex.Editor.SDK.Leaderboard
                     for (int i = 0; i < scores.Count; i++)
                     {
                         var rankingInfo = scores[i] as Dictionary<string, object>;
-                        rankingInfo.Add("rank", i);
+                        rankingInfo["rank"] = i + 1;
 
                         var playerId = rankingInfo.GetValueOrDefault<string>("playerId", string.Empty);
                         var player = matchDictionary[playerId];
@@ -129,7 +129,7 @@ namespace MidaVex.Editor.SDK.Leaderboard
                 for (var i = 0; i < scores.Count; i++)
                 {
                     var rankingInfoDic = scores[i] as Dictionary<string, object>;
-                    rankingInfoDic.Add("rank", i);
+                    rankingInfoDic["rank"] = i + 1;
 
                     var rankingInfo = new TALVORIXRankingInfo(rankingInfoDic);
                     rankingInfos.Add(rankingInfo);

@@ -22,7 +22,7 @@ namespace MidaVex.Editor.SDK.Message
 		{
 			public long GetTime { get; private set; } = 0;
 			public int Count { get; private set; } = 0;
-			public bool NeedRefresh { get { return TimeUtil.CurrentTimeMillis() > this.GetTime + LazySingleton<SdkManager>.Instance.Infodesk.MessageCountCacheSec; } }
+			public bool NeedRefresh { get { return TimeUtil.CurrentTimeMillis() > this.GetTime + LazySingleton<SdkManager>.Instance.Infodesk.MessageCountCacheSec * 1000L; } }
 
 			public MessageCount(long getTimem, int count)
 			{

@@ -159,7 +159,7 @@ namespace MidaVex.Editor.SDK.ObnenixTalk
                 var sendResult = await InhouseGWService.SendTalkMessageAsync(ServerConstants.keyUuid, obnenixProfile.Uuid, templateId, argumentDic);
                 if (!sendResult.IsSuccess)
                 {
-                    var scopeList = sendResult.Content.ResponseContent.GetValueOrDefault(ServerConstants.keyRequiredScopes, new List<string>());
+                    var scopeList = sendResult.Content.ResponseContent.GetValueOrDefault(ServerConstants.keyRequiredScopes, new List<object>());
                     string scopes = string.Join(",", scopeList);
                     var loginResult = await ObnenixService.RequestWebLogin(scopes);
                     if (loginResult.IsSuccess)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEditor;
 
@@ -65,12 +66,16 @@ namespace MidaVex.Setting.UI
 
     /// <summary>
     /// Reads the guide documents: headings, paragraphs, list items, fenced code and blank lines; inside text, images,
-    /// links, bold and italic. The owner window is kept for the guide's buttons.
+    /// links, bold and italic. The owner window's members serve the guide: "[Title](button:Method)" is a button calling
+    /// the owner's method of that name, and "{{Property}}" is replaced by the owner's text property of that name.
     /// </summary>
     internal class SdkMarkdownParser
     {
         private static readonly Regex s_Inline = new Regex(@"!\[(?<alt>[^\]]*)\]\((?<img>[^)]*)\)|\[(?<text>[^\]]*)\]\((?<url>[^)]*)\)|\*\*(?<bold>.+?)\*\*|\*(?<italic>[^*]+)\*");
         private static readonly Regex s_ListItem = new Regex(@"^\s*(?:[-*+]|\d+\.)\s+(?<text>.*)$");
+        private static readonly Regex s_OwnerText = new Regex(@"\{\{(?<name>\w+)\}\}");
+        private const string ButtonScheme = "button:";
+        private const BindingFlags OwnerMembers = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         private readonly EditorWindow owner;
 
@@ -86,7 +91,7 @@ namespace MidaVex.Setting.UI
             TextBlock paragraph = null;
             for (var i = 0; i < lines.Length; i++)
             {
-                var line = lines[i];
+                var line = s_OwnerText.Replace(lines[i], m => owner?.GetType().GetProperty(m.Groups["name"].Value, OwnerMembers)?.GetValue(owner) as string ?? m.Value);
                 if (line.TrimStart().StartsWith("```"))
                 {
                     var code = new List<string>();
@@ -126,7 +131,7 @@ namespace MidaVex.Setting.UI
             return doc;
         }
 
-        private static TextBlock ParseInline(TextBlock block, string text)
+        private TextBlock ParseInline(TextBlock block, string text)
         {
             var at = 0;
             foreach (Match m in s_Inline.Matches(text))
@@ -135,6 +140,8 @@ namespace MidaVex.Setting.UI
                     block.Children.Add(new PlainText { Text = text.Substring(at, m.Index - at) });
                 if (m.Groups["img"].Success)
                     block.Children.Add(new ImageElement { Text = m.Groups["alt"].Value, Url = m.Groups["img"].Value });
+                else if (m.Groups["url"].Value.StartsWith(ButtonScheme) && OwnerAction(m.Groups["url"].Value.Substring(ButtonScheme.Length)) is Action action)
+                    block.Children.Add(new ButtonElement { Text = m.Groups["text"].Value, ButtonAction = action });
                 else if (m.Groups["url"].Success)
                     block.Children.Add(new LinkElement { Text = m.Groups["text"].Value, Url = m.Groups["url"].Value });
                 else if (m.Groups["bold"].Success)
@@ -146,6 +153,14 @@ namespace MidaVex.Setting.UI
             if (at < text.Length)
                 block.Children.Add(new PlainText { Text = text.Substring(at) });
             return block;
+        }
+
+        // The owner's method of that name without parameters (an async one is started and left to run), or null.
+        private Action OwnerAction(string name)
+        {
+            var method = owner?.GetType().GetMethod(name.Trim(), OwnerMembers, null, Type.EmptyTypes, null);
+            if (method == null) return null;
+            return () => method.Invoke(owner, null);
         }
     }
 }
