@@ -58,7 +58,7 @@ namespace Midavex.Impl.Unity
 		/// <param name="callback">로그인의 결과를 받을 콜백.(NZResult)</param>
 		public static void LoginObnenixByExternalBrowser(bool isConnectProcess, Action<NZResult> callback) {
 			string javascriptAppKey = KGSession.configuration.obnenixJavascriptKey;
-			Application.OpenURL("https://login-mockup.example/UnityEditorLogin/ObnenixLogin.html?appKey=" + javascriptAppKey);
+			Application.OpenURL(KGSession.configuration.ServiceUrl("obnenixLoginPageUrl", "https://login-mockup.example/UnityEditorLogin/ObnenixLogin.html") + "?appKey=" + javascriptAppKey);
 			ShowIdpAccessTokenInputUI("Input Obnenix AuthInfo from WebBrowser", "OK", "Cancel", (atConfirm, authInfo) => {
 				if(atConfirm) {
 
@@ -75,6 +75,7 @@ namespace Midavex.Impl.Unity
 						if(result.isSuccess) {
 							KGDebug.Debug(KGJson.ObjectToJson(myProfile));
 							string idpUserId = Convert.ToInt64(myProfile["id"]).ToString();
+							NZCore.instance.idpProfile = myProfile;
 
 							currentIdpProfile = KGIdpProfile.CreateObnenixAccount(idpUserId, accessToken, refreshToken);
 							if(isConnectProcess) {

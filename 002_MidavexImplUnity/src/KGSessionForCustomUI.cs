@@ -89,13 +89,14 @@ namespace Midavex.Impl.Unity
 		/// </summary>
 		/// <param name="callback">연결해지 결과 콜백. (NZResult)</param>
 		public static void Unregister(Action<NZResult> callback) {
+			KGIdpProfile account = NZCore.instance.account;
 			KGSession.Unregister((unregisterResult)=>{
 				if(unregisterResult.isSuccess) {
-					if(NZCore.instance.account.idpCode == KGIdpCode.Obnenix) {
+					if(account.idpCode == KGIdpCode.Obnenix) {
 						KGObnenixRequest.RequestLogout((obnenixLogoutResult)=>{
 							callback(obnenixLogoutResult);
 						});
-					} else if(NZCore.instance.account.idpCode == KGIdpCode.Facebook) {
+					} else if(account.idpCode == KGIdpCode.Facebook) {
 						callback(unregisterResult);
 					} else {
 						callback(unregisterResult);

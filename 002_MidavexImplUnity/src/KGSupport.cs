@@ -101,6 +101,7 @@ namespace Midavex.Impl.Unity {
 			KGAsyncManager.instance.QueueOnMainThread(()=>{
 				GameObject go = new GameObject("MidaVex_WebView_Mockup");
 				var webViewUI = go.AddComponent<WebViewUI>();
+				webViewUI.url = url;
 				webViewUI.callback = (string deepLinkUrl)=>{
 					callback.Invoke(NZResult.Success(""), deepLinkUrl);
 				};
@@ -111,6 +112,7 @@ namespace Midavex.Impl.Unity {
 
 		private class WebViewUI : MonoBehaviour {
 			public Action<string> callback;
+			public string url;
 
 			void OnGUI() {
 				int width = Screen.width - 20;
@@ -124,7 +126,7 @@ namespace Midavex.Impl.Unity {
 				GUI.Box(new Rect(left, startY, width, height), "");
 				GUILayout.BeginArea (new Rect(left + 10, startY , width - 20, height - 10));
 				
-				GUILayout.Label("Webview Contents goes here");
+				GUILayout.Label(url ?? "Webview Contents goes here");
 				GUILayout.FlexibleSpace();
 
 				if(GUILayout.Button("Close") == true) {

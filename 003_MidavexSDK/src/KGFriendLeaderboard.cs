@@ -15,7 +15,7 @@ namespace Midavex.SDK
             if (Application.platform != RuntimePlatform.Android && Application.platform != RuntimePlatform.IPhonePlayer) {
                 Midavex.Impl.KGFriendLeaderboard.LoadFriendRankings(leaderboardId, (result, rankingList) => {
                     rankingInfos = new List<KGFriendRankingInfo>();
-                    if (rankingList.Count > 0) {
+                    if (rankingList != null && rankingList.Count > 0) {
                         foreach (var player in rankingList)
                         {
                             rankingInfos.Add(new KGFriendRankingInfo(player.AsDictionary()));
@@ -67,7 +67,7 @@ namespace Midavex.SDK
             if (Application.platform != RuntimePlatform.Android && Application.platform != RuntimePlatform.IPhonePlayer) {
                 Midavex.Impl.KGFriendLeaderboard.LoadLastSeasonFriendRankings(leaderboardId, (result, rankingList) => {
                     rankingInfos = new List<KGFriendRankingInfo>();
-                    if (rankingList.Count > 0) {
+                    if (rankingList != null && rankingList.Count > 0) {
                         foreach (var player in rankingList)
                         {
                             rankingInfos.Add(new KGFriendRankingInfo(player.AsDictionary()));
@@ -119,7 +119,7 @@ namespace Midavex.SDK
             if (Application.platform != RuntimePlatform.Android && Application.platform != RuntimePlatform.IPhonePlayer) {
                 Midavex.Impl.KGFriendLeaderboard.LoadPlayersRankings(playerIds, leaderboardId, (result, rankingList) => {
                     rankingInfos = new List<KGFriendRankingInfo>();
-                    if (rankingList.Count > 0) {
+                    if (rankingList != null && rankingList.Count > 0) {
                         foreach (var player in rankingList)
                         {
                             rankingInfos.Add(new KGFriendRankingInfo(player.AsDictionary()));
@@ -172,7 +172,7 @@ namespace Midavex.SDK
             if (Application.platform != RuntimePlatform.Android && Application.platform != RuntimePlatform.IPhonePlayer) {
                 Midavex.Impl.KGFriendLeaderboard.LoadLastSeasonPlayersRankings(playerIds, leaderboardId, (result, rankingList) => {
                     rankingInfos = new List<KGFriendRankingInfo>();
-                    if (rankingList.Count > 0) {
+                    if (rankingList != null && rankingList.Count > 0) {
                         foreach (var player in rankingList)
                         {
                             rankingInfos.Add(new KGFriendRankingInfo(player.AsDictionary()));

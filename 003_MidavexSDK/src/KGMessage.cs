@@ -165,7 +165,7 @@ namespace Midavex.SDK
                 {
                     NZMessage.LoadMessages(mailboxId, ConvertState(states), pageKey, count, delegate (NZResult result, List<NZMessage> messageList, long key, int max, int total) {
                         mails = new List<KGMessage>();
-                        if (messageList.Count != 0)
+                        if (messageList != null && messageList.Count != 0)
                         {
                             foreach (var x in messageList)
                             {

@@ -206,7 +206,8 @@ namespace Midavex.SDK
                         facebookAssembly = null;
                     // The assembly is reloaded by its simple name on every call and stored in the
                     // static field that OnInitComplete and ClearFacebookAccessToken read.
-                    facebookAssembly = Assembly.Load("Facebook.Unity");
+                    try { facebookAssembly = Assembly.Load("Facebook.Unity"); }
+                    catch (System.IO.FileNotFoundException) { facebookAssembly = null; }
                     if (facebookAssembly == null)
                     {
                         KGDebug.Debug("Facebook.Unity.dll is Not Exist.");

@@ -355,7 +355,7 @@ namespace Midavex.SDK
             KGDebug.Verbose("KGSession::ResetUnityAccount");
             unityAccount.Logout(_ => {});
             unityAccount = null;
-            PlayerPrefs.DeleteKey("NZ_LastIdpCode");
+            PlayerPrefs.DeleteKey("KG_LastIdpCode");
         }
 
         private static void _Start(Action<KGResult, bool> callback)
@@ -539,7 +539,13 @@ namespace Midavex.SDK
 
         public static void UnregisterOnlinePushListener(Action<Dictionary<string, object>> listener)
         {
-            KGLockGuard.Lock(listeners, () => { listeners.Remove(listener); });
+            lock (listeners)
+            {
+                listeners.Remove(listener);
+                if (listeners.Count > 0)
+                    return;
+                registered = false;
+            }
             InterfaceBroker.UnregisterNotiHandler("Noti://Session.notifyOnlinePushMessage");
         }
 

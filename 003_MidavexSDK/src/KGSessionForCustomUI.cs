@@ -22,6 +22,7 @@ namespace Midavex.SDK
                         KGResult ret = new KGResult(result);
                         callback(ret);
                     });
+                    return;
                 }
                 Internal.InterfaceBroker.RequestAsync("Zinny://SessionForCustomUI.login", () => new Dictionary<string, object>
 				{
@@ -116,6 +117,7 @@ namespace Midavex.SDK
 			            callback(ret);
 			        }
 			        );
+			        return;
 			    }
                 Internal.InterfaceBroker.RequestAsync("Zinny://SessionForCustomUI.connect", () => new Dictionary<string, object>
                 {

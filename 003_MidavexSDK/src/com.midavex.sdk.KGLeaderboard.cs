@@ -107,7 +107,7 @@ namespace Midavex.SDK
         if (UnityEngine.Application.platform != UnityEngine.RuntimePlatform.Android && UnityEngine.Application.platform != UnityEngine.RuntimePlatform.IPhonePlayer)
         {
             Midavex.Impl.KGLeaderboard.LoadMyRanking(leaderboardId, (Midavex.Impl.NZResult result, Midavex.Impl.KGRankingInfo ranking, int count) => {
-                rankingInfo = new KGRankingInfo(ranking.AsDictionary());
+                rankingInfo = ranking != null ? new KGRankingInfo(ranking.AsDictionary()) : null;
                 if (callback != null) callback(new KGResult(result), rankingInfo, count);
             });
         }
@@ -138,7 +138,7 @@ namespace Midavex.SDK
         if (UnityEngine.Application.platform != UnityEngine.RuntimePlatform.Android && UnityEngine.Application.platform != UnityEngine.RuntimePlatform.IPhonePlayer)
         {
             Midavex.Impl.KGLeaderboard.LoadLastSeasonMyRanking(leaderboardId, (Midavex.Impl.NZResult result, Midavex.Impl.KGRankingInfo ranking, int count) => {
-                rankingInfo = new KGRankingInfo(ranking.AsDictionary());
+                rankingInfo = ranking != null ? new KGRankingInfo(ranking.AsDictionary()) : null;
                 if (callback != null) callback(new KGResult(result), rankingInfo, count);
             });
         }
@@ -170,7 +170,7 @@ namespace Midavex.SDK
         {
             Midavex.Impl.KGLeaderboard.LoadRankings(leaderboardId, beginRanking, endRanking, (Midavex.Impl.NZResult result, List<Midavex.Impl.KGRankingInfo> list, int count) => {
                 rankingInfos = new List<KGRankingInfo>();
-                if (list.Count > 0)
+                if (list != null && list.Count > 0)
                 {
                     foreach (Midavex.Impl.KGRankingInfo ranking in list)
                     {
@@ -217,7 +217,7 @@ namespace Midavex.SDK
         {
             Midavex.Impl.KGLeaderboard.LoadLastSeasonRankings(leaderboardId, beginRanking, endRanking, (Midavex.Impl.NZResult result, List<Midavex.Impl.KGRankingInfo> list, int count) => {
                 rankingInfos = new List<KGRankingInfo>();
-                if (list.Count > 0)
+                if (list != null && list.Count > 0)
                 {
                     foreach (Midavex.Impl.KGRankingInfo ranking in list)
                     {

@@ -100,6 +100,15 @@ namespace Midavex.Impl
         }
 
         /// <summary>
+        /// The address of an outside service (a sign-in service's host): the "serverInfo" entry of that key, when the
+        /// game's settings name one, or the service's own.
+        /// </summary>
+        internal string ServiceUrl(string key, string fixedUrl)
+        {
+            return ServerInfoUrl(key) ?? fixedUrl;
+        }
+
+        /// <summary>
         /// The trailing Real return covers values outside the four members, such as an out-of-range
         /// cast integer; SessionUrl and OpenApiUrl fall back the same way.
         /// </summary>

@@ -107,7 +107,7 @@ namespace Midavex.Impl
                                         foreach (var rankingInfo in sortedRankingInfos)
                                         {
                                             var rankingInfoDic = rankingInfo.AsDictionary();
-                                            rankingInfoDic[keyPlayer] = playerIdAndPlayerDic[rankingInfo.playerId];
+                                            rankingInfoDic[keyPlayer] = ((KGPlayer)playerIdAndPlayerDic[rankingInfo.playerId]).AsDictionary();
                                             infos.Add(new KGFriendRankingInfo(rankingInfoDic));
                                         }
                                     }
@@ -253,7 +253,7 @@ namespace Midavex.Impl
                                         foreach (var rankingInfo in sortedRankingInfos)
                                         {
                                             var rankingInfoDic = rankingInfo.AsDictionary();
-                                            rankingInfoDic[keyPlayer] = players[rankingInfo.playerId];
+                                            rankingInfoDic[keyPlayer] = players[rankingInfo.playerId].AsDictionary();
                                             infos.Add(new KGFriendRankingInfo(rankingInfoDic));
                                         }
                                     }

@@ -245,6 +245,7 @@ namespace Midavex.Impl {
 			NZSessionRequest req = NZSessionRequest.DeleteMessagesRequest (messages);
 			NZCore.instance.SendRequest (req, (result, content) => {
 				try {
+					if (result.isSuccess)
 					foreach (KGMessage message in messages) {
 						message.state = KGMessageState.Deleted;
 					}

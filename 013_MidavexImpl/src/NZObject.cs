@@ -2,14 +2,16 @@
  * A view over the caller's dictionary (never a copy): the older implementation's models keep their state in it under the
  * keys the server sends, and SKObjectExt reads typed values from it. Unlike Midavex.Base.KGObject it can be enumerated,
  * and subclasses may assign _dictionary themselves. The one-type-argument GetValueOrDefault reads from string keys.
+ * JSON writes it as its dictionary (IJsonSerializable).
  */
 using System.Collections;
 using System.Collections.Generic;
 using Midavex.Base;
+using Midavex.Base.Pathfinding.Serialization.JsonFx;
 
 namespace Midavex.Impl
 {
-    public class NZObject<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>
+    public class NZObject<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>, IJsonSerializable
     {
         protected Dictionary<TKey, TValue> _dictionary;
 
@@ -60,6 +62,17 @@ namespace Midavex.Impl
         public virtual string AsJson(bool detailed = true)
         {
             return KGJson.ObjectToJson(_dictionary);
+        }
+
+        /// <summary>Written as its dictionary (a nested model, such as a player's idpProfile, is a JSON object).</summary>
+        public void WriteJson(JsonWriter writer)
+        {
+            writer.Write(_dictionary);
+        }
+
+        public void ReadJson(JsonReader reader)
+        {
+            _dictionary = (Dictionary<TKey, TValue>)reader.Deserialize(typeof(Dictionary<TKey, TValue>));
         }
 
         public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()

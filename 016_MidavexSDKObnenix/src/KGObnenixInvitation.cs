@@ -123,7 +123,7 @@ namespace Midavex.SDK.Obnenix
                     senders = new List<KGPlayer>();
                     if(callback != null)
                     {
-                        foreach(Midavex.Impl.KGPlayer info in senderList)
+                        foreach(Midavex.Impl.KGPlayer info in senderList ?? new List<Midavex.Impl.KGPlayer>())
                         {
                             senders.Add(new KGPlayer(info.AsDictionary()));
                         }
@@ -176,13 +176,13 @@ namespace Midavex.SDK.Obnenix
                     if(callback != null)
                     {
                         joiners = new List<KGPlayer>();
-                        foreach(Midavex.Impl.KGPlayer info in joinersList)
+                        foreach(Midavex.Impl.KGPlayer info in joinersList ?? new List<Midavex.Impl.KGPlayer>())
                         {
                             joiners.Add(new KGPlayer(info.AsDictionary()));
                         }
 
                         invitees = new List<KGObnenixProfile>();
-                        foreach(Midavex.Impl.KGObnenixProfile info in inviteesList)
+                        foreach(Midavex.Impl.KGObnenixProfile info in inviteesList ?? new List<Midavex.Impl.KGObnenixProfile>())
                         {
                             invitees.Add(new KGObnenixProfile(info.AsDictionary()));
                         }
@@ -420,7 +420,7 @@ namespace Midavex.SDK.Obnenix
             if(args == null)
                 return new Dictionary<string, string>();
 
-            if(Application.platform == RuntimePlatform.IPhonePlayer)
+            if(Application.platform == RuntimePlatform.Android)
             {
                 Dictionary<string, string> r = new Dictionary<string, string>();
                 foreach(KeyValuePair<string, object> x in args)

@@ -95,7 +95,7 @@ namespace Midavex.SDK.Obnenix
                 Midavex.Impl.Obnenix.KGObnenixInvitationEvent.LoadInvitationEvents((result, list) =>
                 {
                     events = new List<KGObnenixInvitationEvent>();
-                    if (list.Count > 0)
+                    if (list != null && list.Count > 0)
                     {
                         foreach (var item in list)
                         {

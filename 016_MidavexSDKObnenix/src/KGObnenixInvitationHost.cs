@@ -86,7 +86,7 @@ namespace Midavex.SDK.Obnenix
                 Midavex.Impl.Obnenix.KGObnenixInvitationHost.LoadInvitationHosts(eventId, (result, list) =>
                 {
                     invitationHosts = new List<KGObnenixInvitationHost>();
-                    if (list.Count > 0)
+                    if (list != null && list.Count > 0)
                     {
                         foreach (var item in list)
                         {

@@ -25,7 +25,7 @@ namespace ExampleHost
         static readonly string[] Imports =
         {
             "System", "System.Collections.Generic", "System.Linq", "UnityEngine",
-            "MidaVex.API", "MidaVex.Internal", "UnityEditor", "MidaVex.Setting", "Midavex.SDK", "Midavex.Internal",
+            "MidaVex.API", "MidaVex.Internal", "UnityEditor", "MidaVex.Setting", "Midavex.SDK", "Midavex.Internal", "Midavex.SDK.Obnenix",
         };
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static double nextFrameAt;

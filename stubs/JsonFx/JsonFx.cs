@@ -25,6 +25,11 @@ namespace Midavex.Base.Pathfinding.Serialization.JsonFx
 			this.input = input;
 		}
 
+		public object Deserialize(Type type)
+		{
+			return Deserialize(input, type);
+		}
+
 		public static T Deserialize<T>(string value)
 		{
 			return (T)Deserialize(value, typeof(T));
@@ -138,7 +143,26 @@ namespace Midavex.Base.Pathfinding.Serialization.JsonFx
 				DateParseHandling = NJ.DateParseHandling.None,
 			};
 			serializer.Converters.Add(new StringEnumConverter());
+			serializer.Converters.Add(new SerializableConverter());
 			return serializer;
+		}
+
+		// A type that writes its own JSON (IJsonSerializable) is written by its WriteJson, as JsonFx does.
+		sealed class SerializableConverter : NJ.JsonConverter
+		{
+			public override bool CanRead => false;
+
+			public override bool CanConvert(Type objectType) => typeof(IJsonSerializable).IsAssignableFrom(objectType);
+
+			public override void WriteJson(NJ.JsonWriter writer, object value, NJ.JsonSerializer serializer)
+			{
+				var own = new StringBuilder();
+				((IJsonSerializable)value).WriteJson(new JsonWriter(own, new JsonWriterSettings()));
+				writer.WriteRawValue(own.ToString());
+			}
+
+			public override object ReadJson(NJ.JsonReader reader, Type objectType, object existingValue, NJ.JsonSerializer serializer) =>
+				throw new NotSupportedException();
 		}
 
 		public void Write(object value)

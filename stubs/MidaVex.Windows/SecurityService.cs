@@ -12,13 +12,15 @@ namespace MidaVex.Windows
 {
     internal sealed class SecurityService
     {
-        const int Success = 200, NotSupported = 5001, VerifyIdentificationFailed = 5102, UserCanceled = 9001;
+        const int Success = 200, InvalidState = 4002, NotSupported = 5001, VerifyIdentificationFailed = 5102, UserCanceled = 9001;
         const int PasswordLength = 6, MaxWrongPasswords = 5, LockSeconds = 30, KeypadLimitMinutes = 3;
         const string Lang = "en";
 
         readonly System.Random random = new System.Random();
         readonly string keypadFolder = Path.Combine(Path.GetTempPath(), "MidaVexWin", $"keypad-{Environment.ProcessId}");
-        string password, phone, code;
+        string password, phone, email, pendingEmail, code;
+        // The actions the screens on show offer; no other action is taken, so no step can be skipped.
+        readonly HashSet<string> offered = new HashSet<string>();
         int wrongPasswords;
         float lockedUntil; // in Time.realtimeSinceStartup
         bool accessFlow; // true: isAllowedAccess, false: register2ndPassword
@@ -47,9 +49,12 @@ namespace MidaVex.Windows
 
         public (int, string, object) Act(string action, string content)
         {
+            if (!offered.Contains(action)) return (InvalidState, $"Unexpected action: {action}", null);
             switch (action)
             {
-                case "exit": return (UserCanceled, "Canceled by the user.", null);
+                case "exit":
+                    offered.Clear();
+                    return (UserCanceled, "Canceled by the user.", null);
                 case "set_agree":
                     return View(Form("input_phone", "Identity verification", "Mobile phone number",
                         "We send a 6-digit code by text message.", "Digits only", Button("Cancel", "exit"), Button("Send code", "set_phone_number")));
@@ -70,11 +75,17 @@ namespace MidaVex.Windows
                         password = null;
                         return View(Guide("Remove 2nd password", "Your 2nd password was removed.", "", Button("Close", "remove_complete"), Button("OK", "remove_complete")));
                     }
-                    return View(SetPasswordView(action == "set_code_sms" ? "set_password" : "reset_password"));
+                    if (action == "set_code_sms" && email == null)
+                        return View(Form("input_email", "Identity verification", "Recovery e-mail address",
+                            "If you forget your 2nd password, we send a code here.", "name@example.com", Button("Cancel", "exit"), Button("Send code", "set_email")));
+                    email = pendingEmail ?? email;
+                    pendingEmail = null;
+                    return View(SetPasswordView(password == null ? "set_password" : "reset_password"));
                 case "set_email":
                     if (content == null || !content.Contains("@") || !content.Contains("."))
                         return View(Popup("Enter a valid e-mail address.", "close_popup"));
-                    return View(CodeView("e-mail", content, "set_code_email", "show_put_password"));
+                    pendingEmail = content;
+                    return View(CodeView("e-mail", content, "set_code_email", "exit"));
                 case "set_password":
                 case "reset_password":
                     var pair = (content ?? "").Split(',');
@@ -118,13 +129,13 @@ namespace MidaVex.Windows
                     guide["title_bar"] = Text("Reset 2nd password");
                     guide["exit"] = Exit("exit");
                     guide["title"] = Text("Forgot your 2nd password?");
-                    guide["content"] = Text("Verify your identity by e-mail and set a new one.");
+                    guide["content"] = Text("We send a code to your recovery e-mail address, then you set a new one.");
                     guide["cancel"] = Button("Back", "show_put_password");
                     guide["confirm"] = Button("Next", "reset_request_code");
                     return View(guide);
                 case "reset_request_code":
-                    return View(Form("input_email", "Reset 2nd password", "E-mail address",
-                        "We send a 6-digit code by e-mail.", "name@example.com", Button("Back", "show_put_password"), Button("Send code", "set_email")));
+                    if (email == null) return View(Popup("No recovery e-mail address is registered.", "close_popup"));
+                    return View(CodeView("e-mail", email, "set_code_email", "show_put_password"));
                 case "request_remove":
                     return View(Guide("Remove 2nd password", "Remove the 2nd password from this account?",
                         "We send a code to your mobile phone first.", Button("Back", "show_put_password"), Button("Remove", "remove_confirm")));
@@ -142,7 +153,17 @@ namespace MidaVex.Windows
             return View(result);
         }
 
-        static (int, string, object) View(Dictionary<string, object> view) => (Success, "", view);
+        (int, string, object) View(Dictionary<string, object> view)
+        {
+            var type = (string)view["type"];
+            if (type != "popup" && type != "popup_restrict" && type != "reset_digit_code") offered.Clear(); // a new screen
+            offered.UnionWith(Actions(view));
+            return (Success, "", view);
+        }
+
+        static IEnumerable<string> Actions(object node) =>
+            node is Dictionary<string, object> d ? d.SelectMany(p => p.Key == "action" ? new[] { (string)p.Value } : Actions(p.Value))
+            : node is IEnumerable<object> list ? list.SelectMany(Actions) : Enumerable.Empty<string>();
 
         Dictionary<string, object> CodeView(string channel, string to, string confirmAction, string cancelAction)
         {

@@ -29,6 +29,9 @@ namespace PlatformServer
 
         public string this[string key] => Body[key]?.ToString();
 
+        /// <summary>The session socket the call came on (one id per connection), or null for an HTTP call.</summary>
+        public string Connection { get; set; }
+
         /// <summary>The app id: "appId" in some APIs, "kgAppId" in others.</summary>
         public string AppId => this["appId"] ?? this["kgAppId"];
     }
@@ -78,6 +81,19 @@ namespace PlatformServer
             lock (entries)
                 entries.Add(new Entry { TubeUri = tubeUri, Method = method, OpenApiPath = openApiPath, Handler = handler });
         }
+
+        /// <summary>Adds a tube URI's API ahead of one already added for it: the handler answers null to leave a call to that one.</summary>
+        public void AddFirst(string tubeUri, Func<ApiCall, ApiReply> handler)
+        {
+            lock (entries)
+            {
+                var next = entries.FirstOrDefault(e => e.TubeUri == tubeUri)?.Handler;
+                entries.Insert(0, new Entry { TubeUri = tubeUri, Handler = call => handler(call) ?? next?.Invoke(call) ?? new ApiReply(404, "no such API") });
+            }
+        }
+
+        /// <summary>The open session sockets by connection id (ApiCall.Connection): sends a frame there.</summary>
+        public ConcurrentDictionary<string, Func<JsonArray, Task>> Connections { get; } = new ConcurrentDictionary<string, Func<JsonArray, Task>>();
 
         public void Map(WebApplication app)
         {
@@ -138,7 +154,33 @@ namespace PlatformServer
                 return;
             }
             using var socket = await context.WebSockets.AcceptWebSocketAsync();
+            var connection = Guid.NewGuid().ToString("N");
             var sendLock = new SemaphoreSlim(1);
+            Func<JsonArray, Task> send = async frame =>
+            {
+                await sendLock.WaitAsync();
+                try
+                {
+                    await socket.SendAsync(Encoding.UTF8.GetBytes(frame.ToJsonString()), WebSocketMessageType.Text, true, CancellationToken.None);
+                }
+                finally
+                {
+                    sendLock.Release();
+                }
+            };
+            Connections[connection] = send;
+            try
+            {
+                await Serve(socket, connection, send);
+            }
+            finally
+            {
+                Connections.TryRemove(connection, out _);
+            }
+        }
+
+        private async Task Serve(WebSocket socket, string connection, Func<JsonArray, Task> send)
+        {
             var buffer = new byte[64 * 1024];
             while (socket.State == WebSocketState.Open)
             {
@@ -161,21 +203,12 @@ namespace PlatformServer
                 Entry entry;
                 lock (entries)
                     entry = entries.FirstOrDefault(e => e.TubeUri != null && e.TubeUri == uri);
-                var reply = Call(entry, new ApiCall(header, frame?[2]?.DeepClone() as JsonObject));
+                var reply = Call(entry, new ApiCall(header, frame?[2]?.DeepClone() as JsonObject) { Connection = connection });
                 if (log)
                     Console.WriteLine($"[platform] session {uri} -> {reply.Status}");
                 if (!header.ContainsKey("txNo"))
                     continue;
-                var answer = new JsonArray(uri, new JsonObject { ["txNo"] = header["txNo"].DeepClone() }, reply.ToJson());
-                await sendLock.WaitAsync();
-                try
-                {
-                    await socket.SendAsync(Encoding.UTF8.GetBytes(answer.ToJsonString()), WebSocketMessageType.Text, true, CancellationToken.None);
-                }
-                finally
-                {
-                    sendLock.Release();
-                }
+                await send(new JsonArray(uri, new JsonObject { ["txNo"] = header["txNo"].DeepClone() }, reply.ToJson()));
             }
         }
     }

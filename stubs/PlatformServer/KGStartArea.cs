@@ -2,8 +2,8 @@
 // (POST /kg/service/v3/util/country/get, appId and appSecret as headers, answered flat: {"country"} with the HTTP status
 // as the result code), the infodesk (GET /kg/v2/app, {status, desc, content}), and, on the shared session socket
 // (/session, whose frames the older generation shares), infodesk://v2/getAppClient. The infodesk is the app data's:
-// the client flattens sdk/publisher/appOption itself; it also needs verRecent, isWhiteList, timestamp, and reads an
-// app version under evaluation as appVerSvcStatus "review".
+// the client flattens sdk/publisher/appOption itself; it also needs verRecent, isWhiteList, timestamp, reads an app
+// version under evaluation as appVerSvcStatus "review", and the session time-out in ms.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -52,6 +52,8 @@ namespace PlatformServer
             content["timestamp"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             if ((string)content["appVerSvcStatus"] == "evaluation")
                 content["appVerSvcStatus"] = "review";
+            if (content["sdk"] is JsonObject sdk && (long?)sdk["sessionTimeout"] is long seconds)
+                sdk["sessionTimeout"] = seconds * 1000;   // the data's seconds (as the newer generation reads them) in ms
             return reply;
         }
     }

@@ -54,6 +54,10 @@ namespace PlatformServer
             UtilArea.Register(api, data);
             var players = PlayerState.Register(api, app, data);
             KGStartArea.Map(app, api, data);
+            KGServiceRoutes.Register(app, api, players);
+            KGAuthArea.Map(app, api, data);
+            KGProfileArea.Map(app, api, data);
+            KGSocialState.Register(api, app, data);
             api.Map(app);
             app.StartAsync().GetAwaiter().GetResult();
             return new StandInServer(app, data) { Players = players };

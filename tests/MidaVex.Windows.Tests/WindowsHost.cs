@@ -21,7 +21,9 @@ namespace MidaVex.Windows.Tests
     // before the first SDK call, because BrokerManager keeps the broker it picks first. Acts on screens as the player does.
     internal static class WindowsHost
     {
-        static readonly List<string> log = new List<string>();
+        // Not a field of this class: a log line from another thread must not wait for this class's initialization.
+        static class Inbox { public static readonly List<string> Lines = new List<string>(); }
+        static List<string> log => Inbox.Lines;
 
         static WindowsHost()
         {
@@ -29,7 +31,7 @@ namespace MidaVex.Windows.Tests
             while (!File.Exists(Path.Combine(root, "MidaVex.sln"))) root = Path.GetDirectoryName(root);
             StandInHost.ProjectFolder = Path.Combine(root, "example", "WindowsGameProject");
             Assembly.Load("MidaVex.Windows");
-            Application.logMessageReceived += (message, stackTrace, type) => { lock (log) log.Add(message); };
+            Application.logMessageReceived += (message, stackTrace, type) => { lock (Inbox.Lines) Inbox.Lines.Add(message); };
             MILATRAApplication.InitSDK();
         }
 

@@ -44,6 +44,12 @@ namespace MidaVex.Windows.Tests
             Type("CodeInputField", code);
             Press("MainLayout/ConfirmButton");
             registerScreens.Add(ScreenNames());
+            Type("Email Input/InputField", "player@example.com");
+            Press("MainLayout/ConfirmButton");
+            registerScreens.Add(ScreenNames());
+            Type("CodeInputField", VerificationCode());
+            Press("MainLayout/ConfirmButton");
+            registerScreens.Add(ScreenNames());
             Keys(Password + Password);
             Press("MainLayout/ConfirmButton");
             registerScreens.Add(ScreenNames());
@@ -52,21 +58,22 @@ namespace MidaVex.Windows.Tests
             return registered;
         }
 
-        static MILATRAResult<string> OpenPasswordScreen()
+        static MILATRAResult<string> access;
+
+        static void OpenPasswordScreen()
         {
             Register();
-            var access = new MILATRAResult<string>(0, "", null);
+            access = null;
             MILATRAProtection.IsAllowedAccess(r => access = r);
             Frames();
             Assert.Equal("InputPasswordUI", ScreenNames());
-            return access;
         }
 
         [Fact]
         public void Register2ndPassword_ThroughItsScreens_Succeeds()
         {
             Assert.Equal(MILATRAResultCode.Success, Register().Code);
-            Assert.Equal(new[] { "GuideCenterUI", "InputPhoneUI", "InputCodeUI", "InputCodeUI+PopupUI", "SetPasswordUI", "GuideCenterUI", "" },
+            Assert.Equal(new[] { "GuideCenterUI", "InputPhoneUI", "InputCodeUI", "InputCodeUI+PopupUI", "InputEmailUI", "InputCodeUI", "SetPasswordUI", "GuideCenterUI", "" },
                 registerScreens);
         }
 
@@ -100,7 +107,7 @@ namespace MidaVex.Windows.Tests
         [Fact]
         public void IsAllowedAccess_RightPassword_GivesItsAccessKey()
         {
-            var access = OpenPasswordScreen();
+            OpenPasswordScreen();
             Keys(Password);
             Press("MainLayout/ConfirmButton");
             Assert.Equal(MILATRAResultCode.Success, access.Code);
@@ -111,7 +118,7 @@ namespace MidaVex.Windows.Tests
         [Fact]
         public void IsAllowedAccess_WrongPassword_ShowsPopupAndANewKeypad_ExitFails()
         {
-            var access = OpenPasswordScreen();
+            OpenPasswordScreen();
             Keys(WrongPassword);
             Press("MainLayout/ConfirmButton");
             Assert.Equal("InputPasswordUI+PopupUI", ScreenNames());
@@ -129,7 +136,7 @@ namespace MidaVex.Windows.Tests
         [Fact]
         public void RestrictPopup_CountsDown_ThenSendsItsAction()
         {
-            var access = OpenPasswordScreen();
+            OpenPasswordScreen();
             for (var i = 0; i < 5 && !ScreenNames().Contains("PopupRestrictUI"); i++)
             {
                 if (i > 0) Press("PopupLayout/Button");
@@ -258,7 +265,7 @@ namespace MidaVex.Windows.Tests
         [Fact]
         public void KeypadTimeLimit_ShowsPopup_ThenANewKeypad()
         {
-            var access = OpenPasswordScreen();
+            OpenPasswordScreen();
             Keys("12");
             ((MonoTimer)Screens()[0].GetComponent(typeof(MonoTimer))).Callback(); // the keypad_limit time ran out
             Frames();

@@ -43,9 +43,12 @@ namespace Midavex.SDK.Tests
   ""configuration"": { ""appId"": ""900001"", ""appSecret"": ""secret-1"", ""appVersion"": ""1.0.0"", ""market"": ""googlePlay"",
     ""serverType"": ""Real"", ""debugLevel"": ""Error"",
     ""serverInfo"": { ""infodeskUrl"": """ + Server.Url + @"/kg/v2/app"", ""openApiUrl"": """ + Server.Url + @"/kg"",
-      ""sessionUrl"": """ + Server.Url.Replace("http://", "ws://") + @"/session"" } },
-  ""editorSDKConfiguration"": { ""useObnenixEditorLogin"": false, ""javascriptKey"": """", ""useCustomDeviceKey"": true, ""deviceKey"": ""test-device"" }
+      ""sessionUrl"": """ + Server.Url.Replace("http://", "ws://") + @"/session"", ""obnenixLoginPageUrl"": """ + Server.Url + @"/kg-obnenix/login"",
+      ""obnenixKapiUrl"": """ + Server.Url + @"/kg-obnenix/"", ""obnenixKauthUrl"": """ + Server.Url + @"/kg-obnenix/"",
+      ""obnenixGameApiUrl"": """ + Server.Url + @"/kg-obnenix/"", ""obnenixGameKapiUrl"": """ + Server.Url + @"/kg-obnenix/"", ""obnenixUploadUrl"": """ + Server.Url + @"/kg-obnenix"" } },
+  ""editorSDKConfiguration"": { ""useObnenixEditorLogin"": false, ""javascriptKey"": ""test-js-key"", ""useCustomDeviceKey"": true, ""deviceKey"": ""test-device"" }
 }");
+            File.WriteAllText(Path.Combine(resources, "FacebookSettings.asset"), @"{ ""appIds"": [ ""test-fb-app"" ], ""graphUrl"": """ + Server.Url + @"/kg-facebook/"" }");
             StandInHost.ProjectFolder = folder;
             KGApplication.Initialize();
         }

@@ -11,11 +11,11 @@ namespace Midavex.Impl.Obnenix
 {
     class KGObnenixHost
     {
-        public static readonly string GameAPI = "https://game-api.obnenix.com/";
-        public static readonly string KAPI = "https://kapi.obnenix.com/";
-        public static readonly string GameKAPI = "https://game-kapi.obnenix.com/";
-        public static readonly string kauthAPI = "https://kauth.obnenix.com/";
-        public static readonly string obnenixAPI = "https://kapi.obnenix.com/";
+        public static readonly string GameAPI = KGSession.configuration.ServiceUrl("obnenixGameApiUrl", "https://game-api.obnenix.com/");
+        public static readonly string KAPI = KGSession.configuration.ServiceUrl("obnenixKapiUrl", "https://kapi.obnenix.com/");
+        public static readonly string GameKAPI = KGSession.configuration.ServiceUrl("obnenixGameKapiUrl", "https://game-kapi.obnenix.com/");
+        public static readonly string kauthAPI = KGSession.configuration.ServiceUrl("obnenixKauthUrl", "https://kauth.obnenix.com/");
+        public static readonly string obnenixAPI = KGSession.configuration.ServiceUrl("obnenixKapiUrl", "https://kapi.obnenix.com/");
     }
 
      public class KGObnenixRequest

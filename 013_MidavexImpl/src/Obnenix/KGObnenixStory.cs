@@ -88,7 +88,7 @@ namespace Midavex.Impl.Obnenix
 			}
 		}
 
-		static String imageUploadApiUrl = "https://game-kapi.obnenix.com";
+		static String imageUploadApiUrl = KGObnenixHost.GameKAPI.TrimEnd('/');
 		static String imageUploadPath = "/v1/api/story/upload";
 		static String imageCdnUrl = "https://gc.kakaocdn.net/dn";
 

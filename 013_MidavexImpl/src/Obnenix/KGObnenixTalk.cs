@@ -14,7 +14,7 @@ namespace Midavex.Impl.Obnenix
 	{
         static Action<NZResult, string> onImageUploadCallback;
 
-		static String imageUploadApiUrl = "https://up-api1-kage.obnenix.com";
+		static String imageUploadApiUrl = KGSession.configuration.ServiceUrl("obnenixUploadUrl", "https://up-api1-kage.obnenix.com");
 		static String imageUploadPath = "/upload/game-sdk/";
 		static String imageCdnUrl = "https://gc.kakaocdn.net/dn/";
 

@@ -99,7 +99,7 @@ namespace Midavex.Impl.Obnenix
                                         Action<NZResult, Dictionary<string, object>> callback)
         {
 
-            string api = "https://kapi.obnenix.com/v1/user/signup";
+            string api = NZObnenixHost.KAPI + "v1/user/signup";
 
             var headers = new Dictionary<string, string>
             {

@@ -105,9 +105,10 @@ namespace Midavex.SDK.Internal
             parameters = (dict["params"] as Dictionary<string, object>) ?? new Dictionary<string, object>();
         }
 
+        // The model as the native bridge gives it: parsed JSON, so nested models (a player's idpProfile) are dictionaries.
         private static Dictionary<string, object> AsDict(NZObject<string, object> model)
         {
-            return model == null ? null : model.AsDictionary();
+            return model == null ? null : KGJson.JsonToObject<Dictionary<string, object>>(model.AsJson());
         }
     }
 }
