@@ -10,9 +10,10 @@ using System.Collections.Generic;
 using System.Linq;
 
 using MidaVex.Core;
-using static MidaVex.Core.RawResult;
+using MidaVex.Core.RawResult;
 using MidaVex.Core.Unity;
 using MidaVex.Core.Unity.InterfaceBroker;
+using MidaVex.Core.Unity.Logger;
 
 
 namespace MidaVex.API
