@@ -160,6 +160,8 @@ namespace Midavex.Impl.Unity {
 				MethodInfo methodOnInited = typeof(KGFacebookLogin).GetMethod("OnInitComplete", BindingFlags.NonPublic | BindingFlags.Static);
 				Delegate fbOnInited = Delegate.CreateDelegate(fbInitDelegate, null, methodOnInited);
 				methodInit.Invoke (null, new System.Object[] {fbOnInited, null, null});
+			} else {
+				OnInitComplete ();
 			}
 		}
 		public static void LogoutFacebook(Action<NZResult> callback){

@@ -93,7 +93,7 @@ namespace Midavex.Impl.Unity
 			KGSession.Unregister((unregisterResult)=>{
 				if(unregisterResult.isSuccess) {
 					if(account.idpCode == KGIdpCode.Obnenix) {
-						KGObnenixRequest.RequestLogout((obnenixLogoutResult)=>{
+						KGObnenixRequest.RequestLogout(account.accessToken, (obnenixLogoutResult)=>{
 							callback(obnenixLogoutResult);
 						});
 					} else if(account.idpCode == KGIdpCode.Facebook) {

@@ -195,7 +195,7 @@ namespace Midavex.SDK
             KGDebug.Debug("RefreshFacebookAccessToken");
 
             KGLocalPlayer localPlayer = KGLocalPlayer.currentPlayer;
-            if(localPlayer != null && localPlayer.idpProfile != null && localPlayer.idpProfile.idpCode == KGIdpCodeString.Facebook)
+            if(localPlayer != null && localPlayer.idpProfile != null && string.Equals(localPlayer.idpProfile.idpCode, KGIdpCodeString.Facebook, StringComparison.OrdinalIgnoreCase))
             {
                 // The as test ensures that the cast below can't throw for some other profile type
                 // that carries the Facebook code.

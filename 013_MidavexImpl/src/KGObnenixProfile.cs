@@ -153,6 +153,7 @@ namespace Midavex.Impl
         public KGObnenixProfile(string userId, string nickname, string profileImage, bool isAppRegistered, bool isUnregistered)
         {
             KGDebug.Debug("KGObnenixProfile: " + nickname + ", profile: " + profileImage + ", isAppRegistered" + isAppRegistered.ToString() + ", isUnregistered: " + isUnregistered.ToString());
+            idpCode = KGIdpCode.Obnenix;
             this.userId = userId;
             this.nickname = nickname;
             this.thumbnailImageUrl = profileImage;

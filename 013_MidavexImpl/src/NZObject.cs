@@ -2,7 +2,8 @@
  * A view over the caller's dictionary (never a copy): the older implementation's models keep their state in it under the
  * keys the server sends, and SKObjectExt reads typed values from it. Unlike Midavex.Base.KGObject it can be enumerated,
  * and subclasses may assign _dictionary themselves. The one-type-argument GetValueOrDefault reads from string keys.
- * JSON writes it as its dictionary (IJsonSerializable).
+ * JSON writes it as its dictionary (IJsonSerializable); AsDictionary gives a copy in which a nested model is its
+ * dictionary, as the public SDK's models read them (a player's idpProfile).
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -55,7 +56,11 @@ namespace Midavex.Impl
 
         public Dictionary<TKey, TValue> AsDictionary()
         {
-            return _dictionary;
+            if (_dictionary == null) return null;
+            var dictionary = new Dictionary<TKey, TValue>(_dictionary);
+            foreach (var pair in _dictionary)
+                if (pair.Value is NZObject<string, object> model) dictionary[pair.Key] = (TValue)(object)model.AsDictionary();
+            return dictionary;
         }
 
         /// <summary>The dictionary as JSON (the public SDK parses it back into its own models).</summary>

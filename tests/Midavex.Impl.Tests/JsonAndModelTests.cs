@@ -39,7 +39,7 @@ namespace Midavex.Impl.Tests
         }
 
         [Fact]
-        public void NZObject_IsAViewOverTheCallersDictionary()
+        public void NZObject_IsAViewOverTheCallersDictionary_AsDictionaryACopy()
         {
             var dic = new Dictionary<string, object> { { "idpCode", "zd3" }, { "userId", "u1" }, { "accessToken", "t1" } };
             var profile = new KGIdpProfile(dic);
@@ -48,7 +48,7 @@ namespace Midavex.Impl.Tests
             Assert.Equal("t1", dic["idpAccessToken"]);
             profile["extra"] = 1;
             Assert.Equal(1, dic["extra"]);
-            Assert.Same(dic, profile.AsDictionary());
+            Assert.Equal(dic, profile.AsDictionary());
             Assert.Contains(new KeyValuePair<string, object>("userId", "u1"), profile);
         }
 

@@ -34,18 +34,27 @@ namespace Midavex.SDK.Tests
         }
 
         [Fact]
-        public void Login_Facebook_ThroughTheFacebookDialog()
+        public void Login_Facebook_ThroughTheFacebookDialog_AWrongTokenThenTheRightOne_AndTheTokenRefresh()
         {
-            KGResult result = null;
-            KGSession.Login(r => result = r);
-            Press("KGLoginUI", "FacebookButton");
-            Assert.True(Frames(() => StandInGUI.Controls.Any(c => c.text == "Log In")), "no Facebook dialog");
-            StandInGUI.Type(1, SignIn(SdkTestHost.Server.Url + "/kg-facebook/explorer?app_id=test-fb-app", "carol", "carol-pw"));
-            SdkTestHost.Frames(() => false, 50);
-            StandInGUI.Press("Log In");
-            Assert.Equal(200, Wait(() => result).code);
+            KGResult Login(string token)
+            {
+                KGResult result = null;
+                KGSession.Login(r => result = r);
+                Press("KGLoginUI", "FacebookButton");
+                Assert.True(Frames(() => StandInGUI.Controls.Any(c => c.text == "Log In")), "no Facebook dialog");
+                StandInGUI.Type(1, token);
+                SdkTestHost.Frames(() => false, 50);
+                StandInGUI.Press("Log In");
+                return Wait(() => result);
+            }
+            Assert.NotEqual(200, Login("not-a-token").code);
+            Assert.Equal(200, Login(SignIn(SdkTestHost.Server.Url + "/kg-facebook/explorer?app_id=test-fb-app", "carol", "carol-pw")).code);
             var profile = Assert.IsType<KGFacebookProfile>(KGLocalPlayer.currentPlayer.idpProfile);
             Assert.Equal("2001", profile.idpUserId);
+
+            global::Facebook.Unity.AccessToken.CurrentAccessToken = null;
+            KGFacebookProfile.RefreshFacebookAccessToken();
+            Assert.Equal(profile.idpAccessToken, global::Facebook.Unity.AccessToken.CurrentAccessToken?.TokenString);
         }
 
         [Fact]
@@ -159,7 +168,7 @@ namespace Midavex.SDK.Tests
             Press("KGLogoutUI", "LogoutButton");
             Assert.Equal(200, Wait(() => logout).code);
 
-            Assert.Equal(200, GuestLogin().code);
+            Assert.Equal(200, ObnenixLogin("bob").code);                  // its Obnenix logout follows the unregister
             var player = Store.Players[KGLocalPlayer.currentPlayer.playerId];
             KGResult unregister = null;
             KGSessionForCustomUI.Unregister(r => unregister = r);

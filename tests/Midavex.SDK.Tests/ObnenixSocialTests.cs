@@ -209,7 +209,7 @@ namespace Midavex.SDK.Tests
             List<KGObnenixEvent> events = null;
             KGObnenixInvitation.LoadEvents((r, list) => events = list);
             Assert.True(SdkTestHost.Frames(() => events != null));
-            Assert.Equal(11, Assert.Single(events).eventId);
+            Assert.Equal((11, "Invite friends"), (Assert.Single(events).eventId, events[0].eventDescription));
 
             var sora = Assert.Single(InvitableFriends());                       // joon plays already
             Assert.True(sora.isRecommended);
@@ -222,21 +222,24 @@ namespace Midavex.SDK.Tests
 
             SocialWorld.LogIn("sora");                                          // she accepts: plays the app now
             var senders = SocialWorld.Answer<List<KGPlayer>>(done => KGObnenixInvitation.LoadSenders(11, (r, players) => done(players)));
-            Assert.Single(senders);
+            Assert.Equal("Mina", Nickname(Assert.Single(senders)));
             var host = SocialWorld.Answer<KGObnenixInvitationHost>(done => KGObnenixInvitationHost.LoadInvitationHost(11, (r, h) => done(h)));
-            Assert.Equal(1, host.totalJoinerCount);
+            Assert.Equal((1, "Mina"), (host.totalJoinerCount, Nickname(host.player)));
             var hosts = SocialWorld.Answer<List<KGObnenixInvitationHost>>(done => KGObnenixInvitationHost.LoadInvitationHosts(11, (r, h) => done(h)));
             Assert.Single(hosts);
 
             SocialWorld.LogIn("mina");
             var receivers = SocialWorld.Answer<List<KGPlayer>>(done => KGObnenixInvitation.LoadReceivers(11, (r, players, invitees) => done(players)));
-            Assert.Single(receivers);
+            Assert.Equal("Sora", Nickname(Assert.Single(receivers)));
             var invitationEvents = SocialWorld.Answer<List<KGObnenixInvitationEvent>>(done => KGObnenixInvitationEvent.LoadInvitationEvents((r, list) => done(list)));
             var ev = Assert.Single(invitationEvents);
             Assert.Equal((11, 1, "HOST", "JOIN", 1), (ev.eventId, ev.maxHostRewardCount, ev.hostRewardCode, ev.joinRewardCode, ev.totalJoinerCount));
             var joiners = SocialWorld.Answer<List<KGObnenixInvitationJoiner>>(done => KGObnenixInvitationJoiner.LoadInvitationJoiners(11, (r, list) => done(list)));
             Assert.Equal(KGObnenixInvitationRewardState.NotRewarded, Assert.Single(joiners).hostRewardState);
+            Assert.Equal("Sora", Nickname(joiners[0].player));
         }
+
+        static string Nickname(KGPlayer player) => Assert.IsType<KGObnenixProfile>(player.idpProfile).nickname;
 
         [Fact]
         public void Invitation_AFriendNotListedToTheSender_IsRefused()

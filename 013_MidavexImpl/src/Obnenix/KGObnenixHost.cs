@@ -273,6 +273,11 @@ namespace Midavex.Impl.Obnenix
 
         public static void RequestLogout(Action<NZResult> callback)
         {
+            RequestLogout(accessToken, callback);
+        }
+
+        public static void RequestLogout(string accessToken, Action<NZResult> callback)
+        {
             if (!NZSystemInternal.IsUnityEditor())
             {
                 logoutCallback = callback;

@@ -328,6 +328,7 @@ namespace Midavex.Impl.Obnenix
         static readonly string keyEventId = "eventId";
         static readonly string keyStartTime = "startTime";
         static readonly string keyFinishTime = "finishTime";
+        static readonly string keyEventDescription = "eventDescription";
 
         public int eventId { get { return SKObjectExt.GetValueOrDefault<string, int>(this, keyInvitationEventId, 0); } }
 
@@ -342,6 +343,7 @@ namespace Midavex.Impl.Obnenix
             Add(keyEventId, eventId);
             Add(keyStartTime, startTime);
             Add(keyFinishTime, finishTime);
+            Add(keyEventDescription, eventDescription);
         }
         public override string ToString()
         {
