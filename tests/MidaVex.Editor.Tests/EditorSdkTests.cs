@@ -118,6 +118,7 @@ namespace MidaVex.Editor.Tests
             Assert.Equal(MILATRAResultCode.Success, group.Code);
             Assert.Equal(new[] { "900001", "900002" }, group.Content.Select(a => a.AppId));
             Assert.Equal(new[] { "Game One", "Game Two" }, group.Content.Select(a => a.DisplayName));
+            Assert.Equal("Game Two", group.Content[1].OptionValue("displayName"));   // each app's data map
         }
 
         [Fact]

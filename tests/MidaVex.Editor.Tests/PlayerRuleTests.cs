@@ -38,6 +38,23 @@ namespace MidaVex.Editor.Tests
         }
 
         [Fact]
+        public void ObnenixTalk_AGameMessageToAFriendWhoBlocksThem_FailsAfterTheOneConsent()
+        {
+            using var host = new PlayerHost();
+            LoginObnenix("bob", "b-pw");
+            WithDialogsOf<MILATRAResult<bool>>(cb => MILATRAObnenixTalk.ShowSetting(r => cb(r)), Submit("msg_blocked=true"));
+            Logout();
+            LoginObnenix("alice", "a-pw");
+            var friends = Call<List<MILATRAPlayer>>(cb => MILATRAObnenixTalk.Friends(cb)).Content;
+
+            var send = WithDialogs(cb => MILATRAObnenixTalk.SendGameMessage((MILATRAObnenixFriendProfile)friends[0].IdpProfile, "tpl-1", null, cb),
+                Submit("agree=y"));
+
+            Assert.Equal(MILATRAResultCode.BadRequest, send.Code);            // the receiver blocks game messages
+            Assert.Empty(host.State.TalkMessages);
+        }
+
+        [Fact]
         public void Login_FailsForAnIdpNotSetUp_AClosedDialog_AndTwice()
         {
             using var host = new PlayerHost(facebook: false);

@@ -1,4 +1,12 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using MidaVex.Core.Unity;
 using MidaVex.Setting.UI;
 using UnityEditor;
@@ -138,6 +146,44 @@ namespace MidaVex.Setting.Tests
             StandInHost.Run(0.7f);
 
             Assert.Contains("\"androidMarket\": \"oneStore\"", w.Project.Read("Assets/MidaVex/Resources/Configuration.asset"));
+        }
+
+        [Fact]
+        public void WelcomeScreen_ShowsItsGuide_WhenTheStyleSheetArrivesLast()
+        {
+            using var w = new WindowProject();
+            typeof(MidaVexWelcomeScreen).GetField("styleSheet", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            var downloads = new TcpListener(IPAddress.Loopback, 0);    // the download folder, with the style sheet 1.5 s late
+            downloads.Start();
+            Task.Run(() =>
+            {
+                while (true)
+                {
+                    var client = downloads.AcceptTcpClient();
+                    Task.Run(() =>
+                    {
+                        using var stream = client.GetStream();
+                        var request = new StreamReader(stream).ReadLine().Split(' ')[1];
+                        if (request.EndsWith("SdkStyle.uss")) Thread.Sleep(1500);
+                        var file = Path.Combine(TempProject.Root, "stubs", "PlatformServer", "downloads", Uri.UnescapeDataString(request.TrimStart('/')));
+                        var body = File.Exists(file) ? File.ReadAllBytes(file) : new byte[0];
+                        stream.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 {(File.Exists(file) ? "200 OK" : "404 Not Found")}\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n"));
+                        stream.Write(body);
+                    });
+                }
+            });
+            EditorPrefs.SetString("MidaVex_DownloadBaseUrl", $"http://127.0.0.1:{((IPEndPoint)downloads.LocalEndpoint).Port}/");
+            try
+            {
+                EditorApplication.ExecuteMenuItem("MidaVex/Welcome Screen");
+                var root = EditorStandIn.OpenWindows.OfType<MidaVexWelcomeScreen>().Single().rootVisualElement;
+                Assert.True(WindowProject.Until(() => WindowProject.Shows(root, "Button [Close]") && root.styleSheets.count == 1));
+                Assert.Contains("\nTree\n", EditorPanels.Describe(root));                  // the guide panel
+            }
+            finally
+            {
+                downloads.Stop();
+            }
         }
     }
 }

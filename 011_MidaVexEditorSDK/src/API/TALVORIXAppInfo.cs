@@ -13,7 +13,7 @@ namespace MidaVex.Editor.SDK.API
         private static readonly string keyAppId = "appId";
         private static readonly string keyDisplayName = "displayName";
         private static readonly string keyIsServiceAvailable = "isServiceAvailable";
-        private static readonly string keyOptionValue = "optionValue";
+        private static readonly string keyOptionValue = "dataMap";
 
         #endregion
 

@@ -160,6 +160,8 @@ namespace MidaVex.Editor.SDK.ObnenixTalk
                 if (!sendResult.IsSuccess)
                 {
                     var scopeList = sendResult.Content.ResponseContent.GetValueOrDefault(ServerConstants.keyRequiredScopes, new List<object>());
+                    if (scopeList.Count == 0)
+                        return sendResult.ConvertType<Nothing>();
                     string scopes = string.Join(",", scopeList);
                     var loginResult = await ObnenixService.RequestWebLogin(scopes);
                     if (loginResult.IsSuccess)

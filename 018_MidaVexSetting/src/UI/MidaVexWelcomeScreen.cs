@@ -85,9 +85,9 @@ namespace MidaVex.Setting.UI
         {
             SessionState.SetBool(SettingManager.ShownKey, true);
             rootVisualElement.style.flexGrow = 1;
-            rootVisualElement.styleSheets.Add(await GetStyleSheetAsync());
             parser = new SdkMarkdownParser(this);
             renderer = new SdkMarkdownRenderer();
+            rootVisualElement.styleSheets.Add(await GetStyleSheetAsync());
         }
 
         public async void CreateGUI()
