@@ -23,9 +23,6 @@ namespace Midavex.SDK
     public delegate void KGResultWithMyRankingDataCallback(KGResult result, KGRankingInfo ranking, int totalPlayerCount);
     public delegate void KGResultWithRankingDataCallback(KGResult result, List<KGRankingInfo> rankings, int totalPlayerCount);
 
-    /// <summary>Invitable friends: the total count and the page of profiles.</summary>
-    public delegate void KGResultCallbackWithObnenixProfiles(KGResult result, int totalCount, List<KGObnenixProfile> obnenixProfiles);
-
     /// <summary>The IdPs; KGSessionForCustomUI sends the lower-cased name (guest, obnenix, google, facebook).</summary>
     public enum KGIdpCode { Guest, Obnenix, Google, Facebook, AppleGameCenter, Oculus }
 

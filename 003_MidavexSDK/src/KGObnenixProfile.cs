@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Midavex.Base;
+using Midavex.SDK.Obnenix;
 using KGUnity = Midavex.Base.Unity;
 
 namespace Midavex.SDK

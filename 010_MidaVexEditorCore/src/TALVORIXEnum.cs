@@ -12,6 +12,6 @@ namespace MidaVex.Editor.Core
 
     internal enum TALVORIXIdpCode
     {
-        Guest, Obnenix, Facebook, Google, SigninWithApple, Twitter, ObnenixCapri, Zd3, Siwa, SignInWithApple, Self
+        Guest, Obnenix, Facebook, Google, SigninWithApple, Twitter, Self
     }
 }

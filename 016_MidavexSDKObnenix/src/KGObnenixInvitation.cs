@@ -47,6 +47,14 @@ namespace Midavex.SDK.Obnenix
     /// <param name="joinersCount"></param>
     public delegate void KGResultCallbackWithReceiversCount(KGResult result, int totalReceiversCount, int joinersCount);
 
+    /// <summary>
+    /// 초대 가능한 친구목록 조회 콜백
+    /// </summary>
+    /// <param name="result"></param>
+    /// <param name="totalCount"></param>
+    /// <param name="obnenixProfiles"></param>
+    public delegate void KGResultCallbackWithObnenixProfiles(KGResult result, int totalCount, List<KGObnenixProfile> obnenixProfiles);
+
     /**
      * @~english
      * @brief   KGObnenixInvitation
@@ -420,7 +428,7 @@ namespace Midavex.SDK.Obnenix
             if(args == null)
                 return new Dictionary<string, string>();
 
-            if(Application.platform == RuntimePlatform.Android)
+            if(Application.platform == RuntimePlatform.IPhonePlayer)
             {
                 Dictionary<string, string> r = new Dictionary<string, string>();
                 foreach(KeyValuePair<string, object> x in args)

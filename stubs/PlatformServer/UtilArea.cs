@@ -1,4 +1,4 @@
-// Utilities of the open API: the country of the caller's address (geo-IP), for a known app.
+// Utilities of the open API: the country (the data file's geoCountry, standing in for a geo-IP lookup), for a known app.
 using System.Text.Json.Nodes;
 
 namespace PlatformServer

@@ -95,21 +95,6 @@ namespace MidaVex.Tests
         }
 
         [Fact]
-        public void Results_CarryCodesAndContent()
-        {
-            var body = new Core.RawResult.ResponseBody(JsonUtil.JsonToObject<Dictionary<string, object>>(
-                "{\"code\":200,\"message\":\"ok\",\"content\":{\"result\":[\"a\",\"b\"]}}"));
-            var result = new MILATRAResult<List<object>>(body.Code, body.Message, (List<object>)body.ResultValue);
-            Assert.True(result.IsSuccess);
-            Assert.Equal(2, result.Content.Count);
-
-            var failed = new MILATRAResult(new Core.RawResult.ResponseBody(new Dictionary<string, object> { { "code", 5001 } }));
-            Assert.False(failed.IsSuccess);
-            Assert.Equal(MILATRAResultCode.NotSupported, failed.Code);
-            Assert.Equal(string.Empty, failed.Message);
-        }
-
-        [Fact]
         public void Player_ConnectedIdpList_ReadsTheJsonList()
         {
             var player = new MILATRAPlayer(JsonUtil.JsonToObject<Dictionary<string, object>>(

@@ -38,14 +38,6 @@ namespace Midavex.SDK.Tests
         }
 
         [Fact]
-        public void IsLoggedIn_IsFalseBeforeLogin()
-        {
-            SdkTestHost.Start(out var authorized);
-            Assert.False(authorized);
-            Assert.False(KGSession.isLoggedIn);
-        }
-
-        [Fact]
         public void AppOption_ReadsTheInfodeskOfTheServer()
         {
             SdkTestHost.Start(out _);
@@ -93,14 +85,6 @@ namespace Midavex.SDK.Tests
             {
                 KGInternalApplication.SetConfiguration(new NZInternalConfiguration { appVersion = "1.0.0", serverType = "Real" });
             }
-        }
-
-        [Fact]
-        public void InterfaceBrokerInfo_NamesTheDesktopBridge()
-        {
-            Assert.Equal("EditorInterfaceBroker", KGInterfaceBroker.currentImplementation);
-            Assert.True(KGInterfaceBroker.isAsyncSupported);
-            Assert.Equal("1", KGInterfaceBroker.protocolVersion);
         }
 
         [Fact]

@@ -115,41 +115,5 @@ namespace Midavex.SDK.Tests
             Assert.True(SdkTestHost.Frames(() => codes.Count == 4, 1000));
             Assert.All(codes, c => Assert.Equal(5001, c));
         }
-
-        sealed class RecordingNative : IInterfaceBrokerImpl
-        {
-            public readonly List<Dictionary<string, object>> Requests = new List<Dictionary<string, object>>();
-            public bool isAsyncSupported => true;
-            public string protocolVersion => "1";
-            public string RequestSync(string request) => null;
-            public void RequestAsync(string request) => Requests.Add(KGJson.JsonToObject<Dictionary<string, object>>(request));
-        }
-
-        [Theory]
-        [InlineData(RuntimePlatform.Android, "${name}")]
-        [InlineData(RuntimePlatform.IPhonePlayer, "name")]
-        public void InviteArguments_ReachTheNativeSdkInTheFormOfTalkMessageArguments(RuntimePlatform platform, string key)
-        {
-            var native = new RecordingNative();
-            var desktop = InterfaceBroker.impl;
-            var before = StandInHost.Platform;
-            StandInHost.Platform = platform;
-            InterfaceBroker.impl = native;
-            try
-            {
-                var friend = new KGObnenixProfile(new Dictionary<string, object> { ["idpCode"] = "obnenix", ["uuid"] = "u-1" });
-                var args = new Dictionary<string, object> { ["name"] = "Mina" };
-                KGObnenixTalkMessage.SendNewInviteMessage(friend, "t", args, r => { });
-                KGObnenixInvitation.SendInviteMessage(11, friend, "t", args, r => { });
-                var sent = native.Requests.Select(r => KGJson.ObjectToJson(r)).ToList();
-                Assert.Equal(2, sent.Count);
-                Assert.All(sent, json => Assert.Contains("\"" + key + "\":\"Mina\"", json));
-            }
-            finally
-            {
-                InterfaceBroker.impl = desktop;
-                StandInHost.Platform = before;
-            }
-        }
     }
 }

@@ -486,6 +486,8 @@ namespace MidaVex.Editor.SDK.Authentication
 
             GameLog.Information(TAG, $"HandleLoginResultAsync - {loginResult}");
 
+            await LogoutAsync(idpAccount);
+
             if (errorCode == ResultCode.Punishment
                 || errorCode == ResultCode.Lockout)
             {
