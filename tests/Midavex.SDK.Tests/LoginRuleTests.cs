@@ -145,18 +145,17 @@ namespace Midavex.SDK.Tests
         [Fact]
         public void ZatAndInfodeskRefreshTimers_RunWithFrames()
         {
-            Set(AppOption, "zatRefreshIntervalMin", "0.005");
+            Set(AppOption, "zatRefreshIntervalMin", "0.05");          // every 3 s: one zat refresh in flight at a time
             Set(AppOption, "refreshInfodeskIntervalMin", "0.01");
             Assert.Equal(200, GuestLogin().code);
             var zat = KGSession.accessToken;
-            Assert.True(SdkTestHost.Frames(() => KGSession.accessToken != zat), "no zat refresh");
-            Assert.True(Store.Sessions.ContainsKey(KGSession.accessToken));
-            Assert.False(Store.Sessions.ContainsKey(zat));
 
             // the refreshed infodesk's notices are shown again
             Assert.True(SdkTestHost.Frames(() => StandInGUI.Controls.Any(c => c.kind == "button" && c.text == "OK")), "no infodesk refresh");
             StandInGUI.Press("OK");
-            SdkTestHost.Frames(() => false, 50);
+            Assert.True(SdkTestHost.Frames(() => KGSession.accessToken != zat), "no zat refresh");
+            Assert.True(Store.Sessions.ContainsKey(KGSession.accessToken));
+            Assert.False(Store.Sessions.ContainsKey(zat));
         }
     }
 }

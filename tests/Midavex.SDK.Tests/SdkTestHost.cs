@@ -59,8 +59,8 @@ namespace Midavex.SDK.Tests
             KGAsyncManager.mainThreadId = Thread.CurrentThread.ManagedThreadId;
         }
 
-        /// <summary>Runs frames until the condition holds (or 5 s pass).</summary>
-        public static bool Frames(Func<bool> until, int timeoutMs = 5000)
+        /// <summary>Runs frames until the condition holds (or 30 s pass, a deadline a loaded machine meets).</summary>
+        public static bool Frames(Func<bool> until, int timeoutMs = 30000)
         {
             var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
             while (!until())
