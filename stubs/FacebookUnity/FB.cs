@@ -19,17 +19,9 @@ namespace Facebook.Unity
 
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-    public interface IResult
-    {
-        string Error { get; }
-        string RawResult { get; }
-        bool Cancelled { get; }
-    }
+    public interface IResult { }
 
-    public interface ILoginResult : IResult
-    {
-        AccessToken AccessToken { get; }
-    }
+    public interface ILoginResult : IResult { }
 
     public class LoginResult : ILoginResult
     {

@@ -13,7 +13,6 @@ namespace Firebase
     {
         static FirebaseApp defaultInstance;
         public static LogLevel LogLevel { get; set; } = LogLevel.Info;
-        public string Name { get; private set; } = "[DEFAULT]";
 
         public static FirebaseApp DefaultInstance => defaultInstance ?? (defaultInstance = new FirebaseApp());
 

@@ -68,9 +68,6 @@ namespace PlatformServer
         /// <summary>The user name of a live Obnenix access token, or null.</summary>
         public string ObnenixUserOf(string accessToken) => Holder("obnenix", accessToken)?.User;
 
-        /// <summary>The app key an Obnenix access token was issued for, or null.</summary>
-        public string ObnenixAppKeyOf(string accessToken) => Holder("obnenix", accessToken)?.AppKey;
-
         /// <summary>The user name of a live Facebook access token, or null.</summary>
         public string FacebookUserOf(string accessToken) => Holder("facebook", accessToken)?.User;
 

@@ -35,8 +35,6 @@ namespace UnityEditor
         public Vector2 maxSize { get; set; }
         public GUIContent titleContent { get; set; } = new GUIContent("");
 
-        public static T GetWindow<T>() where T : EditorWindow => GetWindow<T>(false);
-
         /// <summary>The open window of type T, or a new one: OnEnable runs as it is made, then CreateGUI.</summary>
         public static T GetWindow<T>(bool utility) where T : EditorWindow
         {
@@ -49,9 +47,6 @@ namespace UnityEditor
             if (createGUI != null) EditorStandIn.Invoke(createGUI, window, null);
             return window;
         }
-
-        public void Show() { }
-        public void Focus() { }
 
         public void Close()
         {
@@ -107,8 +102,6 @@ namespace UnityEditor
             EditorUtility.SetDirty(targetObject);
             return true;
         }
-
-        public void Update() { }
     }
 
     public partial class SerializedProperty
@@ -142,13 +135,11 @@ namespace UnityEditor
         public bool boolValue { get => (bool)get(); set => set(value); }
         public string stringValue { get => (string)get(); set => set(value); }
         public int intValue { get => Convert.ToInt32(get()); set => set(Convert.ChangeType(value, valueType)); }
-        public float floatValue { get => Convert.ToSingle(get()); set => set(Convert.ChangeType(value, valueType)); }
         public int enumValueIndex
         {
             get => Array.IndexOf(Enum.GetValues(valueType), get());
             set => set(Enum.GetValues(valueType).GetValue(value));
         }
-        public string[] enumNames => valueType.IsEnum ? Enum.GetNames(valueType) : new string[0];
 
         public bool isArray => typeof(IList).IsAssignableFrom(valueType);
         public int arraySize => (get() as IList)?.Count ?? 0;
@@ -192,7 +183,6 @@ namespace UnityEditor.UIElements
         public string label { get; set; }
         public string bindingPath { get; set; }
 
-        public PropertyField() { }
         public PropertyField(SerializedProperty property) : this(property, null) { }
         public PropertyField(SerializedProperty property, string label)
         {
@@ -217,7 +207,5 @@ namespace UnityEditor.UIElements
             if (element is PropertyField field) field.Bound();
             foreach (var child in element.Children().ToList()) child.Bind(obj);
         }
-
-        public static void Unbind(this VisualElement element) { }
     }
 }

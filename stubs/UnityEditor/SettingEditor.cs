@@ -19,8 +19,6 @@ namespace UnityEditor
     {
         public string menuItem;
         public MenuItem(string itemName) { menuItem = itemName; }
-        public MenuItem(string itemName, bool isValidateFunction) { menuItem = itemName; }
-        public MenuItem(string itemName, bool isValidateFunction, int priority) { menuItem = itemName; }
     }
 
     public static partial class EditorApplication
@@ -64,18 +62,10 @@ namespace UnityEditor
             File.WriteAllText(File_, JsonSerializer.Serialize(prefs, new JsonSerializerOptions { WriteIndented = true }));
         }
 
-        public static bool HasKey(string key) => Load().ContainsKey(key);
-        public static void DeleteKey(string key)
-        {
-            var prefs = Load();
-            if (prefs.Remove(key)) File.WriteAllText(File_, JsonSerializer.Serialize(prefs));
-        }
         public static bool GetBool(string key, bool defaultValue = false) => Load().TryGetValue(key, out var v) ? v.GetBoolean() : defaultValue;
         public static void SetBool(string key, bool value) => Save(key, value);
         public static string GetString(string key, string defaultValue = "") => Load().TryGetValue(key, out var v) ? v.GetString() : defaultValue;
         public static void SetString(string key, string value) => Save(key, value);
-        public static int GetInt(string key, int defaultValue = 0) => Load().TryGetValue(key, out var v) ? v.GetInt32() : defaultValue;
-        public static void SetInt(string key, int value) => Save(key, value);
     }
 
     /// <summary>Values kept for this Editor session only (one host run).</summary>
@@ -84,10 +74,6 @@ namespace UnityEditor
         static readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public static bool GetBool(string key, bool defaultValue) => values.TryGetValue(key, out var v) ? (bool)v : defaultValue;
         public static void SetBool(string key, bool value) => values[key] = value;
-        public static string GetString(string key, string defaultValue) => values.TryGetValue(key, out var v) ? (string)v : defaultValue;
-        public static void SetString(string key, string value) => values[key] = value;
-        public static void EraseBool(string key) => values.Remove(key);
-        internal static void Clear() => values.Clear();
     }
 
     public static partial class EditorUtility
@@ -108,7 +94,6 @@ namespace UnityEditor
     public static class Selection
     {
         static UnityEngine.Object active;
-        public static event Action selectionChanged;
         public static UnityEngine.Object activeObject
         {
             get => active;
@@ -116,7 +101,6 @@ namespace UnityEditor
             {
                 active = value;
                 Debug.Log($"[Editor] selected {(value == null ? "nothing" : AssetDatabase.GetAssetPath(value) is string p && p != "" ? p : value.name)}");
-                selectionChanged?.Invoke();
             }
         }
     }
@@ -142,9 +126,7 @@ namespace UnityEditor
     {
         // A new project on the Linux Editor builds for the Linux player until the target is switched.
         public static BuildTarget activeBuildTarget { get; private set; } = BuildTarget.StandaloneLinux64;
-        public static BuildTargetGroup selectedBuildTargetGroup => BuildPipeline.GetBuildTargetGroup(activeBuildTarget);
         public static bool development { get; set; }
-        public static bool exportAsGoogleAndroidProject { get; set; }
 
         /// <summary>Switches the target and runs every IActiveBuildTargetChanged callback, as the Editor does.</summary>
         public static bool SwitchActiveBuildTarget(BuildTargetGroup targetGroup, BuildTarget target)
@@ -182,7 +164,6 @@ namespace UnityEditor.Callbacks
     public sealed class PostProcessBuildAttribute : Attribute
     {
         public int callbackOrder { get; }
-        public PostProcessBuildAttribute() { }
         public PostProcessBuildAttribute(int callbackOrder) { this.callbackOrder = callbackOrder; }
     }
 }

@@ -213,8 +213,6 @@ namespace UnityEditor.iOS.Xcode
     public class PlistElement
     {
         public string AsString() => ((PlistElementString)this).value;
-        public int AsInteger() => ((PlistElementInteger)this).value;
-        public bool AsBoolean() => ((PlistElementBoolean)this).value;
         public PlistElementArray AsArray() => (PlistElementArray)this;
         public PlistElementDict AsDict() => (PlistElementDict)this;
         public PlistElement this[string key] { get => AsDict()[key]; set => AsDict()[key] = value; }
@@ -232,9 +230,6 @@ namespace UnityEditor.iOS.Xcode
     {
         public List<PlistElement> values = new List<PlistElement>();
         public void AddString(string val) => values.Add(new PlistElementString(val));
-        public void AddInteger(int val) => values.Add(new PlistElementInteger(val));
-        public void AddBoolean(bool val) => values.Add(new PlistElementBoolean(val));
-        public PlistElementArray AddArray() { var a = new PlistElementArray(); values.Add(a); return a; }
         public PlistElementDict AddDict() { var d = new PlistElementDict(); values.Add(d); return d; }
     }
 
@@ -248,11 +243,7 @@ namespace UnityEditor.iOS.Xcode
             set => map[key] = value;
         }
         public void SetString(string key, string val) => map[key] = new PlistElementString(val);
-        public void SetInteger(string key, int val) => map[key] = new PlistElementInteger(val);
-        public void SetBoolean(string key, bool val) => map[key] = new PlistElementBoolean(val);
-        public void SetReal(string key, float val) => map[key] = new PlistElementReal(val);
         public PlistElementArray CreateArray(string key) { var a = new PlistElementArray(); map[key] = a; return a; }
-        public PlistElementDict CreateDict(string key) { var d = new PlistElementDict(); map[key] = d; return d; }
     }
 
     public class PlistDocument
@@ -260,7 +251,6 @@ namespace UnityEditor.iOS.Xcode
         public PlistElementDict root = new PlistElementDict();
         public string version = "1.0";
 
-        public void Create() => root = new PlistElementDict();
         public void ReadFromFile(string path) => ReadFromString(File.ReadAllText(path));
 
         public void ReadFromString(string text)

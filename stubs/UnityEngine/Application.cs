@@ -30,14 +30,11 @@ namespace UnityEngine
         public static string dataPath => Path.Combine(StandInHost.ProjectFolder, "Assets");
         public static string persistentDataPath => Folder(Path.Combine(StandInHost.ProjectFolder, "Library", "PersistentData"));
         public static string temporaryCachePath => Folder(Path.Combine(StandInHost.ProjectFolder, "Temp"));
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static string unityVersion => "2022.3.0f1";
         public static string version => "1.0";
         public static string identifier => "com.example.game";
         public static string productName => "Example";
         public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; } = 60;
         public static event Action<string, string, LogType> logMessageReceived;
 
         public static void OpenURL(string url) => Debug.Log($"[Application.OpenURL] {url}");
@@ -57,15 +54,9 @@ namespace UnityEngine
     public static partial class Debug
     {
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
 
         static void Write(LogType type, object message)
         {
@@ -77,10 +68,8 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public TextAsset() { }
         public TextAsset(string text) { this.text = text; }
         public string text { get; internal set; } = "";
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
     }
 
     public static class Resources
@@ -88,8 +77,6 @@ namespace UnityEngine
         // Assets under any Resources folder of the project. ScriptableObject assets are stored as JSON of their fields;
         // a prefab the project doesn't ship comes back as a blank placeholder GameObject.
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type type)
         {
@@ -116,11 +103,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object =>
-            new ResourceRequest { asset = Load<T>(path), isDone = true };
-
-        public static void UnloadUnusedAssets() { }
-
         static string Find(string path)
         {
             var assets = Path.Combine(StandInHost.ProjectFolder, "Assets");
@@ -132,11 +114,6 @@ namespace UnityEngine
                     : Enumerable.Empty<string>())
                 .FirstOrDefault();
         }
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
     }
 
     public static class JsonUtility
@@ -166,7 +143,6 @@ namespace UnityEngine
         };
 
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, settings);
-        public static object FromJson(string json, Type type) => JsonConvert.DeserializeObject(json, type, settings);
         public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, settings);
         public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) =>

@@ -20,7 +20,6 @@ namespace UnityEngine
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => o != null;
         public override bool Equals(object other) => other is Object o ? this == o : (other == null && destroyed);
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => $"{name} ({GetType().Name})";
@@ -33,11 +32,9 @@ namespace UnityEngine
             else obj.destroyed = true;
         }
 
-        public static void DestroyImmediate(Object obj) => Destroy(obj);
         public static void DontDestroyOnLoad(Object target) { }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent);
 
         static Object Clone(Object original, Transform parent)
@@ -67,11 +64,9 @@ namespace UnityEngine
         internal bool placeholder;
         internal bool asset; // a prefab loaded from Resources: never in the scene itself
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, new Type[0]) { }
         public GameObject(string name, params Type[] components)
         {
@@ -141,12 +136,6 @@ namespace UnityEngine
             return found;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         // On a placeholder that has none, the component is added to the object itself.
         public T GetComponentInChildren<T>(bool includeInactive = false) =>
             GetComponentsInChildren<T>(includeInactive) is var found && (found.Length > 0 || !placeholder) ? found.FirstOrDefault() : GetComponent<T>();
@@ -174,8 +163,6 @@ namespace UnityEngine
             }
             return All.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-
-        public void SendMessage(string methodName) => SendMessage(methodName, null);
 
         public void SendMessage(string methodName, object value)
         {
@@ -223,15 +210,12 @@ namespace UnityEngine
         // As in Unity, a component's name is its GameObject's name.
         public override string name { get => gameObject_ != null ? gameObject_.name : base.name; set { if (gameObject_ != null) gameObject_.name = value; else base.name = value; } }
         public Transform transform => gameObject?.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
     }
 
     public class Transform : Component, IEnumerable
@@ -239,10 +223,6 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
         public Transform parent { get; private set; }
         public int childCount => children.Count;
-        public Vector3 position { get; set; }
-        public Vector3 localPosition { get; set; }
-        public Vector3 localScale { get; set; } = new Vector3(1, 1, 1);
-        public Transform root => parent == null ? this : parent.root;
 
         public void SetParent(Transform p) => SetParent(p, true);
 
@@ -259,9 +239,6 @@ namespace UnityEngine
             while (gameObject.placeholder && children.Count <= index) Find(children.Count.ToString());
             return children[index];
         }
-        public void SetAsLastSibling() { if (parent != null) { parent.children.Remove(this); parent.children.Add(this); } }
-        public void SetAsFirstSibling() { if (parent != null) { parent.children.Remove(this); parent.children.Insert(0, this); } }
-        public int GetSiblingIndex() => parent?.children.IndexOf(this) ?? 0;
 
         // Slash-separated path below this transform. On a placeholder (a prefab the project doesn't ship) the child is made on demand.
         public Transform Find(string path)
@@ -288,10 +265,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta { get; set; }
-        public Vector2 anchoredPosition { get; set; }
-        public Vector2 anchorMin { get; set; }
-        public Vector2 anchorMax { get; set; }
-        public Vector2 pivot { get; set; }
         public Rect rect => new Rect(0, 0, sizeDelta.x, sizeDelta.y);
     }
 
@@ -348,23 +321,6 @@ namespace UnityEngine
             routine.done = true;
             coroutines.Remove(routine);
         }
-
-        public void StopAllCoroutines()
-        {
-            foreach (var c in coroutines) c.done = true;
-            coroutines.Clear();
-        }
-
-        public void Invoke(string methodName, float time) =>
-            StartCoroutine(InvokeLater(methodName, time));
-
-        IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            SendMessage(methodName);
-        }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -383,20 +339,6 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class CreateAssetMenuAttribute : Attribute
-    {
-        public string fileName { get; set; }
-        public string menuName { get; set; }
-        public int order { get; set; }
-    }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute { public Type m_Type0; public RequireComponent(Type type) { m_Type0 = type; } }

@@ -15,11 +15,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class WaitForSecondsRealtime : WaitForSeconds
-    {
-        public WaitForSecondsRealtime(float time) : base(time) { }
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
@@ -30,24 +25,9 @@ namespace UnityEngine
         public void Reset() { }
     }
 
-    public class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
     }
 
     public sealed partial class Coroutine : YieldInstruction
@@ -92,10 +72,7 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; } = 1f / 60f;
-        public static float unscaledDeltaTime => deltaTime;
         public static float realtimeSinceStartup => time;
-        public static float unscaledTime => time;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
 
@@ -137,12 +114,6 @@ namespace UnityEngine
         public static void Run(float seconds, float deltaTime = 1f / 60f)
         {
             for (var t = 0f; t < seconds; t += deltaTime) Step(deltaTime);
-        }
-
-        /// <summary>Destroys every GameObject, as leaving play mode does.</summary>
-        public static void Reset()
-        {
-            foreach (var go in GameObject.All.ToList()) go.DestroyHierarchy();
         }
     }
 }

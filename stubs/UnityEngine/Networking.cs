@@ -38,8 +38,6 @@ namespace UnityEngine
         public string url { get; }
         public string error { get; private set; }
         public byte[] bytes { get; private set; } = new byte[0];
-        public string text => Encoding.UTF8.GetString(bytes);
-        public bool isDone => done;
         public override bool keepWaiting => !done;
 
         public Texture2D texture
@@ -74,12 +72,7 @@ namespace UnityEngine
         public void Dispose() { }
     }
 
-    public class WWWForm
-    {
-        readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-        public byte[] data => new FormUrlEncodedContent(fields).ReadAsByteArrayAsync().Result;
-        public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value));
-    }
+    public class WWWForm { }
 }
 
 namespace UnityEngine.Networking

@@ -5,7 +5,6 @@ namespace UnityEngine.SceneManagement
 {
     public struct Scene
     {
-        public string name => "Main";
         public GameObject[] GetRootGameObjects() =>
             GameObject.All.Where(g => g.transform.parent == null && !g.asset && !g.destroyed).ToArray();
     }

@@ -25,12 +25,12 @@ namespace UnityEngine.UIElements
 
     public struct StyleLength { public float value; public StyleLength(float v) { value = v; } public static implicit operator StyleLength(float v) => new StyleLength(v); }
     public struct StyleFloat { public float value; public StyleFloat(float v) { value = v; } public static implicit operator StyleFloat(float v) => new StyleFloat(v); }
-    public struct StyleColor { public Color value; public StyleColor(Color v) { value = v; } public static implicit operator StyleColor(Color v) => new StyleColor(v); }
+    public struct StyleColor { public Color value; public StyleColor(Color v) { value = v; } }
     public struct StyleEnum<T> where T : struct { public T value; public StyleEnum(T v) { value = v; } public static implicit operator StyleEnum<T>(T v) => new StyleEnum<T>(v); }
     public struct StyleBackground { public Texture2D value; public StyleBackground(Texture2D v) { value = v; } public static implicit operator StyleBackground(Texture2D v) => new StyleBackground(v); }
     public struct Angle { public float value; public Angle(float degrees) { value = degrees; } public static Angle Degrees(float value) => new Angle(value); }
     public struct Rotate { public Angle angle; public Rotate(Angle angle) { this.angle = angle; } }
-    public struct StyleRotate { public Rotate value; public StyleRotate(Rotate v) { value = v; } public static implicit operator StyleRotate(Rotate v) => new StyleRotate(v); }
+    public struct StyleRotate { public Rotate value; public StyleRotate(Rotate v) { value = v; } }
 
     public interface IStyle
     {
@@ -90,8 +90,6 @@ namespace UnityEngine.UIElements
     {
         readonly List<StyleSheet> sheets = new List<StyleSheet>();
         public void Add(StyleSheet styleSheet) { if (styleSheet != null && !sheets.Contains(styleSheet)) sheets.Add(styleSheet); }
-        public bool Remove(StyleSheet styleSheet) => sheets.Remove(styleSheet);
-        public bool Contains(StyleSheet styleSheet) => sheets.Contains(styleSheet);
         public int count => sheets.Count;
     }
 
@@ -134,7 +132,6 @@ namespace UnityEngine.UIElements
         public string name { get; set; } = "";
         public string viewDataKey { get; set; }
         public string tooltip { get; set; }
-        public object userData { get; set; }
         public VisualElement parent { get; private set; }
         public IStyle style => inlineStyle;
         public IResolvedStyle resolvedStyle => inlineStyle;
@@ -152,13 +149,6 @@ namespace UnityEngine.UIElements
             children.Add(child);
         }
 
-        public void Remove(VisualElement child)
-        {
-            if (children.Remove(child)) child.parent = null;
-        }
-
-        public void RemoveFromHierarchy() => parent?.Remove(this);
-
         public void Clear()
         {
             foreach (var child in children) child.parent = null;
@@ -167,9 +157,7 @@ namespace UnityEngine.UIElements
 
         public IEnumerable<VisualElement> Children() => children;
         public void AddToClassList(string className) { if (!classes.Contains(className)) classes.Add(className); }
-        public void RemoveFromClassList(string className) => classes.Remove(className);
         public bool ClassListContains(string cls) => classes.Contains(cls);
-        public IEnumerable<string> GetClasses() => classes;
         public void SetEnabled(bool value) => enabledSelf = value;
 
         public void RegisterCallback<TEventType>(EventCallback<TEventType> callback) where TEventType : EventBase =>
@@ -188,16 +176,11 @@ namespace UnityEngine.UIElements
         public static T Q<T>(this VisualElement e, string name = null, string className = null) where T : VisualElement =>
             Descendants(e).OfType<T>().FirstOrDefault(x => (name == null || x.name == name) && (className == null || x.ClassListContains(className)));
 
-        public static VisualElement Q(this VisualElement e, string name = null, string className = null) => e.Q<VisualElement>(name, className);
-
         internal static IEnumerable<VisualElement> Descendants(VisualElement e) =>
             new[] { e }.Concat(e.Children().SelectMany(Descendants));
     }
 
-    public class BindableElement : VisualElement
-    {
-        public string bindingPath { get; set; }
-    }
+    public class BindableElement : VisualElement { }
 
     public class TextElement : BindableElement
     {
@@ -224,11 +207,7 @@ namespace UnityEngine.UIElements
         public Button(Action clickEvent) { clicked += clickEvent; }
     }
 
-    public interface INotifyValueChanged<T>
-    {
-        T value { get; set; }
-        void SetValueWithoutNotify(T newValue);
-    }
+    public interface INotifyValueChanged<T> { }
 
     public static class INotifyValueChangedExtensions
     {
@@ -270,16 +249,10 @@ namespace UnityEngine.UIElements
     public partial class DropdownField : BaseField<string>
     {
         public List<string> choices { get; set; }
-        public DropdownField() : this(new List<string>(), -1) { }
         public DropdownField(List<string> choices, int defaultIndex)
         {
             this.choices = choices;
             if (defaultIndex >= 0 && defaultIndex < choices.Count) SetValueWithoutNotify(choices[defaultIndex]);
-        }
-        public int index
-        {
-            get => choices.IndexOf(value);
-            set => this.value = choices[value];
         }
     }
 
@@ -297,7 +270,6 @@ namespace UnityEngine.UIElements
                 SendEvent(ChangeEvent<bool>.GetPooled(!value, value));
             }
         }
-        public void SetValueWithoutNotify(bool newValue) => open = newValue;
     }
 
     public partial class HelpBox : VisualElement
@@ -312,14 +284,11 @@ namespace UnityEngine.UIElements
     public partial class ScrollView : VisualElement
     {
         public ScrollerVisibility horizontalScrollerVisibility { get; set; }
-        public ScrollerVisibility verticalScrollerVisibility { get; set; }
     }
 
     public partial class ProgressBar : BindableElement
     {
         public string title { get; set; }
-        public float lowValue { get; set; }
-        public float highValue { get; set; } = 100f;
         public float value { get; set; }
     }
 
@@ -329,7 +298,6 @@ namespace UnityEngine.UIElements
         public int id { get; }
         public T data { get; }
         public IEnumerable<TreeViewItemData<T>> children => children_ ?? Enumerable.Empty<TreeViewItemData<T>>();
-        public bool hasChildren => children_ != null && children_.Count > 0;
 
         public TreeViewItemData(int id, T data, List<TreeViewItemData<T>> children = null)
         {
@@ -367,7 +335,6 @@ namespace UnityEngine.UIElements
         public void ExpandAll() { }
 
         public T GetItemDataForIndex<T>(int index) => (T)rows[index].data;
-        public int GetIdForIndex(int index) => rows[index].id;
         public int GetDepthForIndex(int index) => rows[index].depth;
         public int rowCount => rows.Count;
 

@@ -11,21 +11,16 @@ namespace UnityEngine.UIElements
     {
         public TextField() { SetValueWithoutNotify(""); }
         public TextField(string label) : this() { this.label = label; }
-        public bool isReadOnly { get; set; }
     }
 
     public partial class IntegerField : BaseField<int>
     {
-        public IntegerField() { }
         public IntegerField(string label) { this.label = label; }
     }
 
     public partial class EnumField : BaseField<Enum>
     {
-        public EnumField() { }
         public EnumField(string label) { this.label = label; }
-        public EnumField(string label, Enum defaultValue) : this(label) { Init(defaultValue); }
-        public void Init(Enum defaultValue) => SetValueWithoutNotify(defaultValue);
     }
 
     public partial class Button
