@@ -37,17 +37,11 @@ namespace Facebook.Unity
         {
             TokenString = tokenString;
             UserId = userId;
-            ExpirationTime = expirationTime;
-            Permissions = permissions ?? new string[0];
-            LastRefresh = lastRefresh;
         }
 
         public static AccessToken CurrentAccessToken { get; set; }
         public string TokenString { get; }
         public string UserId { get; }
-        public DateTime ExpirationTime { get; }
-        public IEnumerable<string> Permissions { get; }
-        public DateTime? LastRefresh { get; }
     }
 
     /// <summary>The game's Facebook settings: its app ids and (stand-in) the Graph API's address.</summary>

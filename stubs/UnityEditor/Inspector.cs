@@ -181,14 +181,12 @@ namespace UnityEditor.UIElements
         readonly List<EventCallback<SerializedPropertyChangeEvent>> changeCallbacks = new List<EventCallback<SerializedPropertyChangeEvent>>();
         public SerializedProperty property { get; }
         public string label { get; set; }
-        public string bindingPath { get; set; }
 
         public PropertyField(SerializedProperty property) : this(property, null) { }
         public PropertyField(SerializedProperty property, string label)
         {
             this.property = property;
             this.label = label ?? property?.displayName;
-            bindingPath = property?.propertyPath;
         }
 
         public void RegisterValueChangeCallback(EventCallback<SerializedPropertyChangeEvent> callback) => changeCallbacks.Add(callback);

@@ -205,11 +205,9 @@ namespace UnityEditor.PackageManager
             Directory.CreateDirectory(Path.GetDirectoryName(manifest));
             File.WriteAllText(manifest, root.ToJsonString(new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
             Debug.Log($"[PackageManager] added {identifier}");
-            return new Requests.AddRequest { IsCompleted = true, Status = StatusCode.Success };
+            return new Requests.AddRequest { IsCompleted = true };
         }
     }
-
-    public enum StatusCode { InProgress, Success, Failure }
 }
 
 namespace UnityEditor.PackageManager.Requests
@@ -217,7 +215,6 @@ namespace UnityEditor.PackageManager.Requests
     public class Request
     {
         public bool IsCompleted { get; internal set; }
-        public StatusCode Status { get; internal set; }
     }
 
     public sealed class AddRequest : Request { }

@@ -71,9 +71,7 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; } = 1f / 60f;
         public static float realtimeSinceStartup => time;
-        public static int frameCount { get; internal set; }
     }
 
     /// <summary>What the Unity player does between frames; the example host and the tests drive it.</summary>
@@ -86,9 +84,7 @@ namespace UnityEngine
         /// <summary>One frame: Start once, then Update, LateUpdate and OnGUI of every active behaviour, then coroutines.</summary>
         public static void Step(float deltaTime = 1f / 60f)
         {
-            Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            Time.frameCount++;
             var behaviours = GameObject.All.ToList().Where(g => g.activeInHierarchy)
                 .SelectMany(g => g.components.OfType<MonoBehaviour>().ToList()).ToList();
             foreach (var b in behaviours.Where(b => !b.started && b.isActiveAndEnabled))

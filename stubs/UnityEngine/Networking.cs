@@ -35,7 +35,6 @@ namespace UnityEngine
     {
         volatile bool done;
 
-        public string url { get; }
         public string error { get; private set; }
         public byte[] bytes { get; private set; } = new byte[0];
         public override bool keepWaiting => !done;
@@ -54,7 +53,6 @@ namespace UnityEngine
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
             if (postData != null) request.Content = new ByteArrayContent(postData);
             if (headers != null)
@@ -86,7 +84,6 @@ namespace UnityEngine.Networking
         public string url { get; set; }
         public string method { get; set; } = "GET";
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandlerBuffer();
-        public long responseCode { get; private set; }
         public string error { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
         public bool isDone => operation != null && operation.isDone;
@@ -104,10 +101,9 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (operation != null) return operation;
-            operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            operation = new UnityWebRequestAsyncOperation();
             Http.Send(new HttpRequestMessage(new HttpMethod(method), StandInNetwork.Resolve(url)), (status, reason, body, failure) =>
             {
-                responseCode = status;
                 if (failure != null)
                 {
                     error = failure;
@@ -139,7 +135,6 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class DownloadHandler

@@ -56,8 +56,7 @@ namespace UnityEngine
         internal byte[] data = new byte[0];
 
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { this.format = format; }
-        public TextureFormat format { get; } = TextureFormat.RGBA32;
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 
         // Keeps the encoded bytes; a PNG's size is read from its header.
         public bool LoadImage(byte[] bytes)
@@ -77,11 +76,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) => new Sprite();
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) =>
             Create(texture, rect, pivot, pixelsPerUnit);

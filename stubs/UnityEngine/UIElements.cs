@@ -13,9 +13,8 @@ namespace UnityEngine.UIElements
 
     public class ChangeEvent<T> : EventBase
     {
-        public T previousValue { get; set; }
         public T newValue { get; set; }
-        public static ChangeEvent<T> GetPooled(T previousValue, T newValue) => new ChangeEvent<T> { previousValue = previousValue, newValue = newValue };
+        public static ChangeEvent<T> GetPooled(T previousValue, T newValue) => new ChangeEvent<T> { newValue = newValue };
     }
 
     public enum DisplayStyle { Flex, None }
