@@ -125,12 +125,12 @@ namespace Midavex.SDK.Tests
         [Fact]
         public void Heartbeats_RunWithFrames_AndRefreshAZatThatExpiresWithin20Minutes()
         {
-            Set((JsonObject)SdkTestHost.Server.Data.Root["sdk"], "heartbeatInterval", 100);
+            Set((JsonObject)SdkTestHost.Server.Data.Root["sdk"], "heartbeatInterval", 300);   // a zat refresh ends before the next beat
             Assert.Equal(200, GuestLogin().code);
             var player = Store.Players[KGLocalPlayer.currentPlayer.playerId];
             var beats = player.Heartbeats;
-            SdkTestHost.Frames(() => false, 450);
-            Assert.InRange(player.Heartbeats - beats, 2, 6);
+            SdkTestHost.Frames(() => false, 1000);
+            Assert.InRange(player.Heartbeats - beats, 2, 5);
             Assert.True(Store.IsOnline(player));
 
             var zat = KGSession.accessToken;
@@ -138,6 +138,7 @@ namespace Midavex.SDK.Tests
             Impl.NZResult refreshed = null;
             NZCore.instance.RefreshZAT(r => refreshed = r);             // the new zat lives 10 minutes
             Wait(() => refreshed);
+            SdkTestHost.Server.Data.Root["kgAuth"] = null;              // the heartbeat's refresh gets a zat of the usual lifetime
             var shortZat = KGSession.accessToken;
             Assert.True(Frames(() => KGSession.accessToken != shortZat), "the heartbeat did not refresh the zat");
         }
@@ -145,17 +146,18 @@ namespace Midavex.SDK.Tests
         [Fact]
         public void ZatAndInfodeskRefreshTimers_RunWithFrames()
         {
-            Set(AppOption, "zatRefreshIntervalMin", "0.05");          // every 3 s: one zat refresh in flight at a time
+            Set(AppOption, "zatRefreshIntervalMin", "0.02");           // every 1.2 s: one zat refresh in flight at a time
             Set(AppOption, "refreshInfodeskIntervalMin", "0.01");
             Assert.Equal(200, GuestLogin().code);
             var zat = KGSession.accessToken;
+            Assert.True(SdkTestHost.Frames(() => KGSession.accessToken != zat), "no zat refresh");
+            Assert.True(Store.Sessions.ContainsKey(KGSession.accessToken));
+            Assert.False(Store.Sessions.ContainsKey(zat));
 
             // the refreshed infodesk's notices are shown again
             Assert.True(SdkTestHost.Frames(() => StandInGUI.Controls.Any(c => c.kind == "button" && c.text == "OK")), "no infodesk refresh");
             StandInGUI.Press("OK");
-            Assert.True(SdkTestHost.Frames(() => KGSession.accessToken != zat), "no zat refresh");
-            Assert.True(Store.Sessions.ContainsKey(KGSession.accessToken));
-            Assert.False(Store.Sessions.ContainsKey(zat));
+            SdkTestHost.Frames(() => false, 50);
         }
     }
 }

@@ -76,6 +76,9 @@ namespace Midavex.SDK.Tests
         public static KGResult Start(out bool authorized)
         {
             startResult = null;
+            foreach (Component stale in UnityEngine.Object.FindObjectsOfType(typeof(Midavex.Impl.Unity.KGApplication.StartUI)))
+                UnityEngine.Object.Destroy(stale.gameObject);                 // a notice an earlier test's timer left open
+            Frames(() => false, 20);
             KGSession.Start((result, isAuthorized) => { startResult = result; startAuthorized = isAuthorized; });
             Assert.True(Frames(() => StandInGUI.Controls.Any(c => c.kind == "button" && c.text == "OK")), "no start UI");
             StandInGUI.Press("OK");
