@@ -64,6 +64,9 @@ namespace Midavex.Impl.Unity
 							}
 						});
 					} else if(NZCore.instance.account.idpCode == KGIdpCode.Facebook) {
+						KGFacebookLogin.LogoutFacebook((facebookLogoutResult)=>{
+							KGSession.Logout(callback);
+						});
 					} else {
 						KGSession.Logout((logoutResult)=>{
 							if(logoutResult.isSuccess) {

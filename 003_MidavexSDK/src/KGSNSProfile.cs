@@ -5,8 +5,9 @@
  * AccessToken from the current local player's Facebook profile. It assigns that token to
  * AccessToken.CurrentAccessToken and, if FB is not yet initialized, calls FB.Init with
  * OnInitComplete as its callback. The loaded assembly is kept in a static field that all three
- * static methods share. Until a refresh has loaded it, OnInitComplete and ClearFacebookAccessToken
- * return without doing anything.
+ * static methods share. ClearFacebookAccessToken sets AccessToken.CurrentAccessToken to null. Until a
+ * refresh has loaded the assembly, OnInitComplete and ClearFacebookAccessToken return without doing
+ * anything.
  */
 using Midavex.Base;
 using System;
@@ -338,12 +339,13 @@ namespace Midavex.SDK
         public static void ClearFacebookAccessToken()
         {
             KGDebug.Debug("ClearFacebookAccessToken");
-            // Reads CurrentAccessToken and logs whether it is set; when no refresh has loaded the
-            // assembly, this method does nothing.
+            // Sets CurrentAccessToken to null and logs whether it is set afterwards; when no refresh
+            // has loaded the assembly, this method does nothing.
             if(facebookAssembly != null)
             {
                 Type accessTokenType = facebookAssembly.GetType("Facebook.Unity.AccessToken");
                 PropertyInfo currentAccessTokenPropertyInfo = accessTokenType.GetProperty("CurrentAccessToken", BindingFlags.Public | BindingFlags.Static);
+                currentAccessTokenPropertyInfo.SetValue(accessTokenType, null, null);
                 KGDebug.Debug("Facebook AccessToken : " + (currentAccessTokenPropertyInfo.GetValue(accessTokenType, null) != null ? "set" : "not set"));
             }
         }

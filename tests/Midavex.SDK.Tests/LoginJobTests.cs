@@ -48,13 +48,24 @@ namespace Midavex.SDK.Tests
                 return Wait(() => result);
             }
             Assert.NotEqual(200, Login("not-a-token").code);
-            Assert.Equal(200, Login(SignIn(SdkTestHost.Server.Url + "/kg-facebook/explorer?app_id=test-fb-app", "carol", "carol-pw")).code);
+            var token = SignIn(SdkTestHost.Server.Url + "/kg-facebook/explorer?app_id=test-fb-app", "carol", "carol-pw");
+            Assert.Equal(200, Login(token).code);
             var profile = Assert.IsType<KGFacebookProfile>(KGLocalPlayer.currentPlayer.idpProfile);
             Assert.Equal("2001", profile.idpUserId);
 
             global::Facebook.Unity.AccessToken.CurrentAccessToken = null;
             KGFacebookProfile.RefreshFacebookAccessToken();
             Assert.Equal(profile.idpAccessToken, global::Facebook.Unity.AccessToken.CurrentAccessToken?.TokenString);
+
+            KGResult logout = null;                                     // each logout leaves the Facebook SDK without a token
+            KGSessionForCustomUI.Logout(r => logout = r);
+            Press("KGLogoutUI", "LogoutButton");
+            Assert.Equal(200, Wait(() => logout).code);
+            Assert.False(KGSession.isLoggedIn);
+            Assert.Null(global::Facebook.Unity.AccessToken.CurrentAccessToken);
+            Assert.Equal(200, Login(token).code);
+            Logout();
+            Assert.Null(global::Facebook.Unity.AccessToken.CurrentAccessToken);
         }
 
         [Fact]
