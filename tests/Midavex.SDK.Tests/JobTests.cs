@@ -15,6 +15,7 @@ namespace Midavex.SDK.Tests
         {
             KGResult result = null;
             bool isAuthorized = true;
+            SdkTestHost.CloseLeftoverNotices();
             KGSession.Start((r, authorized) => { result = r; isAuthorized = authorized; });
             Assert.True(SdkTestHost.Frames(() => StandInGUI.Controls.Any(c => c.kind == "button" && c.text == "OK")));
             Assert.Contains(StandInGUI.Controls, c => c.kind == "label" && c.text.Contains("Double XP all weekend!"));

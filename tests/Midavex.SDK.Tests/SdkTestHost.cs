@@ -72,13 +72,19 @@ namespace Midavex.SDK.Tests
             return true;
         }
 
+        /// <summary>Closes the start UI's notices that an earlier test's timer left open, so a Start presses its own.</summary>
+        public static void CloseLeftoverNotices()
+        {
+            foreach (Component stale in UnityEngine.Object.FindObjectsOfType(typeof(Midavex.Impl.Unity.KGApplication.StartUI)))
+                UnityEngine.Object.Destroy(stale.gameObject);
+            Frames(() => false, 20);
+        }
+
         /// <summary>KGSession.Start: closes the start UI's notices with OK and waits for the answer.</summary>
         public static KGResult Start(out bool authorized)
         {
             startResult = null;
-            foreach (Component stale in UnityEngine.Object.FindObjectsOfType(typeof(Midavex.Impl.Unity.KGApplication.StartUI)))
-                UnityEngine.Object.Destroy(stale.gameObject);                 // a notice an earlier test's timer left open
-            Frames(() => false, 20);
+            CloseLeftoverNotices();
             KGSession.Start((result, isAuthorized) => { startResult = result; startAuthorized = isAuthorized; });
             Assert.True(Frames(() => StandInGUI.Controls.Any(c => c.kind == "button" && c.text == "OK")), "no start UI");
             StandInGUI.Press("OK");

@@ -68,6 +68,7 @@ namespace Midavex.SDK.Tests
             try
             {
                 KGResult result = null;
+                SdkTestHost.CloseLeftoverNotices();
                 KGSession.Start((r, authorized) => result = r);
                 Assert.True(SdkTestHost.Frames(() => Shows("OK")));
                 StandInGUI.Press("OK");
