@@ -76,15 +76,15 @@ namespace Midavex.Impl.Unity
 
             public void InitDate( int limit )
             {
-                DateTime dateTime = DateTime.Now;
+                DateTime dateTime = DateTime.UtcNow;
                 long ticks = dateTime.Ticks;
                 dateTime = new DateTime(ticks).ToLocalTime();
                 maxMonth = dateTime.Month;
-                maxDay = dateTime.Day - 1;
+                maxDay = dateTime.Day;
                 maxYear = dateTime.Year;
 
                 monthValue = dateTime.Month;
-                dayValue = dateTime.Day - 1;
+                dayValue = dateTime.Day;
                 yearValue = dateTime.Year - 20;
 
                 month.text = monthName[monthValue - 1];
@@ -298,11 +298,11 @@ namespace Midavex.Impl.Unity
 
             private bool IsUpAge()
             {
-                DateTime dateTime = DateTime.Now;
+                DateTime dateTime = DateTime.UtcNow;
                 long ticks = dateTime.Ticks;
                 dateTime = new DateTime(ticks).ToLocalTime();
                 int monthValue2 = dateTime.Month;
-                int dayValue2 = dateTime.Day - 1;
+                int dayValue2 = dateTime.Day;
                 int yearValue2 = dateTime.Year;
 
                 if ( yearValue2 - yearValue > limitAge )
