@@ -64,10 +64,17 @@ namespace Midavex.Impl.Unity
 
 					Debug.Log("AuthInfo received");
 
-					Dictionary<string, string> authInfoMap = KGJson.JsonToObject<Dictionary<string, string>>(authInfo);
+					string accessToken;
+					string refreshToken;
+					try {
+						Dictionary<string, string> authInfoMap = KGJson.JsonToObject<Dictionary<string, string>>(authInfo);
 
-					string accessToken = authInfoMap["access_token"];
-					string refreshToken = authInfoMap["refresh_token"];
+						accessToken = authInfoMap["access_token"];
+						refreshToken = authInfoMap["refresh_token"];
+					} catch (Exception) {
+						callback(new NZResult(NZResult.NZResultCode.ClientException));
+						return;
+					}
 
 					KGDebug.Debug("accessToken, refreshToken received");
 
