@@ -43,6 +43,7 @@ namespace Midavex.Impl.Unity {
 	            } else {
 	                KGDebug.Error(www.error);
 	            }
+	            www.Dispose();
 	        }
     
             public void LoadPromotionImage() {
@@ -105,7 +106,7 @@ namespace Midavex.Impl.Unity {
 	        int cursor { get; set; }
 
 	        public StartingPromotionsUI() {
-	            cursor = 0;
+	            cursor = -1;
 	        }
 
 	        void Start() {
@@ -114,6 +115,7 @@ namespace Midavex.Impl.Unity {
 
 	        void LoadNext() {
 	            image = null;
+	            StopAllCoroutines();
 	            cursor++;
 	            if (promotions.Count <= cursor) {
 	                Close();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MonoBehaviour.StopCoroutine(string), which the older generation (007) calls.
+// Stand-in for UnityEngine.MonoBehaviour.StopCoroutine(string) and StopAllCoroutines, which the older generation (007, 002) calls.
 using System.Linq;
 
 namespace UnityEngine
@@ -9,6 +9,11 @@ namespace UnityEngine
         public void StopCoroutine(string methodName)
         {
             foreach (var c in coroutines.Where(c => c.Runs(methodName)).ToList()) StopCoroutine(c);
+        }
+
+        public void StopAllCoroutines()
+        {
+            foreach (var c in coroutines.ToList()) StopCoroutine(c);
         }
     }
 
