@@ -43,13 +43,14 @@ namespace Midavex.Impl.Unity
 										callback(logoutResult);
 									} else {
 										//네트워크 오류
-										if(obnenixLogoutResult.code == KGResultCode.NetworkFailure || obnenixLogoutResult.code == KGResultCode.ServerTimeout || obnenixLogoutResult.code == KGResultCode.ServerConnectionFailed) {
-											string message = "Network error(" + obnenixLogoutResult.code.ToString() + ") has occurred.\nPlease check your network settings and try again.";
+										if(logoutResult.code == KGResultCode.NetworkFailure || logoutResult.code == KGResultCode.ServerTimeout || logoutResult.code == KGResultCode.ServerConnectionFailed) {
+											string message = "Network error(" + logoutResult.code.ToString() + ") has occurred.\nPlease check your network settings and try again.";
 										}
 										//기타 오류
 										else {
-											string message = "Unknown error(" + obnenixLogoutResult.code.ToString() + ") has occurred.\nPlease try again.";
+											string message = "Unknown error(" + logoutResult.code.ToString() + ") has occurred.\nPlease try again.";
 										}
+										callback(logoutResult);
 									}
 								});
 							} else {
@@ -61,6 +62,7 @@ namespace Midavex.Impl.Unity
 								else {
 									string message = "Unknown error(" + obnenixLogoutResult.code.ToString() + ") has occurred.\nPlease try again.";
 								}
+								callback(obnenixLogoutResult);
 							}
 						});
 					} else if(NZCore.instance.account.idpCode == KGIdpCode.Facebook) {
@@ -80,9 +82,12 @@ namespace Midavex.Impl.Unity
 								else {
 									string message = "Unknown error(" + logoutResult.code.ToString() + ") has occurred.\nPlease try again.";
 								}
+								callback(logoutResult);
 							}
 						});
 					}
+				} else {
+					callback(new NZResult(3002));
 				}
 			});
 		}
@@ -113,6 +118,7 @@ namespace Midavex.Impl.Unity
 					else {
 						string message = "Unknown error(" + unregisterResult.code.ToString() + ") has occurred.\nPlease try again.";
 					}
+					callback(unregisterResult);
 				}
 			});
 		}
