@@ -30,8 +30,9 @@ namespace Midavex.Impl.Unity
 
         private void BuildSubitems()
         {
+            Dictionary<string, object>[] chatDics = (Dictionary<string, object>[])this[NZObnenixChatResponse.keyChatInfoList];
             this.chatInfoList = new List<NZObnenixChatInfo>();
-            foreach (Dictionary<string, object> chatDic in (Dictionary<string, object>[])this[NZObnenixChatResponse.keyChatInfoList])
+            foreach (Dictionary<string, object> chatDic in chatDics)
                 this.chatInfoList.Add(new NZObnenixChatInfo(chatDic));
         }
     }
