@@ -46,7 +46,7 @@ namespace Midavex.Impl.Unity
 
         private void BuildSubitems(Dictionary<string, object> dic)
         {
-            _friendInfo = new NZObnenixFriendInfo((Dictionary<string, object>)dic[keyFriendInfo]);
+            this[keyFriendInfo] = _friendInfo = new NZObnenixFriendInfo((Dictionary<string, object>)dic[keyFriendInfo]);
         }
     }
 }
