@@ -30,8 +30,9 @@ namespace Midavex.Impl.Unity
 
         private void BuildSubitems()
         {
+            Dictionary<string, object>[] rawFriendInfoList = (Dictionary<string, object>[])this[NZObnenixFriendsResponse.keyFriendInfoList];
             this.friendInfoList = new List<NZObnenixFriendInfo>();
-            foreach (Dictionary<string, object> friendDic in (Dictionary<string, object>[])this[NZObnenixFriendsResponse.keyFriendInfoList])
+            foreach (Dictionary<string, object> friendDic in rawFriendInfoList)
                 this.friendInfoList.Add(new NZObnenixFriendInfo(friendDic));
         }
     }
