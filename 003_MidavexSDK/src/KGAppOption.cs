@@ -89,7 +89,10 @@ namespace Midavex.SDK
         {
             _ShowUpdateRecommendedPopupWithTitleMessage(titleMessage, updateButton, laterButton, delegate (KGResult x, bool y)
             {
-                callback(x, y);
+                if (callback != null)
+                {
+                    callback(x, y);
+                }
             });
         }
     }
