@@ -531,6 +531,11 @@ namespace Midavex.SDK
             yield return new WaitForEndOfFrame();
             
             string path = GetScreenShotPath();
+            Texture2D tex = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
+            tex.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
+            tex.Apply();
+            System.IO.File.WriteAllBytes(path, tex.EncodeToPNG());
+            Destroy(tex);
             float time = 0.0f;
             while (!System.IO.File.Exists(path) && time < 2.0f)
             {

@@ -72,6 +72,10 @@ namespace UnityEngine
         }
 
         public byte[] EncodeToPNG() => data;
+
+        // No renderer here: the screen holds no pixels to read.
+        public void ReadPixels(Rect source, int destX, int destY) { }
+        public void Apply() { }
     }
 
     public class Sprite : Object
