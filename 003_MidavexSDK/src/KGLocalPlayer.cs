@@ -149,7 +149,8 @@ namespace Midavex.SDK
         public void SaveCustomProperties(Dictionary<string, string> properties, KGResultCallback callback)
         {
             _SaveCustomProperties(properties, (KGResult x) => {
-                callback(x);
+                if (callback != null)
+                    callback(x);
             });
         }
     }
