@@ -281,7 +281,7 @@ namespace Midavex.SDK
         {
             try {
                 var per = UnityEngine.Random.value * 100f;
-                if (per < ExceptionLogPerc) {
+                if (per >= ExceptionLogPerc) {
                     return;
                 }
                 var openAPIUrl =
