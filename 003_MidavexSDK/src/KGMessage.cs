@@ -330,7 +330,8 @@ namespace Midavex.SDK
         public static void MarkAsReadMessages(List<KGMessage> messages, KGResultCallback callback)
         {
             _MarkAsReadMessages(messages, (KGResult x) => {
-                callback(x);
+                if (callback != null)
+                    callback(x);
             });
         }
 
@@ -396,7 +397,8 @@ namespace Midavex.SDK
         public static void DeleteMessages(List<KGMessage> messages, KGResultCallback callback)
         {
             _DeleteMessages(messages, (KGResult x) => {
-                callback(x);
+                if (callback != null)
+                    callback(x);
             });
         }
     }
