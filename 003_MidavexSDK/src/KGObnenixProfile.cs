@@ -237,7 +237,7 @@ namespace Midavex.SDK
             "<KGObnenixProfile(idpCode:{0}, idpUserId:{1}, idpAccessToken:{2}, nickname:{3}, serviceUserId:{4}, uuid:{5}, thumbnailImageUrl:{6}, profileImageUrl:{7}, isAppRegistered:{8}, isAllowedMessage:{9}, obnenixTalkOS:{10}, remainingInviteCount:{11}, remainingGroupMessageCount:{12}, CI:{13}, isRecommended:{14})",
             this.idpCode,
             this.idpUserId,
-            this.idpAccessToken,
+            "****",
             this.nickname,
             this.serviceUserId.ToString(),
             this.uuid,
@@ -248,7 +248,7 @@ namespace Midavex.SDK
             this.obnenixTalkOS.ToString(),
             this.remainingInviteCount,
             this.remainingGroupMessageCount,
-            this.ci,
+            "****",
             this.isRecommended);
         }
 
