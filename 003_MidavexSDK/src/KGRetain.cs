@@ -19,6 +19,8 @@ namespace Midavex.SDK
     [DisallowMultipleComponent]
     public sealed class KGRetain : MonoBehaviour
     {
+        private static KGRetain instance;
+
         private void Awake()
         {
             KGDebug.Verbose("KGRetain::Awake()");
@@ -26,12 +28,14 @@ namespace Midavex.SDK
             DontDestroyOnLoad(gameObject);
 
             // Checking duplication
-            if(FindObjectsOfType(GetType()).Length > 1)
+            if(instance != null && instance != this)
             {
-                // FindObjectsOfType also counts this instance, so a length above one means an
-                // earlier copy exists.
+                // An earlier copy is already retained.
                 Destroy(gameObject);
+                return;
             }
+
+            instance = this;
         }
     }
 }
