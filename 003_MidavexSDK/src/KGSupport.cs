@@ -56,7 +56,7 @@ namespace Midavex.SDK
 	    /// <param name="callback">The callback to be invoked after the CS has been shown</param>
 	    public static void ShowCSView(KGResultWithDeepLinkUrlCallback callback)
 	    {
-			KGSupport._ShowCSView((x, y) => callback(x, y));
+			KGSupport._ShowCSView((x, y) => { if (callback != null) callback(x, y); });
         }
 		
 		/// <summary>
