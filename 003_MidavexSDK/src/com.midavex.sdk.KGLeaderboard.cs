@@ -26,7 +26,7 @@ namespace Midavex.SDK
 
         public static void ReportScore(string leaderboardId, long score, KGResultCallback callback)
         {
-            _ReportScore(leaderboardId, score, (KGResult x) => {callback(x);});
+            _ReportScore(leaderboardId, score, (KGResult x) => {if (callback != null) callback(x);});
         }
 
     private static void _AccumulateScore(string leaderboardId, long score, Action<KGResult> callback)
@@ -50,7 +50,7 @@ namespace Midavex.SDK
 
         public static void AccumulateScore(string leaderboardId, long score, KGResultCallback callback)
         {
-            _AccumulateScore(leaderboardId, score, (KGResult x) => {callback(x);});
+            _AccumulateScore(leaderboardId, score, (KGResult x) => {if (callback != null) callback(x);});
         }
 
     private static void _SaveRankingProperty(string key, System.Object value, Action<KGResult> callback)
@@ -74,7 +74,7 @@ namespace Midavex.SDK
 
         public static void SaveRankingProperty(string key, System.Object value, KGResultCallback callback)
         {
-            _SaveRankingProperty(key, value, (KGResult x) => {callback(x);});
+            _SaveRankingProperty(key, value, (KGResult x) => {if (callback != null) callback(x);});
         }
 
     private static void _SaveRankingProperties(Dictionary<string, System.Object> properties, Action<KGResult> callback)
@@ -97,7 +97,7 @@ namespace Midavex.SDK
 
         public static void SaveRankingProperties(Dictionary<string, System.Object> properties, KGResultCallback callback)
         {
-            _SaveRankingProperties(properties, (KGResult x) => {callback(x);});
+            _SaveRankingProperties(properties, (KGResult x) => {if (callback != null) callback(x);});
         }
 
     private static void _LoadMyRanking(string leaderboardId, Action<KGResult, KGRankingInfo, int> callback)
@@ -128,7 +128,7 @@ namespace Midavex.SDK
 
         public static void LoadMyRanking(string leaderboardId, KGResultWithMyRankingDataCallback callback)
         {
-            _LoadMyRanking(leaderboardId, (KGResult a, KGRankingInfo b, int c) => {callback(a, b, c);});
+            _LoadMyRanking(leaderboardId, (KGResult a, KGRankingInfo b, int c) => {if (callback != null) callback(a, b, c);});
         }
 
     private static void _LoadLastSeasonMyRanking(string leaderboardId, Action<KGResult, KGRankingInfo, int> callback)
@@ -159,7 +159,7 @@ namespace Midavex.SDK
 
         public static void LoadLastSeasonMyRanking(string leaderboardId, KGResultWithMyRankingDataCallback callback)
         {
-            _LoadLastSeasonMyRanking(leaderboardId, (KGResult a, KGRankingInfo b, int c) => {callback(a, b, c);});
+            _LoadLastSeasonMyRanking(leaderboardId, (KGResult a, KGRankingInfo b, int c) => {if (callback != null) callback(a, b, c);});
         }
 
     private static void _LoadRankings(string leaderboardId, int beginRanking, int endRanking, Action<KGResult, List<KGRankingInfo>, int> callback)
@@ -206,7 +206,7 @@ namespace Midavex.SDK
 
         public static void LoadRankings(string leaderboardId, int beginRanking, int endRanking, KGResultWithRankingDataCallback callback)
         {
-            _LoadRankings(leaderboardId, beginRanking, endRanking, (KGResult a, List<KGRankingInfo> b, int c) => {callback(a, b, c);});
+            _LoadRankings(leaderboardId, beginRanking, endRanking, (KGResult a, List<KGRankingInfo> b, int c) => {if (callback != null) callback(a, b, c);});
         }
 
     private static void _LoadLastSeasonRankings(string leaderboardId, int beginRanking, int endRanking, Action<KGResult, List<KGRankingInfo>, int> callback)
@@ -253,7 +253,7 @@ namespace Midavex.SDK
 
         public static void LoadLastSeasonRankings(string leaderboardId, int beginRanking, int endRanking, KGResultWithRankingDataCallback callback)
         {
-            _LoadLastSeasonRankings(leaderboardId, beginRanking, endRanking, (KGResult a, List<KGRankingInfo> b, int c) => {callback(a, b, c);});
+            _LoadLastSeasonRankings(leaderboardId, beginRanking, endRanking, (KGResult a, List<KGRankingInfo> b, int c) => {if (callback != null) callback(a, b, c);});
         }
 
     private static void _ReportScore(string leaderboardId, string subkey, long score, Action<KGResult> callback)
@@ -271,7 +271,7 @@ namespace Midavex.SDK
 
         public static void ReportScore(string leaderboardId, string subkey, long score, KGResultCallback callback)
         {
-            _ReportScore(leaderboardId, subkey, score, (KGResult x) => {callback(x);});
+            _ReportScore(leaderboardId, subkey, score, (KGResult x) => {if (callback != null) callback(x);});
         }
 
     private static void _AccumulateScore(string leaderboardId, string subkey, long score, Action<KGResult> callback)
@@ -289,7 +289,7 @@ namespace Midavex.SDK
 
         public static void AccumulateScore(string leaderboardId, string subkey, long score, KGResultCallback callback)
         {
-            _AccumulateScore(leaderboardId, subkey, score, (KGResult x) => {callback(x);});
+            _AccumulateScore(leaderboardId, subkey, score, (KGResult x) => {if (callback != null) callback(x);});
         }
 
     private static void _SaveRankingProperty(string subkey, string key, System.Object value, Action<KGResult> callback)
@@ -307,7 +307,7 @@ namespace Midavex.SDK
 
         public static void SaveRankingProperty(string subkey, string key, System.Object value, KGResultCallback callback)
         {
-            _SaveRankingProperty(subkey, key, value, (KGResult x) => {callback(x);});
+            _SaveRankingProperty(subkey, key, value, (KGResult x) => {if (callback != null) callback(x);});
         }
 
     private static void _SaveRankingProperties(string subkey, Dictionary<string, System.Object> properties, Action<KGResult> callback)
@@ -324,7 +324,7 @@ namespace Midavex.SDK
 
         public static void SaveRankingProperties(string subkey, Dictionary<string, System.Object> properties, KGResultCallback callback)
         {
-            _SaveRankingProperties(subkey, properties, (KGResult x) => {callback(x);});
+            _SaveRankingProperties(subkey, properties, (KGResult x) => {if (callback != null) callback(x);});
         }
 
     private static void _LoadMyRanking(string leaderboardId, string subkey, Action<KGResult, KGRankingInfo, int> callback)
@@ -346,7 +346,7 @@ namespace Midavex.SDK
 
         public static void LoadMyRanking(string leaderboardId, string subkey, KGResultWithMyRankingDataCallback callback)
         {
-            _LoadMyRanking(leaderboardId, subkey, (KGResult a, KGRankingInfo b, int c) => {callback(a, b, c);});
+            _LoadMyRanking(leaderboardId, subkey, (KGResult a, KGRankingInfo b, int c) => {if (callback != null) callback(a, b, c);});
         }
 
     private static void _LoadLastSeasonMyRanking(string leaderboardId, string subkey, Action<KGResult, KGRankingInfo, int> callback)
@@ -368,7 +368,7 @@ namespace Midavex.SDK
 
         public static void LoadLastSeasonMyRanking(string leaderboardId, string subkey, KGResultWithMyRankingDataCallback callback)
         {
-            _LoadLastSeasonMyRanking(leaderboardId, subkey, (KGResult a, KGRankingInfo b, int c) => {callback(a, b, c);});
+            _LoadLastSeasonMyRanking(leaderboardId, subkey, (KGResult a, KGRankingInfo b, int c) => {if (callback != null) callback(a, b, c);});
         }
 
     private static void _LoadRankings(string leaderboardId, string subkey, int beginRanking, int endRanking, Action<KGResult, List<KGRankingInfo>, int> callback)
@@ -399,7 +399,7 @@ namespace Midavex.SDK
 
         public static void LoadRankings(string leaderboardId, string subkey, int beginRanking, int endRanking, KGResultWithRankingDataCallback callback)
         {
-            _LoadRankings(leaderboardId, subkey, beginRanking, endRanking, (KGResult a, List<KGRankingInfo> b, int c) => {callback(a, b, c);});
+            _LoadRankings(leaderboardId, subkey, beginRanking, endRanking, (KGResult a, List<KGRankingInfo> b, int c) => {if (callback != null) callback(a, b, c);});
         }
 
     private static void _LoadLastSeasonRankings(string leaderboardId, string subkey, int beginRanking, int endRanking, Action<KGResult, List<KGRankingInfo>, int> callback)
@@ -430,7 +430,7 @@ namespace Midavex.SDK
 
         public static void LoadLastSeasonRankings(string leaderboardId, string subkey, int beginRanking, int endRanking, KGResultWithRankingDataCallback callback)
         {
-            _LoadLastSeasonRankings(leaderboardId, subkey, beginRanking, endRanking, (KGResult a, List<KGRankingInfo> b, int c) => {callback(a, b, c);});
+            _LoadLastSeasonRankings(leaderboardId, subkey, beginRanking, endRanking, (KGResult a, List<KGRankingInfo> b, int c) => {if (callback != null) callback(a, b, c);});
         }
   }
 }
