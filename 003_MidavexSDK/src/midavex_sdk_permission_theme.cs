@@ -23,8 +23,8 @@ namespace Midavex.SDK
 		public KGThemeColor
 		themeColor
 		{
-			get { return this.GetValueOrDefault(keyThemeColor, KGThemeColor.CUSTOM); }
-			set { this[keyThemeColor] = value; }
+			get { return this.ColorFromString(this.GetValueOrDefault(keyThemeColor, "custom")); }
+			set { this[keyThemeColor] = this.StringFromThemeColor(value); }
 		}
 
 		public Texture2D
