@@ -2,6 +2,7 @@ using MidaVex.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace MidaVex.API
 {
@@ -115,7 +116,7 @@ namespace MidaVex.API
 		{
 			Dictionary<string, object> dictionary = JsonUtil.JsonToObject<Dictionary<string, object>>(json);
 
-			T result = (T)Activator.CreateInstance(typeof(T), dictionary);
+			T result = (T)Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { dictionary }, null);
 
 			return result;
 		}
