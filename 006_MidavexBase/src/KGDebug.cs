@@ -83,9 +83,9 @@ namespace Midavex.Base{
 
 			if(useUnityLog)
 			{
-				__prefixEnter = "<color=cyon>[ENTER]</color> ";
-				__prefixLeave = "<color=cyon>[LEAVE]</color> ";
-				__prefixCallback = "<color=cyon>[CALLBACK]</color> ";
+				__prefixEnter = "<color=cyan>[ENTER]</color> ";
+				__prefixLeave = "<color=cyan>[LEAVE]</color> ";
+				__prefixCallback = "<color=cyan>[CALLBACK]</color> ";
 				__fmtVerbose = "<color=green>[{0}][VERBOSE][{1}]</color> {2}";
 				__fmtDebug = "<color=yellow>[{0}][DEBUG][{1}]</color> {2}";;
 				__fmtError = "[{0}][ERROR][{1}] {2}";
