@@ -48,6 +48,7 @@ namespace Midavex.Base.Unity.Android {
 			}
 			catch (System.Exception e) {
 				KGDebug.Exception (e);
+				throw;
 			}
 		}
 
