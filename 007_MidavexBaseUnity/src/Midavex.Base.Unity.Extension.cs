@@ -10,6 +10,7 @@ namespace Midavex.Base.Unity
 		private bool hasValue = false;
 
         private static int stress = 0;
+        private static readonly object stressLock = new object();
         private static int stressThreshold = 20;
 
 		public void Produce(T value)
@@ -24,7 +25,7 @@ namespace Midavex.Base.Unity
 
 				hasValue = true;
 
-                if (stress > 0) stress--;
+                lock (stressLock) { if (stress > 0) stress--; }
 
 				Monitor.Pulse(m);
 			}
@@ -40,7 +41,7 @@ namespace Midavex.Base.Unity
 			{
 				lock (m)
 				{
-					stress++;
+					lock (stressLock) { stress++; }
 					while (!hasValue)
 					{
 						Monitor.Wait(m, 50);
