@@ -33,7 +33,7 @@ namespace MidaVex.Core
 
                         return value;
                     }
-                    catch (InvalidCastException e)
+                    catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException)
                     {
                         GameLog.Warning(TAG, $"GetValueOrDefault - {typeof(T)}");
                         GameLog.Exception(e);
