@@ -38,6 +38,12 @@ namespace MidaVex.Core
                 return;
             }
 
+            if (AppWrapperType == null)
+            {
+                GameLog.Information(TAG, "MidaVex.FirebaseWrapper.AppWrapper type doesn't exist.");
+                return;
+            }
+
             var methodInfo = AppWrapperType.GetMethod("Initialize", BindingFlags.Public | BindingFlags.Static);
             if (methodInfo == null)
             {
