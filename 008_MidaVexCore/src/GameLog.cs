@@ -24,7 +24,7 @@ namespace MidaVex.Core
                     if (metadata == null)
                         System.Console.WriteLine(msg);
                     else
-                        System.Console.WriteLine(metadata.ToString());
+                        System.Console.WriteLine(msg + "\n" + metadata);
                 };
 
             // string format
