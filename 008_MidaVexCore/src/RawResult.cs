@@ -52,7 +52,7 @@ namespace MidaVex.Core {
                 } else {
                     this.Message = string.Empty;
                 }
-                if (dictionary.TryGetValue(keyContent, out value)) {
+                if (dictionary.TryGetValue(keyContent, out value) && value != null) {
                     this.Content = (Dictionary<string, object>) value;
                 } else {
                     this.Content = new Dictionary<string, object>();
