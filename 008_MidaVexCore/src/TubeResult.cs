@@ -104,7 +104,7 @@ namespace MidaVex.Core
 
                 if (dictionary.TryGetValue(keyContent, out var contentObj))
                 {
-                    Content = (Dictionary<string, object>)contentObj;
+                    Content = (Dictionary<string, object>)contentObj ?? new Dictionary<string, object>();
                     
                     if (Content.TryGetValue(keyResult, out var rawResult))
                     {
@@ -136,7 +136,7 @@ namespace MidaVex.Core
                     else result = (T)RawResult;
                     return result;
                 }
-                catch (System.InvalidCastException e)
+                catch (System.Exception e) when (e is System.InvalidCastException || e is System.ArgumentException || e is System.FormatException || e is System.OverflowException)
                 {
                     GameLog.Exception(e);
                     return default(T);
