@@ -70,7 +70,7 @@ namespace MidaVex.Editor.Core.Server.Http
                 var httpResponseMessage = await httpClient.SendAsync(requestMessage);
 
                 var statusCode = Convert.ToInt32(httpResponseMessage.StatusCode);
-                var contentType = httpResponseMessage.Content.Headers.ContentType.ToString();
+                var contentType = httpResponseMessage.Content.Headers.ContentType?.ToString() ?? string.Empty;
                 var content = await httpResponseMessage.Content.ReadAsStringAsync();
                 var httpResult = new HttpResult(statusCode, contentType, content);
 
