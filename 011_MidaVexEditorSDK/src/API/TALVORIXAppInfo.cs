@@ -59,7 +59,8 @@ namespace MidaVex.Editor.SDK.API
 
         public string OptionValue(string key)
         {
-            return System.Convert.ToString(_OptionValue[key]);
+            object value;
+            return _OptionValue.TryGetValue(key, out value) ? System.Convert.ToString(value) : string.Empty;
         }
         #endregion
         
