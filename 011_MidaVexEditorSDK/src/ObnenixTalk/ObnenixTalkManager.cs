@@ -170,7 +170,8 @@ namespace MidaVex.Editor.SDK.ObnenixTalk
                         idpAccount[IdpAccount.keyObnenixTokenInfo] = ObnenixTokenInfo.ToDictionary(obnenixTokenInfo);
                         idpAccount[ServerConstants.keyAccessToken] = obnenixTokenInfo.AccessToken;
                         IdpAuthManager.Instance.SaveIdpAccount(idpAccount);
-                        return await SendGameMessageAsync(obnenixProfile, templateId, argumentDic);
+                        var retryResult = await InhouseGWService.SendTalkMessageAsync(ServerConstants.keyUuid, obnenixProfile.Uuid, templateId, argumentDic);
+                        return retryResult.ConvertType<Nothing>();
                     }
 
                     return new SdkResult<Nothing>(ResultCode.UserCanceled, "The user canceled to get required scopes.", null);
