@@ -65,13 +65,13 @@ namespace MidaVex.Editor.SDK
                 }
 
                 // The end check uses the endTime captured at start, and the first tick after it
-                // stops the timer instead of logging; currentNotificationId is read when the
-                // callback fires. An interval of 0 makes System.Threading.Timer fire only once.
+                // stops the timer instead of logging; the stop uses the notificationId this timer
+                // was started with. An interval of 0 makes System.Threading.Timer fire only once.
                 onlineAlarmTimer = new Timer((object _) =>
                 {
                     if (TimeUtil.CurrentTimeMillis() > endTime)
                     {
-                        StopOnlineAlarmTimer(currentNotificationId);
+                        StopOnlineAlarmTimer(notificationId);
                     }
                     else
                     {
