@@ -21,6 +21,7 @@ namespace Midavex.Impl.Internal
 		/// </summary>
 		private static readonly string keyOnlinePushMessageUri_v1 = "push://v1/online/onMessage";
 		private static readonly string keyOnlinePushMessageUri_v2 = "push://v2/online/onMessage";
+		private static bool certificateCallbackAdded;
 
 		public bool isGameSession { get; private set; }
 		public bool isAuthorized { get; set; }
@@ -62,10 +63,21 @@ namespace Midavex.Impl.Internal
 				return;
 			}
 
-			System.Net.ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => {
-				KGDebug.Verbose("CERT : " + certificate.Subject);
-				return sslPolicyErrors == SslPolicyErrors.None;
-			};
+			if (!certificateCallbackAdded) {
+				certificateCallbackAdded = true;
+				System.Net.ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => {
+					KGDebug.Verbose("CERT : " + certificate.Subject);
+					return sslPolicyErrors == SslPolicyErrors.None;
+				};
+			}
+
+			if (ws != null) {
+				ws.OnOpen -= OnOpen;
+				ws.OnMessage -= OnMessage;
+				ws.OnError -= OnError;
+				ws.OnClose -= OnClose;
+				ws.Close ();
+			}
 
 			ws = new WebSocket (serverAddress);
 			ws.OnOpen += OnOpen;
@@ -181,7 +193,11 @@ namespace Midavex.Impl.Internal
 				Dictionary<string, object> body = (Dictionary<string, object>)rootList[2];
 
 				if (uri.Equals(keyOnlinePushMessageUri_v1, StringComparison.OrdinalIgnoreCase) || uri.Equals(keyOnlinePushMessageUri_v2, StringComparison.OrdinalIgnoreCase)) {
-					foreach (var listener in onlinePushListenerList) {
+					Action<string, Dictionary<string, object>>[] listeners;
+					lock (onlinePushListenerList) {
+						listeners = onlinePushListenerList.ToArray();
+					}
+					foreach (var listener in listeners) {
 						
 						// Each listener gets its own main-thread job with its own try, so one
 						// listener that throws does not stop the others.
@@ -255,7 +271,11 @@ namespace Midavex.Impl.Internal
 								if (isGameSession) {
 									KGDebug.Debug("GameServerMessage : "+uri);
 									foreach (var listener in onlinePushListenerList) {
-										listener (uri,body);
+										try {
+											listener (uri,body);
+										} catch (Exception e3) {
+											KGDebug.Exception (e3);
+										}
 									}
 								}
 							}
@@ -280,7 +300,6 @@ namespace Midavex.Impl.Internal
 					openCallback = null;
 					NZCore.instance.asyncManager.QueueOnMainThread (() => {
 						callback (new NZResult(1001, errorEventArgs.Message.ToString()));
-						openCallback = null;
 					});
 				} 
 			}
@@ -309,15 +328,12 @@ namespace Midavex.Impl.Internal
 				if (callback != null) {
 					transactions [transaction.transactionNo] = transaction;
 					KGDebug.Verbose ("transaction registered : " + transaction.ToString());
+					transaction.StartTimeoutTimer (OnTimeout);
 				}
 
 				String json = transaction.request.RequestString();
 				KGDebug.Debug ("KGSessionConnection::Send(" + json + ")");
 				ws.Send (json);
-			
-				if (callback != null) {
-					transaction.StartTimeoutTimer (OnTimeout);
-				}
 			} catch (Exception e) {
 				KGDebug.Exception (e);
 			}
@@ -358,7 +374,9 @@ namespace Midavex.Impl.Internal
 		/// </summary>
 		public void AddOnlinePushListener(Action<string, Dictionary<string, object>> listener) {
 			try {
-				onlinePushListenerList.Add(listener);
+				lock (onlinePushListenerList) {
+					onlinePushListenerList.Add(listener);
+				}
 			} catch (Exception e) {
 				KGDebug.Exception (e);
 			}
@@ -366,7 +384,9 @@ namespace Midavex.Impl.Internal
 
 		public void RemoveOnlinePushListener(Action<string, Dictionary<string, object>> listener) {
 			try {
-				onlinePushListenerList.Remove(listener);
+				lock (onlinePushListenerList) {
+					onlinePushListenerList.Remove(listener);
+				}
 			} catch (Exception e) {
 				KGDebug.Exception (e);
 			}
