@@ -1056,7 +1056,7 @@ namespace Midavex.Impl.Internal
 			// _localPlayer must be set, because its profile is read before any check. Only a guest
 			// account may be linked: other accounts are answered with 4000 through AssertCallback.
 			KGIdpProfile before = _localPlayer.idpProfile;
-			KGDebug.Debug(before.ToString());
+			KGDebug.Debug(before != null ? before.ToString() : "null");
 			if (AssertCallback(before != null && before.IsValid(), new NZResult(4000, "account is null"), callback)) return;
 			if (AssertCallback(before.idpCode == KGIdpCode.Guest, new NZResult(4000, "current account != guest"), callback)) return;
 			
@@ -1358,7 +1358,7 @@ namespace Midavex.Impl.Internal
 			var rng = new System.Random ();
 			int numPlayers = players.Count;
 			for (int i = 0; i < numPlayers; ++i) {
-				int r = rng.Next(0, numPlayers-1);
+				int r = rng.Next(i, numPlayers);
 				Swap(playerIds, i, r);
 			}
 			if (receiverCount < playerIds.Count) return playerIds.GetRange (0, receiverCount);
@@ -1768,7 +1768,9 @@ namespace Midavex.Impl.Internal
 								            {
 									if (idpLoginResult.isSuccess)
 									{
-										// DO NOTHING
+										_authData.zinnyAccessToken = Convert.ToString(idpLoginContent["zat"]);
+										_authData.expiryTime = Convert.ToInt64(idpLoginContent["zatExpiryTime"]);
+										_authData.SaveToPersistentStorage();
 									}
 									else
 									{
