@@ -2,7 +2,7 @@
  * Gathers device and locale details once, in the constructor of a lazily created singleton, and
  * serves them through read-only properties. The device id comes from an editor setting, from a
  * network adapter's hardware address in the editor, or from a GUID kept in Common.PlayerPrefs on
- * device. The language comes from the Windows user locale in the editor or from Unity's system
+ * device. The language comes from the Windows user locale in the Windows editor or from Unity's system
  * language elsewhere. GetLocaleData later overwrites the country code from an HTTP lookup and,
  * outside the editor, asks native code for the language, whose answer lands in
  * NativeSystem_OnGetLanguage. Several values are fixed strings rather than queried ones.
@@ -27,7 +27,7 @@ namespace Midavex.Impl.Internal
         private static NZSystemInternal _instance = null;
 
         /// <summary>
-        /// Windows API import; GetLanguageCode calls it only when IsUnityEditor is true.
+        /// Windows API import; GetLanguageCode calls it only in the Windows editor.
         /// </summary>
         [DllImport("kernel32.dll")]
         private static extern int GetUserDefaultLCID();
@@ -182,7 +182,7 @@ namespace Midavex.Impl.Internal
 
         private string GetLanguageCode()
         {
-            if(NZSystemInternal.IsUnityEditor())
+            if(UnityEngine.Application.platform == UnityEngine.RuntimePlatform.WindowsEditor)
             {
                 // The Windows user locale id becomes a CultureInfo whose two-letter ISO name is
                 // returned, e.g. LCID 1031 (de-DE) gives de.
@@ -209,10 +209,12 @@ namespace Midavex.Impl.Internal
                 case SystemLanguage.Afrikaans: two_code = "af"; break;
                 case SystemLanguage.Arabic: two_code = "ar"; break;
                 case SystemLanguage.Basque: two_code = "eu"; break;
-                case SystemLanguage.Belarusian: two_code = "by"; break;
+                case SystemLanguage.Belarusian: two_code = "be"; break;
                 case SystemLanguage.Bulgarian: two_code = "bg"; break;
                 case SystemLanguage.Catalan: two_code = "ca"; break;
                 case SystemLanguage.Chinese: two_code = "zh"; break;
+                case SystemLanguage.ChineseSimplified: two_code = "zh"; break;
+                case SystemLanguage.ChineseTraditional: two_code = "zh"; break;
                 case SystemLanguage.Czech: two_code = "cs"; break;
                 case SystemLanguage.Danish: two_code = "da"; break;
                 case SystemLanguage.Dutch: two_code = "nl"; break;
