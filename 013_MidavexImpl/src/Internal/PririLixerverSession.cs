@@ -2,8 +2,8 @@
  * Keeps one shared session to the game server. Connect turns the app id, app secret, player id and
  * access token into a login request, appends its encoded string to the server address as the
  * prereq query parameter and opens a new NZSessionConnection. The open result goes first to the
- * caller and then to the single connection listener. SendRequest, SendPing and the push-listener
- * methods all use that same session field without a null check, so Connect must run first.
+ * caller and then to the single connection listener. SendRequest and the push-listener methods
+ * use that same session field without a null check, so Connect must run first.
  * Disconnect closes the session, clears the field and reports Disconnected.
  */
 using System;
@@ -73,7 +73,9 @@ namespace Midavex.Impl.Internal
             string prereqString = sessionRequest.EncodedRequestString();
 
             // Each Connect builds a fresh connection and overwrites the field; a connection
-            // already stored there is not closed here.
+            // already stored there is closed first.
+            if (this.session != null)
+                this.session.Close();
             this.session = new NZSessionConnection(true);
 
             this.session.Open(gameServerUrl + "?prereq=" + prereqString, 
@@ -186,12 +188,13 @@ namespace Midavex.Impl.Internal
 
         public void SendPing()
         {
-            // Runs through the async manager and skips the ping when the connection is not open.
+            // Runs through the async manager and skips the ping when there is no open connection.
             NZCore.instance.asyncManager.RunAsync(()=>{
                 KGDebug.Verbose("PririLixerverSession::SendPing");
 
-                if(this.session.IsOpened())
-                    this.session.SendPing();
+                NZSessionConnection current = this.session;
+                if(current != null && current.IsOpened())
+                    current.SendPing();
             });
         }
     }
