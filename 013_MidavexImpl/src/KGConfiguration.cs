@@ -298,9 +298,9 @@ namespace Midavex.Impl
                 this[keySessionUrl] = SessionUrl(serverType);
                 this[keyOpenApiUrl] = OpenApiUrl(serverType);
 
-                // Enum.Parse is case-sensitive here, so the stored debugLevel must match a
-                // KGDebug.LogLevel member name in exact case, for example "Verbose".
-                KGDebug.logLevel = (KGDebug.LogLevel)System.Enum.Parse(typeof(KGDebug.LogLevel), (string)this[keyDebugLevel]);
+                // Enum.Parse ignores case here, so the stored debugLevel matches a
+                // KGDebug.LogLevel member name in any case, for example "verbose" or "Verbose".
+                KGDebug.logLevel = (KGDebug.LogLevel)System.Enum.Parse(typeof(KGDebug.LogLevel), (string)this[keyDebugLevel], true);
             }
             catch (System.Exception e)
             {
