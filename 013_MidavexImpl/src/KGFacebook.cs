@@ -10,7 +10,7 @@ namespace Midavex.Impl
     {    
         public static void QueryProfile(string userId, Action<NZResult, KGFacebookProfile> callback)
         {
-            KGFacebookRequest.Request("/v3.1/me?"+userId+"&fields=picture,name", (NZResult result, Dictionary<string, object> content) => {
+            KGFacebookRequest.Request("/v3.1/"+userId+"?fields=picture,name", (NZResult result, Dictionary<string, object> content) => {
                 if(false == result.isSuccess)
                     callback(result, null);
                 else
