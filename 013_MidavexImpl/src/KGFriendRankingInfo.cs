@@ -35,7 +35,7 @@ namespace Midavex.Impl
         public override string ToString()
         {
             return $"<KGRankingInfo(isLocalPlayer:{isLocalPlayer.ToString()}, playerId:{playerId}, rank:{rank}, score:{score}, " +
-                   $"rankingProperties:{KGJson.ObjectToJson(rankingProperties)}, player:{player.ToString()})>";
+                   $"rankingProperties:{KGJson.ObjectToJson(rankingProperties)}, player:{player?.ToString()})>";
         }
     }
 }
