@@ -26,6 +26,11 @@ namespace Midavex.Impl
 
         internal KGObnenixTalkGroupChat(Dictionary<string, object> dic) : base(dic)
         {
+            memberThumbnailImageUrls = new List<string>();
+            object[] urls = dic.ContainsKey(keyMemberThunbnailImageUrls) ? dic[keyMemberThunbnailImageUrls] as object[] : null;
+            if (urls != null)
+                foreach (object url in urls)
+                    memberThumbnailImageUrls.Add(Convert.ToString(url));
         }
 
         public override string ToString()
