@@ -37,7 +37,10 @@ namespace Midavex.Impl
 
         public static void UnregisterOnlinPushListener(Action<Dictionary<string, object>> listener)
         {
-            var a = listenerPair[listener];
+            Action<string, Dictionary<string, object>> a;
+            if (listenerPair == null || listener == null || !listenerPair.TryGetValue(listener, out a))
+                return;
+            listenerPair.Remove(listener);
             NZCore.instance.sessionConnection.RemoveOnlinePushListener(a);
         }
 
