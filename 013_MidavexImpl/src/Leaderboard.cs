@@ -204,7 +204,8 @@ namespace Midavex.Impl
                             response[keyPlayerId] = Convert.ToString(score["playerId"]);
                             response[keyRank] = Convert.ToInt32(score["rank"]);
                             response[keyScore] = Convert.ToInt64(score["score"]);
-                            response[keyRankingProperties] = (Dictionary<string, object>)score["property"];
+                            if (score.ContainsKey("property"))
+                                response[keyRankingProperties] = (Dictionary<string, object>)score["property"];
 
                             rankingInfos.Add(new KGRankingInfo(response));
                         }
