@@ -514,7 +514,7 @@ namespace Midavex.Impl
 		
 		private static NZInfodeskAppUpdateStatus GetAppUpdateStatusFromString(string appUpdateStatusStr)
 		{
-			if (appUpdateStatusStr.Equals(keyNoNeedToUpdate, StringComparison.CurrentCultureIgnoreCase)) {
+			if (appUpdateStatusStr == null || appUpdateStatusStr.Equals(keyNoNeedToUpdate, StringComparison.CurrentCultureIgnoreCase)) {
 				return NZInfodeskAppUpdateStatus.NoNeedToUpdate;
 			} else if (appUpdateStatusStr.Equals(keyUpdateRecommended, StringComparison.CurrentCultureIgnoreCase)) {
 				return NZInfodeskAppUpdateStatus.UpdateRecommended;
@@ -538,6 +538,9 @@ namespace Midavex.Impl
 		
 		private static NZInfodeskAppServiceStatus GetAppServiceStatusFromString(string appServiceStatusStr)
 		{
+			if (appServiceStatusStr == null) {
+				return NZInfodeskAppServiceStatus.Open;
+			}
 			if (appServiceStatusStr.Equals(keyReady, StringComparison.CurrentCultureIgnoreCase)) {
 				return NZInfodeskAppServiceStatus.Ready;
 			} else if (appServiceStatusStr.Equals(keyOpen, StringComparison.CurrentCultureIgnoreCase)) {
