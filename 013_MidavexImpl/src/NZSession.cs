@@ -41,6 +41,9 @@ namespace Midavex.Impl {
             Action<string, Dictionary<string, object>> interalListener = (string uri, Dictionary<string, object> message) => {
                 listener(message);
             };
+            Action<string, Dictionary<string, object>> previousListener;
+            if (listenerPair.TryGetValue(listener, out previousListener))
+                NZCore.instance.sessionConnection.RemoveOnlinePushListener(previousListener);
             listenerPair[listener] = interalListener;
             NZCore.instance.sessionConnection.AddOnlinePushListener(interalListener);
 
@@ -51,7 +54,10 @@ namespace Midavex.Impl {
         /// </summary>
         /// <param name="listener"></param>
         public static void UnregisterOnlinPushListener(Action<Dictionary<string, object>> listener) {
-            Action<string, Dictionary<string, object>> interListener = listenerPair[listener];
+            Action<string, Dictionary<string, object>> interListener;
+            if (listenerPair == null || !listenerPair.TryGetValue(listener, out interListener))
+                return;
+            listenerPair.Remove(listener);
             NZCore.instance.sessionConnection.RemoveOnlinePushListener(interListener);
 
         }
