@@ -154,7 +154,7 @@ namespace Midavex.Impl.Obnenix
             KGDebug.Debug("appId : " + NZCore.instance.configuration.appId);
             KGDebug.Debug("playerId : " + sessionAuthData.playerId);
             Dictionary<string, object> m = new Dictionary<string, object>();
-            m.Add("Content-Type", "application/json; charset = UTF - 8");
+            m.Add("Content-Type", "application/json; charset=UTF-8");
             m.Add("appId", NZCore.instance.configuration.appId);
             m.Add("appSecret", NZCore.instance.configuration.appSecret);
             m.Add("zat", sessionAuthData.zinnyAccessToken);
@@ -231,6 +231,12 @@ namespace Midavex.Impl.Obnenix
             {
 
                 KGDebug.Debug("Refresh Token Response : " + contents);
+
+                if (!result.isSuccess)
+                {
+                    callback(result, null);
+                    return;
+                }
 
                 KGIdpProfile idpProfile = null;
                 try
