@@ -276,7 +276,7 @@ namespace Midavex.Impl.Obnenix
                 }
                 else
                 {
-                    if (content.ContainsKey("code"))
+                    if (content != null && content.ContainsKey("code"))
                     {
                         int code = (int)content["code"];
                         string msg = (string)content["msg"];
@@ -306,7 +306,7 @@ namespace Midavex.Impl.Obnenix
                 }
                 else
                 {
-                    if (content.ContainsKey("code"))
+                    if (content != null && content.ContainsKey("code"))
                     {
                         int code = (int)content["code"];
                         string msg = (string)content["msg"];
@@ -314,6 +314,8 @@ namespace Midavex.Impl.Obnenix
                             callback(new NZResult(KGObnenixUtil.ConvertErrorCode(code)));
                         return;
                     }
+                    if (callback != null)
+                        callback(result);
                 }
             });
         }
