@@ -114,6 +114,8 @@ namespace Midavex.Impl.Obnenix
         {
             // 순차적으로 각각의 상세 프로모션 정보를 조회할 수 있도록 콜백 등록
             // 마지막 상세 프로모션 조회가 완료되면 최종 콜백을 호출하여 최종 결과가 반환 되도록 한다. 
+            List<KGObnenixInvitationEvent> detailEvents = new List<KGObnenixInvitationEvent>();
+            bool failed = false;
             Action<NZResult, Dictionary<string, object>> detailEventsCallback = delegate(NZResult result, Dictionary<string, object> detailInvitationEvent)
             {
                 if (result.isSuccess)
@@ -143,6 +145,11 @@ namespace Midavex.Impl.Obnenix
                     {
                         callback(result, detailEvents);
                     }
+                }
+                else if (failed == false)
+                {
+                    failed = true;
+                    callback(result, null);
                 }
             };
             
@@ -231,7 +238,7 @@ namespace Midavex.Impl.Obnenix
 
                     LoadDetailInvitationEvents( eventLists, delegate (NZResult detailEventResult, List<KGObnenixInvitationEvent> detailEvents)
                     {
-                        callback(result, detailEvents);
+                        callback(detailEventResult, detailEvents);
                     });
 
                 }
