@@ -82,8 +82,8 @@ namespace Midavex.Impl.Obnenix
                                                 Dictionary<String, object> idpProfileDic = new Dictionary<String, object>();
                                                 idpProfileDic["idpCode"] = KGIdpCode.Obnenix;
                                                 idpProfileDic["userId"] = userId.ToString();
-                                                idpProfileDic["nickname"] = Convert.ToString(response["nickname"]);
-                                                idpProfileDic["thumbnailImageUrl"] = Convert.ToString(response["profile_image_url"]);
+                                                idpProfileDic["nickname"] = Convert.ToString(hostDic["nickname"]);
+                                                idpProfileDic["thumbnailImageUrl"] = Convert.ToString(hostDic["profile_image_url"]);
                                                 playerElement["idpProfile"] = idpProfileDic;
                                                 dic[keyPlayer] = playerElement;
                                                 dic[keyTotalJoinerCount] = totalCnt;
