@@ -127,8 +127,8 @@ namespace Midavex.Impl.Obnenix
                                                 Dictionary<String, object> idpProfileDic = new Dictionary<String, object>();
                                                 idpProfileDic["idpCode"] = KGIdpCode.Obnenix;
                                                 idpProfileDic["userId"] = idpId;
-                                                idpProfileDic["nickname"] = Convert.ToString(response["nickname"]);
-                                                idpProfileDic["thumbnailImageUrl"] = Convert.ToString(response["profile_image_url"]);
+                                                idpProfileDic["nickname"] = Convert.ToString(el["nickname"]);
+                                                idpProfileDic["thumbnailImageUrl"] = Convert.ToString(el["profile_image_url"]);
                                                 playerElement["idpProfile"] = idpProfileDic;
                                                 dic[keyPlayer] = playerElement;
                                             }
