@@ -106,12 +106,13 @@ namespace Midavex.Impl.Obnenix
 				Dictionary<String, Object> data1 = (Dictionary<String, Object>)info ["original"];
 				String filename = Convert.ToString (data1 ["filename"]);
 				url = imageCdnUrl + accessKey + "/" + filename;
-				callback (result, url);
 				} catch (Exception e) {
 					KGDebug.Exception (e);
 					int code = (int)NZResult.Code.KGAPIResponseParseException;
 					callback (new NZResult (code), url);
+					return;
 				}
+				callback (result, url);
 			});
 		}
 	}
