@@ -131,7 +131,7 @@ namespace Midavex.Impl.Obnenix
                 { "template_id", templateId },
                 { "receiver_id_type", "chat_id"},
                 { "receiver_id", chatId },
-                { "args n", arguments }
+                { "args", arguments }
             }, (NZResult result, Dictionary<string, object> content) =>
             {
                 callback(result);
