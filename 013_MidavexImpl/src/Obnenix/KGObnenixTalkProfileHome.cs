@@ -28,7 +28,7 @@ namespace Midavex.Impl.Obnenix {
                 return;
 
             nzResult = new NZResult(4000);
-            if(NZCore.instance.AssertCallback(!string.IsNullOrEmpty(webUrl) && execParams != null, nzResult, null, callback))
+            if(NZCore.instance.AssertCallback(!string.IsNullOrEmpty(webUrl) || execParams != null, nzResult, null, callback))
                 return;
 
             KGDebug.Debug("Impl.Obnenix.KGObnenixTalkProfileHome.PostFeed()");
@@ -76,19 +76,22 @@ namespace Midavex.Impl.Obnenix {
 			NZWWW.Request(url, NZWWW.NZHttpMethod.Post, headers, parameters, true, (result, contents) => {
 				KGDebug.Debug("UploadImage Response : " + contents);
 				string imageUrl = "";
+				NZResult callbackResult = result;
 				try {
-					Dictionary<string, object> imageResult = (Dictionary<string, object>)contents["images"];
-					if( imageResult.Count >= 0 ) {
-						object[] array = imageResult.Select(x => x.Value).ToArray();
-						imageUrl = Convert.ToString(array[0]);
-					} 
-                    callback(result, imageUrl);
+					if (result.isSuccess) {
+						Dictionary<string, object> imageResult = (Dictionary<string, object>)contents["images"];
+						if( imageResult.Count > 0 ) {
+							object[] array = imageResult.Select(x => x.Value).ToArray();
+							imageUrl = Convert.ToString(array[0]);
+						}
+					}
 				}
 				catch(Exception e) {
 					KGDebug.Exception(e);
 					int errorCode = 4001;
-					callback(new NZResult(errorCode), imageUrl);
+					callbackResult = new NZResult(errorCode);
 				}
+				callback(callbackResult, imageUrl);
 			});
 		}
 
