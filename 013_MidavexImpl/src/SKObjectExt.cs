@@ -41,6 +41,8 @@ namespace Midavex.Impl
                         result = (TReturn) (object) Convert.ToInt32(value);
                     else if (typeof(TReturn) == typeof(float))
                         result = (TReturn) (object) Convert.ToSingle(value);
+                    else if (value == null && default(TReturn) != null)
+                        result = defaultValue;
                     else
                         result = (TReturn) value;
 
@@ -89,7 +91,7 @@ namespace Midavex.Impl
         {
             // A missing key yields an empty string, which matches no member name, so defaultValue
             // is returned. For example, a stored "SANDBOX" matches a member named Sandbox.
-            var valueStr = dictionary.GetValueOrDefault(key, string.Empty);
+            var valueStr = dictionary.GetValueOrDefault(key, string.Empty) ?? string.Empty;
             foreach (TReturn entry in Enum.GetValues(typeof(TReturn)))
             {
                 if (entry.ToString().ToLower() == valueStr.ToLower()) return entry;
