@@ -419,7 +419,8 @@ namespace Midavex.SDK.Obnenix
         public static void SendInviteMessage(int eventId, KGObnenixProfile obnenixProfile, string templateId, Dictionary<string, object> argumentDic, KGResultCallback callback)
         {
             _SendInviteMessage(eventId, obnenixProfile, templateId, argumentDic, delegate(KGResult x) {
-                callback(x);
+                if(callback != null)
+                    callback(x);
             });
         }
 
