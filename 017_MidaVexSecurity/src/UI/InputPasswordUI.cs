@@ -33,6 +33,7 @@ namespace MidaVex.Security.UI
         private Transform circles;
         private Transform asterisks;
         private Image keypadImage;
+        private Sprite keypadSprite;
         
         private MonoTimer timer;
         private string password = "";
@@ -263,7 +264,17 @@ namespace MidaVex.Security.UI
                 bool isLoaded = texture.LoadImage(bytes);
                 if (isLoaded)
                 {
-                    keypadImage.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.0f, 0.0f), 100.0f);
+                    if (keypadSprite != null)
+                    {
+                        Destroy(keypadSprite.texture);
+                        Destroy(keypadSprite);
+                    }
+                    keypadSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.0f, 0.0f), 100.0f);
+                    keypadImage.sprite = keypadSprite;
+                }
+                else
+                {
+                    Destroy(texture);
                 }
 
                 StartCoroutine(DeleteCacheFile(path)); // 캐싱 파일 삭제
