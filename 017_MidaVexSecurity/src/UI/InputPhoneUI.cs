@@ -87,16 +87,16 @@ namespace MidaVex.Security.UI
 
         private char ValidatePositiveInteger(string text, int charIndex, char addedChar)
         {
-            if (!char.IsDigit(addedChar) && addedChar != '\b') // '\b' 체크는 글자를 지울 경우 int.Parse(text) 예외처리를 방지하기 위한 부분
+            if (!char.IsDigit(addedChar) && addedChar != '\b') // '\b' 체크는 글자를 지울 경우 long.Parse(text) 예외처리를 방지하기 위한 부분
             {
                 return '\0';
             }
 
             string newText = text.Insert(charIndex, addedChar.ToString());
-            if (addedChar.Equals('\b')) // '\b' 체크는 글자를 지울 경우 int.Parse(text) 예외처리를 방지하기 위한 부분
+            if (addedChar.Equals('\b')) // '\b' 체크는 글자를 지울 경우 long.Parse(text) 예외처리를 방지하기 위한 부분
                 newText = newText.Remove(newText.Length - 1);
 
-            if (int.TryParse(newText, out int value))
+            if (long.TryParse(newText, out long value))
             {
                 if (value >= 0)
                 {
