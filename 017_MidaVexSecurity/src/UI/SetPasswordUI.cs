@@ -36,6 +36,7 @@ namespace MidaVex.Security.UI
         private Transform asterisks;
         private Transform asterisks2;
         private Image keypadImage;
+        private Sprite keypadSprite;
         private InputStatus inputStatus = InputStatus.AllGray;
         private MonoTimer timer;
 
@@ -394,7 +395,17 @@ namespace MidaVex.Security.UI
 
                 if (texture.LoadImage(bytes))
                 {
-                    keypadImage.sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0, 0), 100, 0, SpriteMeshType.FullRect);
+                    if (keypadSprite != null)
+                    {
+                        Destroy(keypadSprite.texture);
+                        Destroy(keypadSprite);
+                    }
+                    keypadSprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0, 0), 100, 0, SpriteMeshType.FullRect);
+                    keypadImage.sprite = keypadSprite;
+                }
+                else
+                {
+                    Destroy(texture);
                 }
 
                 StartCoroutine(DeleteCacheFile(path));
