@@ -79,7 +79,7 @@ namespace MidaVex.Setting.Android
                 }
                 else if(Application.platform == RuntimePlatform.WindowsEditor)
                 {
-                    manifestPath = Path.Combine(EditorApplication.applicationPath , "../PlaybackEngines/androidplayer/Apk/UnityManifest.xml");
+                    manifestPath = Path.Combine(EditorApplication.applicationContentsPath , "PlaybackEngines/androidplayer/Apk/UnityManifest.xml");
                 }
               
                 if(!File.Exists(manifestPath))
@@ -91,7 +91,7 @@ namespace MidaVex.Setting.Android
                     }
                     else if(Application.platform == RuntimePlatform.WindowsEditor)
                     {
-                        manifestPath = Path.Combine(EditorApplication.applicationPath , "../PlaybackEngines/AndroidPlayer/Apk/AndroidManifest.xml");
+                        manifestPath = Path.Combine(EditorApplication.applicationContentsPath , "PlaybackEngines/AndroidPlayer/Apk/AndroidManifest.xml");
                     }
                 }
 
