@@ -54,9 +54,18 @@ namespace MidaVex.Setting
                     
                     if (!string.IsNullOrEmpty(repository))
                     {
-                        // ReSharper disable once PossibleNullReferenceException
                         var xmlRepositories = androidPackage.FindChildNode("repositories");
+                        if (xmlRepositories == null)
+                        {
+                            xmlRepositories = Document.CreateElement("repositories");
+                            androidPackage.AppendChild(xmlRepositories);
+                        }
                         var xmlRepository = xmlRepositories.FindChildNode("repository");
+                        if (xmlRepository == null)
+                        {
+                            xmlRepository = Document.CreateElement("repository");
+                            xmlRepositories.AppendChild(xmlRepository);
+                        }
                         xmlRepository.InnerText = repository;
                     }
                     
@@ -140,22 +149,22 @@ namespace MidaVex.Setting
                     if (!string.Equals(version, versionAttr.Value))
                     {
                         versionAttr.Value = version;
-                        if (addToAllTargets)
-                        {
-                            if (addToAllTargetAttr == null)
-                            {
-                                XmlAttribute xmlAttr = Document.CreateAttribute("addToAllTargets");
-                                xmlAttr.Value = "true";
-                                iosPod.Attributes.Append(xmlAttr);
-                            }
-                            else
-                            {
-                                addToAllTargetAttr.Value = "true";
-                            }
-                        }
-                        Document.Save(SettingManager.MidaVexDependenciesAbsolutePath);
-                        return;
                     }
+                    if (addToAllTargets)
+                    {
+                        if (addToAllTargetAttr == null)
+                        {
+                            XmlAttribute xmlAttr = Document.CreateAttribute("addToAllTargets");
+                            xmlAttr.Value = "true";
+                            iosPod.Attributes.Append(xmlAttr);
+                        }
+                        else
+                        {
+                            addToAllTargetAttr.Value = "true";
+                        }
+                    }
+                    Document.Save(SettingManager.MidaVexDependenciesAbsolutePath);
+                    return;
                 }
             }
 
