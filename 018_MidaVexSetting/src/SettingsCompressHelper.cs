@@ -41,8 +41,10 @@ namespace MidaVex.Setting
 
             var di = Directory.CreateDirectory(destinationDirectoryName);
             var dirFullPath = di.FullName;
+            if (!dirFullPath.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal))
+                dirFullPath += Path.DirectorySeparatorChar;
 
-            var totalCount = source.Entries.Count;
+            var totalCount = source.Entries.Count(e => Path.GetFileName(e.FullName).Length != 0);
             double totalSize = source.Entries.Sum(e => e.Length);
             var processedCount = 0;
             double processedSize = 0;
