@@ -77,11 +77,13 @@ namespace MidaVex.Setting.UI
                     // 버퍼에 저장된 하위 노드들을 역순으로 정렬하여 부모 노드에 추가
                     var (parentNode, parentLevel) = stack.Pop();
                     childrenBuffer.Reverse();
-                    var newParentNode = new TreeViewItemData<SdkGuideTreeView.GuideDocument>(parentNode.id, parentNode.data, childrenBuffer.ToList());
+                    var newParentNode = new TreeViewItemData<SdkGuideTreeView.GuideDocument>(parentNode.id, parentNode.data, parentNode.children.Concat(childrenBuffer).ToList());
                     stack.Push((newParentNode, parentLevel));
                     childrenBuffer.Clear(); // 버퍼 비우기
                 }
             }
+            for (int i = childrenBuffer.Count - 1; i >= 0; i--)
+                stack.Push((childrenBuffer[i], currentLevel));
         }
         private List<TreeViewItemData<SdkGuideTreeView.GuideDocument>> CollectTreeViewItems(Stack<(TreeViewItemData<SdkGuideTreeView.GuideDocument> item, int level)> stack)
         {
