@@ -57,7 +57,8 @@ namespace Midavex.Impl
                                         Dictionary<string, object> rikingInfoDic = new Dictionary<string, object>();
                                         rikingInfoDic[keyPlayerId] = Convert.ToString(converted["playerId"]);
                                         rikingInfoDic[keyScore] = Convert.ToInt64(converted["score"]);
-                                        rikingInfoDic[keyRankingProperties] = (Dictionary<string, object>) converted["property"];
+                                        if (converted.ContainsKey("property"))
+                                            rikingInfoDic[keyRankingProperties] = (Dictionary<string, object>) converted["property"];
                                         if (Convert.ToInt64(converted["score"]) == 0) {
                                             rikingInfoDic[keyRank] = 0;
                                         }else{
@@ -203,7 +204,8 @@ namespace Midavex.Impl
                                         Dictionary<string, object> rikingInfoDic = new Dictionary<string, object>();
                                         rikingInfoDic[keyPlayerId] = Convert.ToString(converted["playerId"]);
                                         rikingInfoDic[keyScore] = Convert.ToInt64(converted["score"]);
-                                        rikingInfoDic[keyRankingProperties] = (Dictionary<string, object>) converted["property"];
+                                        if (converted.ContainsKey("property"))
+                                            rikingInfoDic[keyRankingProperties] = (Dictionary<string, object>) converted["property"];
                                         if (Convert.ToInt64(converted["score"]) == 0) {
                                             rikingInfoDic[keyRank] = 0;
                                         }else{
