@@ -75,7 +75,7 @@ namespace Midavex.Base
 	    {
 	    	// Reads the raw value as a string (empty when missing) and compares it
 	    	// case-insensitively with each enum name, so "error" matches a member named Error.
-	    	string value = GetValueOrDefault(dictionary, key, string.Empty);
+	    	string value = GetValueOrDefault(dictionary, key, string.Empty) ?? string.Empty;
 	        foreach(TReturn reVal in Enum.GetValues(typeof(TReturn))){
 	        	if(reVal.ToString().ToLower() == value.ToLower()) return reVal;
 	        }
