@@ -30,6 +30,9 @@ namespace Midavex.Impl
             {
                 listener(message);
             });
+            Action<string, Dictionary<string, object>> previous;
+            if (listenerPair.TryGetValue(listener, out previous))
+                NZCore.instance.sessionConnection.RemoveOnlinePushListener(previous);
             listenerPair[listener] = a;
 
             NZCore.instance.sessionConnection.AddOnlinePushListener(a);
