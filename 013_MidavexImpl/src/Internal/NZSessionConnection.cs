@@ -32,6 +32,7 @@ namespace Midavex.Impl.Internal
 
         static Dictionary<int, NZSessionConnection> webSocketInstances = new Dictionary<int, NZSessionConnection>();
         static int socketId = 0;
+        static bool certificateCallbackAdded;
 
         private Action<NZResult> openCallback;
 
@@ -94,12 +95,16 @@ namespace Midavex.Impl.Internal
             else
             {
                 // SSL
-                System.Net.ServicePointManager.ServerCertificateValidationCallback +=
-                    (sender, certificate, chain, sslPolicyErrors) =>
-                    {
-                        Debug.Verbose("CERT : " + certificate.Subject);
-                        return sslPolicyErrors == SslPolicyErrors.None;
-                    };
+                if (!certificateCallbackAdded)
+                {
+                    certificateCallbackAdded = true;
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback +=
+                        (sender, certificate, chain, sslPolicyErrors) =>
+                        {
+                            Debug.Verbose("CERT : " + certificate.Subject);
+                            return sslPolicyErrors == SslPolicyErrors.None;
+                        };
+                }
 
                 ws = new WebSocket(serverAddress);
 
@@ -253,7 +258,12 @@ namespace Midavex.Impl.Internal
                 if (uri.Equals(keyOnlinePushMessageUri_v1, StringComparison.OrdinalIgnoreCase)
                     || uri.Equals(keyOnlinePushMessageUri_v2, StringComparison.OrdinalIgnoreCase))
                 {
-                    foreach (var listener in onlinePushListenerList)
+                    Action<string, Dictionary<string, object>>[] listeners;
+                    lock (onlinePushListenerList)
+                    {
+                        listeners = onlinePushListenerList.ToArray();
+                    }
+                    foreach (var listener in listeners)
                     {
                         NZCore.instance.RunOnMainThread(() =>
                         {
@@ -361,7 +371,6 @@ namespace Midavex.Impl.Internal
                     NZCore.instance.asyncManager.QueueOnMainThread(() =>
                     {
                         callback(new NZResult(1001, native_ws != null ? native_ws.Error : ""));
-                        openCallback = null;
                     });
                 }
             }
@@ -441,13 +450,13 @@ namespace Midavex.Impl.Internal
                 }
                 else
                 {
-                    ws.Send(requestString);
-
                     if (callback != null)
                     {
                         /* 트랜잭셕 타임아웃 처리 */
                         transaction.StartTimeoutTimer(this.OnTimeout);
                     }
+
+                    ws.Send(requestString);
                 }
             }
             catch (Exception e)
@@ -492,7 +501,10 @@ namespace Midavex.Impl.Internal
         {
             try
             {
-                onlinePushListenerList.Add(listener);
+                lock (onlinePushListenerList)
+                {
+                    onlinePushListenerList.Add(listener);
+                }
             }
             catch (Exception e)
             {
@@ -503,7 +515,10 @@ namespace Midavex.Impl.Internal
         {
             try
             {
-                onlinePushListenerList.Remove(listener);
+                lock (onlinePushListenerList)
+                {
+                    onlinePushListenerList.Remove(listener);
+                }
             }
             catch (Exception e)
             {
