@@ -195,15 +195,15 @@ namespace Midavex.Impl.Obnenix
                     }
 
                     idpProfile.SaveToPersistentStorage();
-
-                    callback(result, idpProfile);
                 }
                 catch (Exception ex)
                 {
                     KGDebug.Exception(ex);
                     int code = 4001;
                     callback(new NZResult(code), idpProfile);
+                    return;
                 }
+                callback(result, idpProfile);
 
             });
         }
@@ -255,8 +255,6 @@ namespace Midavex.Impl.Obnenix
                     }
 
                     idpProfile.SaveToPersistentStorage();
-
-                    callback(result, idpProfile);
                 }
                 catch (Exception ex)
                 {
@@ -264,7 +262,9 @@ namespace Midavex.Impl.Obnenix
 
                     int code = 4001;
                     callback(new NZResult(code), idpProfile);
+                    return;
                 }
+                callback(result, idpProfile);
 
             });
         }
