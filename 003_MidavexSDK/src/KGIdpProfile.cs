@@ -113,7 +113,7 @@ namespace Midavex.SDK
             "<KGIdpProfile(idpCode:{0}, idpUserId:{1}, idpAccessToken:{2})>",
             this.idpCode,
             this.idpUserId,
-            this.idpAccessToken);
+            "****");
         }
 
         private static void _RefreshLocalIdpProfile(System.Action<KGResult> callback)

@@ -31,7 +31,7 @@ namespace Midavex.SDK
             return string.Format("<KGAppleGameCenterProfile(idpCode:{0}, idpUserId:{1}, idpAccessToken:{2})>",
                                  this.idpCode,
                                  this.idpUserId,
-                                 this.idpAccessToken);
+                                 "****");
         }
     }
 
@@ -54,7 +54,7 @@ namespace Midavex.SDK
             return string.Format("<KGGuestProfile(idpCode:{0}, idpUserId:{1}, idpAccessToken:{2})>",
                                  this.idpCode,
                                  this.idpUserId,
-                                 this.idpAccessToken);
+                                 "****");
         }
     }
 
@@ -179,7 +179,7 @@ namespace Midavex.SDK
             return string.Format("<KGFacebookProfile(idpCode:{0}, idpUserId:{1}, idpAccessToken:{2}, name:{3}, profileImageUrl:{4}, expireTime:{5}, permissions:{6}, refreshTime:{7})>",
                                  this.idpCode,
                                  this.idpUserId,
-                                 this.idpAccessToken,
+                                 "****",
                                  this.name,
                                  this.profileImageUrl,
                                  this.expireTime,
@@ -373,7 +373,7 @@ namespace Midavex.SDK
             return string.Format("<KGGoogleProfile(idpCode:{0}, idpUserId:{1}, idpAccessToken:{2})>",
                                  this.idpCode,
                                  this.idpUserId,
-                                 this.idpAccessToken);
+                                 "****");
         }
     }
 }

@@ -164,7 +164,7 @@ namespace Midavex.Impl
         public override string ToString()
         {
             return string.Format("<KGObnenixProfile(idpCode:{0}, idpUserId:{1}, idpAccessToken:{2}, nickname:{3}, serviceUserId:{4}, uuid:{5}, thumbnailImageUrl:{6}, isAppRegistered:{7}, isAllowedMessage:{8}, obnenixTalkOS:{9}, remainingInviteCount:{10}, remainingGroupMessageCount:{11})",
-                idpCode, userId, accessToken, nickname, serviceUserId.ToString(), uuid, thumbnailImageUrl, isAppRegistered.ToString(), isAllowedMessage.ToString(), obnenixTalkOS.ToString(), remainingInviteCount, remainingGroupMessageCount);
+                idpCode, userId, "****", nickname, serviceUserId.ToString(), uuid, thumbnailImageUrl, isAppRegistered.ToString(), isAllowedMessage.ToString(), obnenixTalkOS.ToString(), remainingInviteCount, remainingGroupMessageCount);
         }
 
         private static KGOSType OSTypeFromString(string osType)
