@@ -32,9 +32,8 @@ namespace Midavex.Impl
 
                     // long, int and float go through Convert rather than an unboxing cast, so a boxed
                     // double 3.0 read as int gives 3, a JSON integer read as float keeps its value, and
-                    // a stored null gives 0 rather than the default. Only InvalidCastException falls
-                    // back to the default; a FormatException or OverflowException from Convert reaches
-                    // the caller.
+                    // a stored null gives 0 rather than the default. An InvalidCastException, or a
+                    // FormatException or OverflowException from Convert, falls back to the default.
                     if (typeof(TReturn) == typeof(long))
                         result = (TReturn) (object) Convert.ToInt64(value);
                     else if (typeof(TReturn) == typeof(int))
@@ -48,7 +47,7 @@ namespace Midavex.Impl
 
                     return result;
                 }
-                catch (InvalidCastException)
+                catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException)
                 {
                     KGDebug.Debug("InvalidCasting : " + key.ToString() + " / " + value.ToString() + " / "
                                   + value.GetType().Name + " -> " + typeof(TReturn).Name);
