@@ -22,6 +22,14 @@ namespace Midavex.SDK.Tests
         [Fact]
         public void CustomUILogin_Obnenix_AnswersOnce_WithTheObnenixProfile()
         {
+            KGResult badPaste = null;
+            KGSessionForCustomUI.Login(KGIdpCode.Obnenix, r => badPaste = r);
+            Assert.True(Frames(() => GameObject.Find("KGIdpAccessTokenInputUI(Clone)") != null));
+            GameObject.Find("KGIdpAccessTokenInputUI(Clone)").transform.Find("Layer").Find("AccessTokenInputField")
+                .GetComponent<UnityEngine.UI.InputField>().text = "no auth info";
+            Press("KGIdpAccessTokenInputUI", "ConfirmButton");
+            Assert.Equal(4001, Wait(() => badPaste).code);                 // a paste that is no auth info answers a client error
+
             var answers = new List<KGResult>();
             KGSessionForCustomUI.Login(KGIdpCode.Obnenix, answers.Add);
             PasteObnenixAuthInfo("alice");
@@ -176,12 +184,23 @@ namespace Midavex.SDK.Tests
             Assert.Equal(200, GuestLogin().code);
             KGResult logout = null;
             KGSessionForCustomUI.Logout(r => logout = r);
+            Press("KGLogoutUI", "CancelButton");
+            Assert.Equal(9001, Wait(() => logout).code);                   // a cancelled screen still answers
+            logout = null;
+            KGSessionForCustomUI.Logout(r => logout = r);
             Press("KGLogoutUI", "LogoutButton");
             Assert.Equal(200, Wait(() => logout).code);
+            logout = null;
+            KGSessionForCustomUI.Logout(r => logout = r);
+            Assert.Equal(3002, Wait(() => logout).code);                   // no account: not authorized
 
             Assert.Equal(200, ObnenixLogin("bob").code);                  // its Obnenix logout follows the unregister
             var player = Store.Players[KGLocalPlayer.currentPlayer.playerId];
             KGResult unregister = null;
+            KGSessionForCustomUI.Unregister(r => unregister = r);
+            Press("KGUnregisterUI", "CancelButton");
+            Assert.Equal(9001, Wait(() => unregister).code);
+            unregister = null;
             KGSessionForCustomUI.Unregister(r => unregister = r);
             Press("KGUnregisterUI", "UnregisterButton");
             try
