@@ -80,6 +80,16 @@ namespace Midavex.SDK.Tests
                 Assert.True(SdkTestHost.Frames(() => result != null));
                 Assert.Equal(200, result.code);
                 Assert.Null(GameObject.Find("KGMessageBoxWithOneButtonUI(Clone)"));
+
+                var answered = false;
+                Impl.Unity.KGCoppa.ShowCoppaPopup(13, r => answered = true);      // born 13 years ago today: old enough
+                Assert.True(SdkTestHost.Frames(() => GameObject.Find("KGCoppaUI(Clone)") != null));
+                var ui = GameObject.Find("KGCoppaUI(Clone)").GetComponent<Impl.Unity.KGCoppa.KGCoppaUI>();
+                (ui.yearValue, ui.monthValue, ui.dayValue) = (DateTime.Now.Year - 13, DateTime.Now.Month, DateTime.Now.Day);
+                Press("KGCoppaUI(Clone)", "ConfirmButton");
+                Assert.True(SdkTestHost.Frames(() => answered));
+                SdkTestHost.Frames(() => false, 10);
+                Assert.Null(GameObject.Find("KGMessageBoxWithOneButtonUI(Clone)"));
             }
             finally
             {
