@@ -25,6 +25,7 @@ namespace Midavex.Impl.Tests
             Assert.Equal(200, login.code);
             Assert.True(KGSession.isLoggedIn);
             Assert.Equal("player1", NZCore.instance.localPlayer.playerId);
+            Assert.Equal("en", KGSystem.languageCode);                     // the system language in the Linux editor
 
             // The heartbeat timer (infodesk heartbeatInterval 100 ms) only fires from a frame.
             int Beats() => ImplTestHost.Socket.Uris.Count(u => u == "presence://v2/player/heartbeat");
