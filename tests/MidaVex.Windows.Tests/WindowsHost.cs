@@ -97,7 +97,7 @@ namespace MidaVex.Windows.Tests
         }
 
         // An active object whose path from its root ends with the given path; the newest one if several do.
-        static GameObject Find(string path)
+        internal static GameObject Find(string path)
         {
             var found = SceneManager.GetActiveScene().GetRootGameObjects().Where(g => g.activeInHierarchy)
                 .SelectMany(g => Paths(g.transform, g.name)).LastOrDefault(p => ("/" + p.path).EndsWith("/" + path)).t;

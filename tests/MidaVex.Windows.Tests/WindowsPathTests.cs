@@ -32,6 +32,10 @@ namespace MidaVex.Windows.Tests
             registerScreens.Add(ScreenNames());
             Press("MainLayout/ConfirmButton");
             registerScreens.Add(ScreenNames());
+            var tel = Find("Tel Input/InputField").GetComponents<TMPro.TMP_InputField>().First();
+            Type("Tel Input/InputField", "031-1234-5678");
+            Assert.Equal("03112345678", tel.text);                             // more than an int holds
+            tel.text = "";
             Type("Tel Input/InputField", "010-1234-5678");
             Press("MainLayout/ConfirmButton");
             registerScreens.Add(ScreenNames());
