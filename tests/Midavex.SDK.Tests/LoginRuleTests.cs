@@ -93,6 +93,18 @@ namespace Midavex.SDK.Tests
         }
 
         [Fact]
+        public void ZatRefresh_406_LogsInAgain_AndUsesTheNewZat()
+        {
+            Assert.Equal(200, GuestLogin().code);
+            var zat = KGSession.accessToken;
+            Session.Expiry = 1;                                          // expired on the server
+            NZCore.instance.authData.expiryTime = 1;                     // and by the client's clock, so the login goes by device
+            NZCore.instance.RefreshZAT(r => { });
+            Assert.True(Frames(() => KGSession.accessToken != zat), "the zat of the new login was not kept");
+            Assert.True(Store.Sessions.ContainsKey(KGSession.accessToken));
+        }
+
+        [Fact]
         public void PunishedOrUnregisteredPlayer_461And463_KeepTheStoredAccount_AndTellWhy()
         {
             StoreAccounts();
