@@ -65,6 +65,13 @@ namespace MidaVex.Setting.Tests
             p.Config.options.useObnenix = false;
             EditorApplication.ExecuteMenuItem("MidaVex/Apply Configuration");
             Assert.DoesNotContain("idp_obnenix", p.Read(Dependencies));
+
+            p.Config.options.useObnenix = true;                                // added without a repository, which comes later
+            p.Config.nativeSdkDependencies.obnenixRepo = null;
+            EditorApplication.ExecuteMenuItem("MidaVex/Apply Configuration");
+            p.Config.nativeSdkDependencies.obnenixRepo = "https://repo.example/obnenix";
+            EditorApplication.ExecuteMenuItem("MidaVex/Apply Configuration");
+            Assert.Contains("<repository>https://repo.example/obnenix</repository>", p.Read(Dependencies));
         }
 
         [Fact]
