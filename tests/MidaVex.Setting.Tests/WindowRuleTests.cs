@@ -76,6 +76,11 @@ namespace MidaVex.Setting.Tests
 
             Assert.Equal(new[] { "1 A>a", "4 D>d" }, roots.Select(r => $"{r.id} {r.data.Name}>{r.data.DocumentPath}"));
             Assert.Equal(new[] { "2 B>pages/b", "3 C>" }, roots[0].children.Select(r => $"{r.id} {r.data.Name}>{r.data.DocumentPath}"));
+
+            string Tree(string markdown) => string.Join(" ", new SdkMarkdownRenderer().CreateGuideTree(new SdkMarkdownParser(null).Parse(markdown))
+                .Select(r => r.data.Name + "{" + string.Join(",", r.children.Select(c => c.data.Name)) + "}"));
+            Assert.Equal("X{} Y{}", Tree("## X\n## Y"));                       // no level-one heading
+            Assert.Equal("A{B,C}", Tree("# A\n### B\n## C"));                  // a level skipped
         }
 
         [Fact]
