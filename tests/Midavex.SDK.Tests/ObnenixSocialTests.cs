@@ -246,6 +246,8 @@ namespace Midavex.SDK.Tests
         {
             var stranger = new KGObnenixProfile(new Dictionary<string, object> { ["idpCode"] = "obnenix", ["memberKey"] = "mk-3002", ["impressionId"] = "imp-none" });
             Assert.Equal(4000, Result(cb => KGObnenixInvitation.SendInviteMessage(11, stranger, "inv", null, cb)).code);
+            var noMemberKey = new KGObnenixProfile(new Dictionary<string, object> { ["idpCode"] = "obnenix" });
+            Assert.Equal(4000, Result(cb => KGObnenixInvitation.SendInviteMessage(11, noMemberKey, "inv", null, cb)).code);   // no request to send
         }
     }
 }
