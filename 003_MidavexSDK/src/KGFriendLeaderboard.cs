@@ -56,7 +56,7 @@ namespace Midavex.SDK
         {
             _LoadFriendRankings(leaderboardId, delegate(KGResult x, List<KGFriendRankingInfo> y)
             {
-                callback(x, y);
+                if (callback != null) callback(x, y);
             });
         }
 
@@ -108,7 +108,7 @@ namespace Midavex.SDK
         {
             _LoadLastSeasonFriendRankings(leaderboardId, delegate(KGResult x, List<KGFriendRankingInfo> y)
             {
-                callback(x, y);
+                if (callback != null) callback(x, y);
             });
         }
 
@@ -161,7 +161,7 @@ namespace Midavex.SDK
         {
             _LoadPlayersRankings(playerIds,leaderboardId, delegate(KGResult x, List<KGFriendRankingInfo> y)
             {
-                callback(x, y);
+                if (callback != null) callback(x, y);
             });
         }
 
@@ -214,7 +214,7 @@ namespace Midavex.SDK
         {
             _LoadLastSeasonPlayersRankings(playerIds,leaderboardId, delegate(KGResult x, List<KGFriendRankingInfo> y)
             {
-                callback(x, y);
+                if (callback != null) callback(x, y);
             });
         }
     }

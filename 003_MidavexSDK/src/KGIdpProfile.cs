@@ -143,7 +143,7 @@ namespace Midavex.SDK
         public static void RefreshLocalIdpProfile(KGResultCallback callback)
         {
             _RefreshLocalIdpProfile((KGResult x) => {
-                callback(x);
+                if (callback != null) callback(x);
             });
         }
     }

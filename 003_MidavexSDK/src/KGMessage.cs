@@ -224,7 +224,8 @@ namespace Midavex.SDK
         public static void LoadMessages(string messageBoxId, KGMessageState states, long nextPageKey, int count, KGResultWithMessagesCallback callback)
         {
             _LoadMessages(messageBoxId, states, nextPageKey, count, (KGResult x, List<KGMessage> y, long z, int w, int v) => {
-                callback(x, y, z, w, v);
+                if (callback != null)
+                    callback(x, y, z, w, v);
             });
         }
 
@@ -265,7 +266,8 @@ namespace Midavex.SDK
         public static void LoadUnreadMessageCount(string messageBoxId, KGResultWithMessageCountCallback callback)
         {
             _LoadUnreadMessageCount(messageBoxId, (KGResult x, int y) => {
-                callback(x, y);
+                if (callback != null)
+                    callback(x, y);
             });
         }
 

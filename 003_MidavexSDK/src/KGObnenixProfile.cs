@@ -595,7 +595,7 @@ namespace Midavex.SDK
         {
             _RequestAgeVerification(
                 (KGResult x) => {
-                    callback(x);
+                    if (callback != null) callback(x);
                 }
             );
         }

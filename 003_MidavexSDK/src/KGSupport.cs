@@ -105,7 +105,7 @@ namespace Midavex.SDK
 	    /// <param name="callback">The callback to be invoked after the CS has been shown</param>
 	    public static void ShowNoticeView(string noticeKey, KGResultWithDeepLinkUrlCallback callback)
 	    {
-			KGSupport._ShowNoticeView(noticeKey, (x, y) => callback(x, y));
+			KGSupport._ShowNoticeView(noticeKey, (x, y) => { if (callback != null) callback(x, y); });
         }
 		
 		/// <summary>
@@ -151,7 +151,7 @@ namespace Midavex.SDK
 	    /// <param name="callback">The callback to be invoked after the CS has been shown</param>
 	    public static void ShowNoticeView(KGResultWithDeepLinkUrlCallback callback)
 	    {
-			KGSupport._ShowNoticeView((x, y) => callback(x, y));
+			KGSupport._ShowNoticeView((x, y) => { if (callback != null) callback(x, y); });
         }
 		
 		/// <summary>
@@ -197,7 +197,7 @@ namespace Midavex.SDK
 	    /// <param name="callback">The callback to be invoked after the CS has been shown</param>
 	    public static void ShowNoticeViewForOneDay(KGResultWithDeepLinkUrlCallback callback)
 	    {
-			KGSupport._ShowNoticeViewForOneDay((x, y) => callback(x, y));
+			KGSupport._ShowNoticeViewForOneDay((x, y) => { if (callback != null) callback(x, y); });
         }
 		
 		/// <summary>
@@ -245,7 +245,7 @@ namespace Midavex.SDK
 	    /// <param name="callback">The callback to be invoked after the CS has been shown</param>
 	    public static void ShowNoticeViewForOneDay(string noticeKey, KGResultWithDeepLinkUrlCallback callback)
 	    {
-			KGSupport._ShowNoticeViewForOneDay(noticeKey, (x, y) => callback(x, y));
+			KGSupport._ShowNoticeViewForOneDay(noticeKey, (x, y) => { if (callback != null) callback(x, y); });
         }
 		
 		/// <summary>
@@ -324,7 +324,7 @@ namespace Midavex.SDK
 
 	    public static void ShowEventWall(KGResultWithDeepLinkUrlCallback callback)
 	    {
-			KGSupport._ShowEventWall((x, y) => callback(x, y));
+			KGSupport._ShowEventWall((x, y) => { if (callback != null) callback(x, y); });
         }
 		
 		/// <summary>
@@ -354,7 +354,7 @@ namespace Midavex.SDK
 
 	    public static void ShowNoticeOnlyView(KGResultWithDeepLinkUrlCallback callback)
 	    {
-			KGSupport._ShowNoticeOnlyView((x, y) => callback(x, y));
+			KGSupport._ShowNoticeOnlyView((x, y) => { if (callback != null) callback(x, y); });
         }
 		
 		/// <summary>
@@ -449,7 +449,7 @@ namespace Midavex.SDK
 	    /// <param name="callback">The callback to be invoked after the CS has been shown</param>
 	    public static void ShowCommunityView(KGResultWithDeepLinkUrlCallback callback)
 	    {
-			KGSupport._ShowCommunityView((x, y) => callback(x, y));
+			KGSupport._ShowCommunityView((x, y) => { if (callback != null) callback(x, y); });
         }
 		
 		/// <summary>
@@ -498,7 +498,7 @@ namespace Midavex.SDK
 	    /// <param name="callback">The callback to be invoked after the CS has been shown</param>
 	    public static void ShowCommunityView(string pageCode, KGResultWithDeepLinkUrlCallback callback)
 	    {
-			KGSupport._ShowCommunityView(pageCode, (x, y) => callback(x, y));
+			KGSupport._ShowCommunityView(pageCode, (x, y) => { if (callback != null) callback(x, y); });
         }
 		
 		/// <summary>
@@ -547,7 +547,7 @@ namespace Midavex.SDK
 	    /// <param name="callback">The callback to be invoked after the CS has been shown</param>
 	    public static void ShowCommunityView(long articleId, KGResultWithDeepLinkUrlCallback callback)
 	    {
-			KGSupport._ShowCommunityView(articleId, (x, y) => callback(x, y));
+			KGSupport._ShowCommunityView(articleId, (x, y) => { if (callback != null) callback(x, y); });
         }
 		
 		/// <summary>
@@ -588,7 +588,7 @@ namespace Midavex.SDK
 
 	    public static void ShowGachaOddsView(KGResultWithDeepLinkUrlCallback callback)
 	    {
-			KGSupport._ShowGachaOddsView((x, y) => callback(x, y));
+			KGSupport._ShowGachaOddsView((x, y) => { if (callback != null) callback(x, y); });
         }
 		
 		/// <summary>
@@ -617,7 +617,7 @@ namespace Midavex.SDK
 
 	    public static void ShowDaumCafeView(KGResultWithDeepLinkUrlCallback callback)
 	    {
-			KGSupport._ShowDaumCafeView((x, y) => callback(x, y));
+			KGSupport._ShowDaumCafeView((x, y) => { if (callback != null) callback(x, y); });
         }
 		
 		/// <summary>
@@ -649,7 +649,7 @@ namespace Midavex.SDK
 
 	    public static void ShowDaumCafeView(string url, KGResultWithDeepLinkUrlCallback callback)
 	    {
-			KGSupport._ShowDaumCafeView(url, (x, y) => callback(x, y));
+			KGSupport._ShowDaumCafeView(url, (x, y) => { if (callback != null) callback(x, y); });
         }
 	}
 }

@@ -82,7 +82,7 @@ namespace Midavex.SDK.Obnenix
 		{
 			_SendGuildChatMessage(worldId, guildId, templateId, extra, (x) =>
 			{
-				callback(x);
+				if (callback != null) callback(x);
 			});
 		}
 
@@ -125,7 +125,7 @@ namespace Midavex.SDK.Obnenix
 		{
 			_SendNewGuildChatMessage(worldId, guildId, templateId, extra, (x) =>
 			{
-				callback(x);
+				if (callback != null) callback(x);
 			});
 		}
 

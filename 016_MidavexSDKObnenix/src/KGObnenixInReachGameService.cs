@@ -37,7 +37,7 @@ namespace Midavex.SDK.Obnenix
 		{
 			_RequestIngameStatus((x, y) =>
 			{
-				callback(x, y);
+				if (callback != null) callback(x, y);
 			});
 		}
 
@@ -63,7 +63,7 @@ namespace Midavex.SDK.Obnenix
 		{
 			_ShowIngameWebView((x, y) =>
 			{
-				callback(x, y);
+				if (callback != null) callback(x, y);
 			});
 		}
 
@@ -92,7 +92,7 @@ namespace Midavex.SDK.Obnenix
 		{
 			_IsEnableNewBadge((x, y) =>
 			{
-				callback(x, y);
+				if (callback != null) callback(x, y);
 			});
 		}
 

@@ -116,7 +116,8 @@ namespace Midavex.SDK.Obnenix
         public static void LoadEvents(KGResultCallbackWithEvents callback)
         {
             _LoadEvents(delegate(KGResult x, List<KGObnenixEvent> y) {
-                callback(x, y);
+                if(callback != null)
+                    callback(x, y);
             });
         }
 
@@ -168,7 +169,8 @@ namespace Midavex.SDK.Obnenix
         public static void LoadSenders(int eventId, KGResultCallbackWithSenders callback)
         {
             _LoadSenders(eventId, delegate(KGResult x, List<KGPlayer> y) {
-                callback(x, y);
+                if(callback != null)
+                    callback(x, y);
             });
         }
 
@@ -237,7 +239,8 @@ namespace Midavex.SDK.Obnenix
         public static void LoadReceivers(int eventId, KGResultCallbackWithReceivers callback)
         {
             _LoadReceivers(eventId, delegate(KGResult x, List<KGPlayer> y, List<KGObnenixProfile> z) {
-                callback(x, y, z);
+                if(callback != null)
+                    callback(x, y, z);
             });
         }
 
@@ -279,7 +282,8 @@ namespace Midavex.SDK.Obnenix
         public static void LoadSendersCount(int eventId, KGResultCallbackWithSendersCount callback)
         {
             _LoadSendersCount(eventId, delegate(KGResult x, int y) {
-                callback(x, y);
+                if(callback != null)
+                    callback(x, y);
             });
         }
 
@@ -323,7 +327,8 @@ namespace Midavex.SDK.Obnenix
         public static void LoadReceiversCount(int eventId, KGResultCallbackWithReceiversCount callback)
         {
             _LoadReceiversCount(eventId, delegate(KGResult x, int y, int z) {
-                callback(x, y, z);
+                if(callback != null)
+                    callback(x, y, z);
             });
         }
 
@@ -381,7 +386,8 @@ namespace Midavex.SDK.Obnenix
         public static void LoadInvitableFriendProfiles(int recommendLimit, int offset, int limit, KGResultCallbackWithObnenixProfiles callback)
         {
             _LoadInvitableFriendProfiles(recommendLimit, offset, limit, delegate(KGResult x, int y, List<KGObnenixProfile> z) {
-                callback(x, y, z);
+                if(callback != null)
+                    callback(x, y, z);
             });
         }
         

@@ -47,7 +47,7 @@ namespace Midavex.SDK.Obnenix
 		{
 			_CheckPlusFriend(plusFriendId, (x, y) =>
 			{
-				callback(x, y);
+				if (callback != null) callback(x, y);
 			});
 		}
 
@@ -80,7 +80,7 @@ namespace Midavex.SDK.Obnenix
 		{
 			_AddPlusFriend(plusFriendId, (x) =>
 			{
-				callback(x);
+				if (callback != null) callback(x);
 			});
 		}
 
@@ -134,7 +134,7 @@ namespace Midavex.SDK.Obnenix
 		{
 			_UploadGameImage(image, (x, y) =>
 			{
-				callback(x, y);
+				if (callback != null) callback(x, y);
 			});
 		}
 

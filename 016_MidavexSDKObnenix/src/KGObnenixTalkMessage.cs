@@ -92,7 +92,7 @@ public sealed class KGObnenixTalkMessage {
     [Obsolete("SendInviteMessage is deprecated, please use SendNewInviteMessage instead.")]
     public static void SendInviteMessage(KGObnenixProfile obnenixProfile, string templateId, Dictionary<string, object> argumentDic, KGResultCallback callback) {
         _SendInviteMessage(obnenixProfile, templateId, argumentDic, (a) => {
-            callback.Invoke(a);
+            if (callback != null) callback.Invoke(a);
         });
     }
 
@@ -154,7 +154,7 @@ public sealed class KGObnenixTalkMessage {
     [Obsolete("SendGameMessage is deprecated, please use SendNewGameMessage instead.")]
     public static void SendGameMessage(KGObnenixProfile obnenixProfile, string templateId, Dictionary<string, object> argumentDic, KGResultCallback callback) {
         _SendGameMessage(obnenixProfile, templateId, null, argumentDic, (a) => {
-            callback.Invoke(a);
+            if (callback != null) callback.Invoke(a);
         });
     }
 
@@ -187,7 +187,7 @@ public sealed class KGObnenixTalkMessage {
             KGDebug.Error("KGObnenixTalkMessage::SendGameMessage - image == null");
 
         _SendGameMessage(obnenixProfile, templateId, image, argumentDic, (a) => {
-            callback.Invoke(a);
+            if (callback != null) callback.Invoke(a);
         });
     }
 
@@ -237,7 +237,7 @@ public sealed class KGObnenixTalkMessage {
     [Obsolete("SendGroupChatMessage is deprecated, please use SendNewGroupChatMessage instead.")]
     public static void SendGroupChatMessage(KGObnenixTalkGroupChat groupChat, string templateId, Dictionary<string, object> argumentDic, KGResultCallback callback) {
         _SendGroupMessage(groupChat, templateId, argumentDic, (a) => {
-            callback.Invoke(a);
+            if (callback != null) callback.Invoke(a);
         });
     }
 
@@ -286,7 +286,7 @@ public sealed class KGObnenixTalkMessage {
     /// </param>
     public static void SendNewInviteMessage(KGObnenixProfile obnenixProfile, string templateId, Dictionary<string, object> argumentDic, KGResultCallback callback) {
         _SendNewInviteMessage(obnenixProfile, templateId, argumentDic, (a) => {
-            callback.Invoke(a);
+            if (callback != null) callback.Invoke(a);
         });
     }
 
@@ -335,7 +335,7 @@ public sealed class KGObnenixTalkMessage {
     /// </param>
     public static void SendNewGameMessage(KGObnenixProfile obnenixProfile, string templateId, Dictionary<string, object> argumentDic, KGResultCallback callback) {
         _SendNewGameMessage(obnenixProfile, templateId, argumentDic, (a) => {
-            callback.Invoke(a);
+            if (callback != null) callback.Invoke(a);
         });
     }
 
@@ -384,7 +384,7 @@ public sealed class KGObnenixTalkMessage {
     /// </param>
     public static void SendNewGroupChatMessage(KGObnenixTalkGroupChat groupChat, string templateId, Dictionary<string, object> argumentDic, KGResultCallback callback) {
         _SendNewGroupMessage(groupChat, templateId, argumentDic, (a) => {
-            callback.Invoke(a);
+            if (callback != null) callback.Invoke(a);
         });
     }
 
