@@ -129,7 +129,7 @@ namespace Midavex.Impl.Unity {
 			facebookAssembly = Assembly.Load("Facebook.Unity");
 			if (facebookAssembly == null) {
 				KGDebug.Debug ("Facebook.Unity.dll is Not Exist.");
-				callback.Invoke(new NZResult(5001,"Facebook.Unity.dll is Not Exist."));
+				callback.Invoke(new NZResult(NZResult.NZResultCode.NotSupported,"Facebook.Unity.dll is Not Exist."));
 				return;
 			}
 

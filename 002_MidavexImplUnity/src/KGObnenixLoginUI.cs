@@ -118,7 +118,7 @@ namespace Midavex.Impl.Unity
 					});
 
 				} else {
-					callback(new NZResult(9001));
+					callback(new NZResult(NZResult.NZResultCode.UserCanceled));
 				}
 			});
 		}

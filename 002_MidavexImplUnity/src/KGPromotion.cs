@@ -334,7 +334,7 @@ namespace Midavex.Impl.Unity {
 
     	[ResponseId("deepLinkUrl")]
 	    public static void ShowEndingPromotionPopup(Action<NZResult, string> callback) {
-	        callback(new NZResult(5001), "Not Supported In Unity Editor");
+	        callback(new NZResult(NZResult.NZResultCode.NotSupported), "Not Supported In Unity Editor");
 	    }
 	}
 

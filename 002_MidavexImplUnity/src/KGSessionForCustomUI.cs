@@ -87,7 +87,7 @@ namespace Midavex.Impl.Unity
 						});
 					}
 				} else {
-					callback(new NZResult(3002));
+					callback(new NZResult(NZResult.NZResultCode.NotAuthorized));
 				}
 			});
 		}
@@ -125,10 +125,10 @@ namespace Midavex.Impl.Unity
 
 		public static void Connect(string idpCode, Action<NZResult> callback) {
 			if(!NZCore.instance.isAuthorized) {
-				callback(new NZResult(3002));
+				callback(new NZResult(NZResult.NZResultCode.NotAuthorized));
 				return;
 			} else if(NZCore.instance.account.idpCode == KGIdpCode.Obnenix || NZCore.instance.account.idpCode == KGIdpCode.Facebook) {
-				callback(new NZResult(4002, "Guest, Google can be connected"));
+				callback(new NZResult(NZResult.NZResultCode.InvalidState, "Guest, Google can be connected"));
 				return;
 			}
 
@@ -136,9 +136,9 @@ namespace Midavex.Impl.Unity
 				if(idpCode == KGIdpCode.Obnenix) {
 					KGObnenixLoginUI.LoginObnenixByExternalBrowser(true, callback);
 				} else if(idpCode == KGIdpCode.Facebook) {
-					callback(new NZResult(4001, "Implementation Not Yet"));
+					callback(new NZResult(NZResult.NZResultCode.ClientException, "Implementation Not Yet"));
 				} else {
-					callback(new NZResult(4002, "not supported idpCode"));
+					callback(new NZResult(NZResult.NZResultCode.InvalidState, "not supported idpCode"));
 				}
 			});
 		}

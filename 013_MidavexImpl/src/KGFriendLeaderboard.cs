@@ -122,7 +122,7 @@ namespace Midavex.Impl
                             catch (System.Exception e)
                             {
                                 KGDebug.Exception(e);
-                                result = new NZResult(4001, e.ToString());
+                                result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                             }
                             callback(result, infos);
                         });
@@ -135,7 +135,7 @@ namespace Midavex.Impl
                 catch (System.Exception e)
                 {
                     KGDebug.Exception(e);
-                    loadFriendResult = new NZResult(4001, e.ToString());
+                    loadFriendResult = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                     callback(loadFriendResult, null);
                 }
             });
@@ -152,8 +152,8 @@ namespace Midavex.Impl
         [ResponseId("friendRankingInfos")]
         public static void LoadFriendRankings(string leaderboardId, Action<NZResult, List<KGFriendRankingInfo>> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), null, callback)) return;
-            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), null, callback)) return;
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, callback)) return;
+            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), null, callback)) return;
 
             LoadFriendRankingInfos(leaderboardId, 0, (NZResult result, List<KGFriendRankingInfo> friendRankingInfos) =>
             {
@@ -170,8 +170,8 @@ namespace Midavex.Impl
         [ResponseId("friendRankingInfos")]
         public static void LoadLastSeasonFriendRankings(string leaderboardId, Action<NZResult, List<KGFriendRankingInfo>> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), null, callback)) return;
-            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), null, callback)) return;
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, callback)) return;
+            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), null, callback)) return;
 
             LoadFriendRankingInfos(leaderboardId, -1, (NZResult result, List<KGFriendRankingInfo> friendRankingInfos) =>
             {
@@ -268,7 +268,7 @@ namespace Midavex.Impl
                             catch (System.Exception e)
                             {
                                 KGDebug.Exception(e);
-                                result = new NZResult(4001, e.ToString());
+                                result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                             }
                             callback(result, infos);
                         });
@@ -281,7 +281,7 @@ namespace Midavex.Impl
                 catch (System.Exception e)
                 {
                     KGDebug.Exception(e);
-                    loadPlayersResult = new NZResult(4001, e.ToString());
+                    loadPlayersResult = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                     callback(loadPlayersResult, null);
                 }
             });
@@ -296,8 +296,8 @@ namespace Midavex.Impl
         [ResponseId("friendRankingInfos")]
         public static void LoadPlayersRankings(List<string> playerIds, string leaderboardId, Action<NZResult, List<KGFriendRankingInfo>> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), null, callback)) return;
-            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), null, callback)) return;
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, callback)) return;
+            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), null, callback)) return;
 
             LoadPlayersRankingInfos(playerIds, leaderboardId, 0, (NZResult result, List<KGFriendRankingInfo> friendRankingInfos) =>
             {
@@ -314,8 +314,8 @@ namespace Midavex.Impl
         [ResponseId("friendRankingInfos")]
         public static void LoadLastSeasonPlayersRankings(List<string> playerIds, string leaderboardId, Action<NZResult, List<KGFriendRankingInfo>> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), null, callback)) return;
-            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), null, callback)) return;
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, callback)) return;
+            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), null, callback)) return;
 
             LoadPlayersRankingInfos(playerIds, leaderboardId, -1, (NZResult result, List<KGFriendRankingInfo> friendRankingInfos) =>
             {

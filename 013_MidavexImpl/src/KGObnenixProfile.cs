@@ -322,7 +322,7 @@ namespace Midavex.Impl
         [ResponseId("totalCount", "obnenixProfiles")]
         public static void LoadInvitableFriendProfiles(int offset, int limit, Action<NZResult, int, List<KGObnenixProfile>> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), 0, null, callback))
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), 0, null, callback))
                 return;
 
             KGDebug.Debug("Impl.KGObnenixProfile.LoadInvitableFriendProfiles(" + offset + ", " + limit + ")");
@@ -377,7 +377,7 @@ namespace Midavex.Impl
         [ResponseId("totalCount", "obnenixProfiles")]
         public static void LoadRecommendedInvitableFriendProfiles(int offset, int limit, Action<NZResult, int, List<KGObnenixProfile>> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), 0, null, callback))
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), 0, null, callback))
                 return;
 
             KGDebug.Debug("Impl.KGObnenixProfile.LoadRecommendedInvitableFriendProfiles(" + offset + ", " + limit + ")");
@@ -434,7 +434,7 @@ namespace Midavex.Impl
         [ResponseId("totalCount", "obnenixProfiles")]
         public static void LoadRecommendedInvitableFriendProfiles(int recommendLimit, int offset, int limit, Action<NZResult, int, List<KGObnenixProfile>> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), 0, null, callback))
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), 0, null, callback))
                 return;
 
             KGDebug.Debug("Impl.KGObnenixProfile.LoadRecommendedInvitableFriendProfiles(" + recommendLimit + ", " + offset + ", " + limit + ")");
@@ -490,7 +490,7 @@ namespace Midavex.Impl
         [ResponseId("totalCount", "obnenixProfiles")]
         public static void LoadInvitableFriendProfiles(int recommendLimit, int offset, int limit, Action<NZResult, int, List<KGObnenixProfile>> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), 0, null, callback))
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), 0, null, callback))
                 return;
 
             KGDebug.Debug("Impl.KGObnenixProfile.LoadInvitableFriendProfiles(" + recommendLimit + ", " + offset + ", " + limit + ")");

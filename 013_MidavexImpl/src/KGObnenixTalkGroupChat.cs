@@ -51,10 +51,10 @@ namespace Midavex.Impl
         {
             if(!NZSystemInternal.IsUnityEditor())
             {
-                callback(new NZResult(5001, "Not Supported on Webgl."), 0, null);
+                callback(new NZResult(NZResult.NZResultCode.NotSupported, "Not Supported on Webgl."), 0, null);
                 return;
             }
-            if(NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), 0, null, callback))
+            if(NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), 0, null, callback))
                 return;
     
             KGDebug.Debug("Impl.KGObnenixTalkGroupChat.LoadGroupChats("+offset+", "+limit+ ")");

@@ -69,7 +69,7 @@ namespace Midavex.Impl
 
         internal static void LoadPlayersWithIdpIds(List<string> idpIds, Action<NZResult, Dictionary<string, object>> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), null, callback))
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, callback))
                 return;
             
             if (NZCore.instance.AssertCallback(idpIds != null && idpIds.Count > 0, new NZResult( 4000, "idpIds is invalid"), null, callback))
@@ -87,7 +87,7 @@ namespace Midavex.Impl
                 catch(System.Exception e)
                 {
                     KGDebug.Exception(e);
-                    result = new NZResult(4001, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
                 
                 if (callback != null)
@@ -97,7 +97,7 @@ namespace Midavex.Impl
         
         internal static void LoadPlayersWithPlayerIds(List<string> playerIds, Action<NZResult, Dictionary<string, object>> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), null, callback))
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, callback))
                 return;
             
             if (NZCore.instance.AssertCallback(playerIds != null && playerIds.Count > 0, new NZResult( 4000, "playerIds is invalid"), null, callback))
@@ -115,7 +115,7 @@ namespace Midavex.Impl
                 catch(System.Exception e)
                 {
                     KGDebug.Exception(e);
-                    result = new NZResult(4001, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
                 
                 if (callback != null)
@@ -196,7 +196,7 @@ namespace Midavex.Impl
                                 catch(System.Exception e)
                                 {
                                     KGDebug.Exception(e);
-                                    loadPlayerResult = new NZResult(4001, e.ToString());
+                                    loadPlayerResult = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                                 }
                                 
                                 callback(loadPlayerResult, items);
@@ -274,7 +274,7 @@ namespace Midavex.Impl
                                 catch(System.Exception e)
                                 {
                                     KGDebug.Exception(e);
-                                    loadPlayerResult = new NZResult(4001, e.ToString());
+                                    loadPlayerResult = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                                 }
                                 
                                 callback(loadPlayerResult, items);
@@ -289,7 +289,7 @@ namespace Midavex.Impl
             }
             else
             {
-                callback(new NZResult(5001, "idp not supported for this API"), null);
+                callback(new NZResult(NZResult.NZResultCode.NotSupported, "idp not supported for this API"), null);
             }
         }
 
@@ -325,7 +325,7 @@ namespace Midavex.Impl
                 catch(System.Exception e)
                 {
                     KGDebug.Exception(e);
-                    loadPlayerResult = new NZResult(4001, e.ToString());
+                    loadPlayerResult = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
                 
                 callback(loadPlayerResult, items);

@@ -17,8 +17,8 @@ namespace Midavex.Impl
         /// </summary>
         public static void ReportScore(string leaderboardId, long score, Action<NZResult> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
-            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), callback)) return;
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
+            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), callback)) return;
 
             var request = NZSessionRequest.ReportScoreRequest(leaderboardId, score);
             NZCore.instance.SendRequest(request, (NZResult result, Dictionary<string, object> content) =>
@@ -33,7 +33,7 @@ namespace Midavex.Impl
                 catch (Exception e)
                 {
                     KGDebug.Exception(e);
-                    result = new NZResult(4001, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
 
                 callback(result);
@@ -47,8 +47,8 @@ namespace Midavex.Impl
         /// </summary>
         public static void AccumulateScore(string leaderboardId, long score, Action<NZResult> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
-            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), callback)) return;
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
+            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), callback)) return;
 
             var request = NZSessionRequest.AccumulateScoreRequest(leaderboardId, score);
             NZCore.instance.SendRequest(request, (NZResult result, Dictionary<string, object> content) =>
@@ -63,7 +63,7 @@ namespace Midavex.Impl
                 catch (Exception e)
                 {
                     KGDebug.Exception(e);
-                    result = new NZResult(4001, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
 
                 callback(result);
@@ -75,7 +75,7 @@ namespace Midavex.Impl
         /// </summary>
         public static void SaveRankingProperty(string key, object value, Action<NZResult> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
 
             var properties = new Dictionary<string, object>()
             {
@@ -90,7 +90,7 @@ namespace Midavex.Impl
         /// </summary>
         public static void SaveRankingProperties(Dictionary<string, object> properties, Action<NZResult> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
 
             var request = NZSessionRequest.SavePropertiesRequest(properties);
             NZCore.instance.SendRequest(request, (NZResult result, Dictionary<string, object> content) =>
@@ -105,7 +105,7 @@ namespace Midavex.Impl
                 catch (Exception e)
                 {
                     KGDebug.Exception(e);
-                    result = new NZResult(4001, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
 
                 callback(result);
@@ -143,7 +143,7 @@ namespace Midavex.Impl
                 catch (Exception e)
                 {
                     KGDebug.Exception(e);
-                    result = new NZResult(4001, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
 
                 callback(result, rankingInfo, totalPlayerCount);
@@ -158,8 +158,8 @@ namespace Midavex.Impl
         [ResponseId("rankingInfo", "totalPlayerCount")]
         public static void LoadMyRanking(string leaderboardId, Action<NZResult, KGRankingInfo,int> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), null, 0, callback)) return;
-            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), null, 0, callback)) return;
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, 0, callback)) return;
+            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), null, 0, callback)) return;
 
             LoadMyRankingInfo(leaderboardId, 0, (NZResult result, KGRankingInfo rankingInfo, int totalPlayerCount )=>
             {
@@ -175,8 +175,8 @@ namespace Midavex.Impl
         [ResponseId("rankingInfo", "totalPlayerCount")]
         public static void LoadLastSeasonMyRanking(string leaderboardId, Action<NZResult, KGRankingInfo, int> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), null, 0, callback)) return;
-            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), null, 0, callback)) return;
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, 0, callback)) return;
+            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), null, 0, callback)) return;
 
             LoadMyRankingInfo(leaderboardId, -1, (NZResult result, KGRankingInfo rankingInfo, int totalPlayerCount) =>
             {
@@ -219,7 +219,7 @@ namespace Midavex.Impl
                 catch (Exception e)
                 {
                     KGDebug.Exception(e);
-                    result = new NZResult(4001, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
 
                 callback(result, rankingInfos, totalPlayerCount);
@@ -236,8 +236,8 @@ namespace Midavex.Impl
         [ResponseId("rankingInfos", "totalPlayerCount")]
         public static void LoadRankings(string leaderboardId, int beginRank, int endRank, Action<NZResult, List<KGRankingInfo>, int> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), null, 0, callback)) return;
-            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), null, 0, callback)) return;
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, 0, callback)) return;
+            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), null, 0, callback)) return;
 
             LoadRankingInfos(leaderboardId, 0, beginRank, endRank, (NZResult result, List<KGRankingInfo> rankingInfos, int totalPlayerCount ) =>
             {
@@ -255,8 +255,8 @@ namespace Midavex.Impl
         [ResponseId("rankingInfos", "totalPlayerCount")]
         public static void LoadLastSeasonRankings(string leaderboardId, int beginRank, int endRank, Action<NZResult, List<KGRankingInfo>,int> callback)
         {
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), null,0, callback)) return;
-            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), null, 0, callback)) return;
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null,0, callback)) return;
+            if (NZCore.instance.AssertCallback(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), null, 0, callback)) return;
 
             LoadRankingInfos(leaderboardId, -1, beginRank, endRank, (NZResult result, List<KGRankingInfo> rankingInfos, int totalPlayerCount) =>
             {

@@ -18,7 +18,7 @@ namespace Midavex.Impl {
         /// <param name="callback">서버 요청 후 callback</param>
         [ResponseId("response")]
         public static void Request(string uri, Dictionary<string, object> header, Dictionary<string, object> body, long timeOut, Action<NZResult, Dictionary<string, object>> callback) {
-            if(NZCore.instance.AssertCallback<NZResult, Dictionary<string, object>>(!string.IsNullOrEmpty(uri), new NZResult(4000, "request is null"), null, callback))
+            if(NZCore.instance.AssertCallback<NZResult, Dictionary<string, object>>(!string.IsNullOrEmpty(uri), new NZResult(NZResult.NZResultCode.InvalidParameter, "request is null"), null, callback))
                 return;
 
             var request = new NZSessionRequest(uri, "", header, body);

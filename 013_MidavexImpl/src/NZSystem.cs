@@ -62,7 +62,7 @@ namespace Midavex.Impl
         /// </summary>
         public static void UpdateLanguageCode(string languageCode, Action<NZResult> callback)
         {
-            if((NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(3002), callback)))
+            if((NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)))
                 return;
 
             var request = NZSessionRequest.SetLanguageCodeRequest(NZCore.instance.authData, languageCode);
@@ -81,7 +81,7 @@ namespace Midavex.Impl
                 catch(Exception e)
                 {
                     KGDebug.Exception(e);
-                    result = new NZResult(4001, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
 
                 if(callback != null)

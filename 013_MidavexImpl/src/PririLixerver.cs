@@ -31,7 +31,7 @@ namespace Midavex.Impl
             // When AssertCallback returns true, the request is not sent. AssertCallback is given
             // the authorization flag, a preset error result and a null content dictionary along
             // with the callback.
-            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002),
+            if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized),
                 default(Dictionary<string, object>), callback))
                 return;
 

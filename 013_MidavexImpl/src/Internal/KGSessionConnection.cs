@@ -111,7 +111,7 @@ namespace Midavex.Impl.Internal
 					Action<NZResult> callback = openCallback;
 					openCallback = null;
 					NZCore.instance.asyncManager.QueueOnMainThread (() => {
-						callback (new NZResult(1001));
+						callback (new NZResult(NZResult.NZResultCode.NetworkFailure));
 					});
 				}
 			}
@@ -152,7 +152,7 @@ namespace Midavex.Impl.Internal
 					Action<NZResult, Dictionary<string, object>> callback = transaction.callback;
 					if (callback != null) {
 						try {
-							callback(new NZResult(2001), null);
+							callback(new NZResult(NZResult.NZResultCode.ServerTimeout), null);
 						} catch(Exception e) {
 							KGDebug.Exception(e);
 						}
@@ -299,7 +299,7 @@ namespace Midavex.Impl.Internal
 					Action<NZResult> callback = openCallback;
 					openCallback = null;
 					NZCore.instance.asyncManager.QueueOnMainThread (() => {
-						callback (new NZResult(1001, errorEventArgs.Message.ToString()));
+						callback (new NZResult(NZResult.NZResultCode.NetworkFailure, errorEventArgs.Message.ToString()));
 					});
 				} 
 			}

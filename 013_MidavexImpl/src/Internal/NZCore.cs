@@ -411,7 +411,7 @@ namespace Midavex.Impl.Internal
 			KGDebug.Enter("KGCore::SendRequest");
 			// A null request is answered with code 4000 on the main thread, and the method returns
 			// before it logs the Leave line.
-			if (AssertCallback(request != null, new NZResult(4000, "request is null"), null, callback)) return;
+			if (AssertCallback(request != null, new NZResult(NZResult.NZResultCode.InvalidParameter, "request is null"), null, callback)) return;
 
 			// Reads instance.infodesk without a null check, so an infodesk must already be loaded
 			// by UpdateInfodeskViaHTTP or UpdateInfodesk. Every connection type other than WSS
@@ -723,7 +723,7 @@ namespace Midavex.Impl.Internal
 						});
 					} else {
 						if (callback != null) {
-							NZResult result = new NZResult(1001);
+							NZResult result = new NZResult(NZResult.NZResultCode.NetworkFailure);
 							callback(result, false);
 						}
 					}
@@ -948,7 +948,7 @@ namespace Midavex.Impl.Internal
 			KGDebug.Verbose("KGCore::Login(" + idpAccount + ", " + sessionAuthData + ")");
 			// Requires a valid account, but the session data may be null: AutoLogin and
 			// requestMyProfile pass null to ask the server for a new zat.
-			if (AssertCallback(idpAccount != null && idpAccount.IsValid(), new NZResult(4000, "account is null"), callback)) return;
+			if (AssertCallback(idpAccount != null && idpAccount.IsValid(), new NZResult(NZResult.NZResultCode.InvalidParameter, "account is null"), callback)) return;
 			
 			NZSessionRequest request = NZSessionRequest.LoginRequest(idpAccount, sessionAuthData);
 			
@@ -966,7 +966,7 @@ namespace Midavex.Impl.Internal
 							KGPlayer aPlayer = new KGPlayer((Dictionary<string, object>)content["player"]);
 							if (aPlayer == null || string.IsNullOrEmpty(aPlayer.playerId))
 							{
-								if (callback != null) callback(new NZResult(2003));
+								if (callback != null) callback(new NZResult(NZResult.NZResultCode.ServerInvalidResponse));
 								return;
 							}
 
@@ -1040,7 +1040,7 @@ namespace Midavex.Impl.Internal
 					catch (Exception exception)
 					{
 						KGDebug.Exception(exception);
-						result = new NZResult(4001, exception.ToString());
+						result = new NZResult(NZResult.NZResultCode.ClientException, exception.ToString());
 					}
 					
 					// The callback is always called exactly once, with the server result, or with
@@ -1057,8 +1057,8 @@ namespace Midavex.Impl.Internal
 			// account may be linked: other accounts are answered with 4000 through AssertCallback.
 			KGIdpProfile before = _localPlayer.idpProfile;
 			KGDebug.Debug(before != null ? before.ToString() : "null");
-			if (AssertCallback(before != null && before.IsValid(), new NZResult(4000, "account is null"), callback)) return;
-			if (AssertCallback(before.idpCode == KGIdpCode.Guest, new NZResult(4000, "current account != guest"), callback)) return;
+			if (AssertCallback(before != null && before.IsValid(), new NZResult(NZResult.NZResultCode.InvalidParameter, "account is null"), callback)) return;
+			if (AssertCallback(before.idpCode == KGIdpCode.Guest, new NZResult(NZResult.NZResultCode.InvalidParameter, "current account != guest"), callback)) return;
 			
 			NZSessionRequest request = NZSessionRequest.ConnectRequest(after);
 			
@@ -1081,7 +1081,7 @@ namespace Midavex.Impl.Internal
 					catch (Exception exception)
 					{
 						KGDebug.Exception(exception);
-						result = new NZResult(4001, exception.ToString());
+						result = new NZResult(NZResult.NZResultCode.ClientException, exception.ToString());
 					}
 					
 					if (callback != null) callback(result);
@@ -1094,8 +1094,8 @@ namespace Midavex.Impl.Internal
 
 			// Both account and session data must be valid, otherwise the callback gets 3002 and no
 			// request is sent.
-			if (AssertCallback(_account != null && _account.IsValid(), new NZResult(3002), callback)) return;
-			if (AssertCallback(_authData != null && _authData.IsValid(), new NZResult(3002), callback)) return;
+			if (AssertCallback(_account != null && _account.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
+			if (AssertCallback(_authData != null && _authData.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
 			
 			NZSessionRequest request = NZSessionRequest.ZATLogoutRequest(_authData);
 			
@@ -1121,7 +1121,7 @@ namespace Midavex.Impl.Internal
 					catch (Exception exception)
 					{
 						KGDebug.Exception(exception);
-						result = new NZResult(4001, exception.ToString());
+						result = new NZResult(NZResult.NZResultCode.ClientException, exception.ToString());
 					}
 					
 					if (callback != null) callback(result);
@@ -1136,8 +1136,8 @@ namespace Midavex.Impl.Internal
 		{
 			KGDebug.Verbose("KGCore::Unregister()");
 
-			if (AssertCallback(_account != null && _account.IsValid(), new NZResult(3002), callback)) return;
-			if (AssertCallback(_authData != null && _authData.IsValid(), new NZResult(3002), callback)) return;
+			if (AssertCallback(_account != null && _account.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
+			if (AssertCallback(_authData != null && _authData.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
 			
 			NZSessionRequest request = NZSessionRequest.UnregisterRequest(_authData);
 			
@@ -1160,7 +1160,7 @@ namespace Midavex.Impl.Internal
 					catch (Exception exception)
 					{
 						KGDebug.Exception(exception);
-						result = new NZResult(4001, exception.ToString());
+						result = new NZResult(NZResult.NZResultCode.ClientException, exception.ToString());
 					}
 					
 					if (callback != null) callback(result);
@@ -1234,7 +1234,7 @@ namespace Midavex.Impl.Internal
 						}
 						else
 						{
-							NZResult result = new NZResult(1001);
+							NZResult result = new NZResult(NZResult.NZResultCode.NetworkFailure);
 							if (result.isSuccess)
 							{
 								KGDebug.Debug("KGCore::Resume result : " + result);
@@ -1274,8 +1274,8 @@ namespace Midavex.Impl.Internal
 		/// </summary>
 		private void UpdateLocalPlayer(Action<NZResult> callback)
 		{
-			if (AssertCallback(account != null && account.IsValid(), new NZResult(3002), callback)) return;
-			if (AssertCallback(authData != null && authData.IsValid(), new NZResult(3002), callback)) return;
+			if (AssertCallback(account != null && account.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
+			if (AssertCallback(authData != null && authData.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
 			
 			NZSessionRequest request = NZSessionRequest.LocalPlayerRequest(_authData);
 			
@@ -1315,7 +1315,7 @@ namespace Midavex.Impl.Internal
 					catch (Exception exception)
 					{
 						KGDebug.Exception(exception);
-						result = new NZResult(4001, exception.ToString());
+						result = new NZResult(NZResult.NZResultCode.ClientException, exception.ToString());
 						callback(result);
 					}
 				});
@@ -1413,14 +1413,14 @@ namespace Midavex.Impl.Internal
 
 			// Checks every value that goes into the query string. The first missing value is
 			// reported as 4000 naming it, and no request is made.
-			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.infodeskUrl), new NZResult(4000, "invalid infodeskUrl"), callback)) return;
-			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.appId), new NZResult(4000, "invalid appId"), callback)) return;
-			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.appVersion), new NZResult(4000, "invalid appVersion"), callback)) return;
-			if (AssertCallback(!string.IsNullOrEmpty(NZUnity.sdkVersion), new NZResult(4000, "invalid sdkVersion"), callback)) return;
-			if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.os), new NZResult(4000, "invalid os"), callback)) return;
-			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.market), new NZResult(4000, "invalid market"), callback)) return;
-			if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.languageCode), new NZResult(4000, "invalid languageCode"), callback)) return;
-			if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.deviceId), new NZResult(4000, "invalid deviceId"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.infodeskUrl), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid infodeskUrl"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.appId), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid appId"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.appVersion), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid appVersion"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(NZUnity.sdkVersion), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid sdkVersion"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.os), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid os"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.market), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid market"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.languageCode), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid languageCode"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.deviceId), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid deviceId"), callback)) return;
 
 			// Builds the GET URL from infodeskUrl and seven query values, each appended as it is.
 			StringBuilder sb = new StringBuilder(instance.configuration.infodeskUrl);
@@ -1449,12 +1449,12 @@ namespace Midavex.Impl.Internal
 						KGDebug.Debug("KGCore::UpdateInfodesk result : " + result);
 					}
 					else {
-						result = new NZResult(2003);
+						result = new NZResult(NZResult.NZResultCode.ServerInvalidResponse);
 						KGDebug.Error("KGCore::UpdateInfodesk result : " + result);
 					}
 				}
 				else {
-					result = new NZResult(1001, "Infodesk request fail");
+					result = new NZResult(NZResult.NZResultCode.NetworkFailure, "Infodesk request fail");
 					KGDebug.Error("KGCore::UpdateInfodesk result : " + result);
 				}
 				if (callback != null) callback(result);
@@ -1468,13 +1468,13 @@ namespace Midavex.Impl.Internal
 		private void UpdateInfodesk(Action<NZResult> callback) {
 			KGDebug.Verbose("KGCore::UpdateInfodesk");
 
-			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.appId), new NZResult(4000, "invalid appId"), callback)) return;
-			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.appVersion), new NZResult(4000, "invalid appVersion"), callback)) return;
-			if (AssertCallback(!string.IsNullOrEmpty(NZUnity.sdkVersion), new NZResult(4000, "invalid sdkVersion"), callback)) return;
-			if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.os), new NZResult(4000, "invalid os"), callback)) return;
-			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.market), new NZResult(4000, "invalid market"), callback)) return;
-			if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.languageCode), new NZResult(4000, "invalid languageCode"), callback)) return;
-			if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.deviceId), new NZResult(4000, "invalid deviceId"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.appId), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid appId"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.appVersion), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid appVersion"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(NZUnity.sdkVersion), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid sdkVersion"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.os), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid os"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(instance.configuration.market), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid market"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.languageCode), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid languageCode"), callback)) return;
+			if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.deviceId), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid deviceId"), callback)) return;
 			
 			NZSessionRequest request = NZSessionRequest.InfodeskRequest();
 			
@@ -1727,8 +1727,8 @@ namespace Midavex.Impl.Internal
 		/// </summary>
 		internal void RefreshZAT(Action<NZResult> callback)
 		{
-			if (AssertCallback(account != null && account.IsValid(), new NZResult(3002), callback)) return;
-			if (AssertCallback(authData != null && authData.IsValid(), new NZResult(3002), callback)) return;
+			if (AssertCallback(account != null && account.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
+			if (AssertCallback(authData != null && authData.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
 
 			NZSessionRequest request = NZSessionRequest.ZATRefreshRequest(_authData);
 			
@@ -1793,7 +1793,7 @@ namespace Midavex.Impl.Internal
 					catch (Exception exception)
 					{
 						KGDebug.Exception(exception);
-						result = new NZResult(4001, exception.ToString());
+						result = new NZResult(NZResult.NZResultCode.ClientException, exception.ToString());
 					}
 					
 					// The zat refresh timer restarts after every outcome, success, failure or

@@ -176,7 +176,7 @@ namespace Midavex.Impl.Internal
                     {
                         try
                         {
-                            cb(new NZResult(2001), null);
+                            cb(new NZResult(NZResult.NZResultCode.ServerTimeout), null);
                         }
                         catch (System.Exception e)
                         {
@@ -370,7 +370,7 @@ namespace Midavex.Impl.Internal
                     openCallback = null;
                     NZCore.instance.asyncManager.QueueOnMainThread(() =>
                     {
-                        callback(new NZResult(1001, native_ws != null ? native_ws.Error : ""));
+                        callback(new NZResult(NZResult.NZResultCode.NetworkFailure, native_ws != null ? native_ws.Error : ""));
                     });
                 }
             }
@@ -392,7 +392,7 @@ namespace Midavex.Impl.Internal
                     openCallback = null;
                     NZCore.instance.asyncManager.QueueOnMainThread(() =>
                     {
-                        callback(new NZResult(1001));
+                        callback(new NZResult(NZResult.NZResultCode.NetworkFailure));
                     });
                 }
             }
@@ -480,7 +480,7 @@ namespace Midavex.Impl.Internal
                         {
                             try
                             {
-                                cb(new NZResult(2001), null);
+                                cb(new NZResult(NZResult.NZResultCode.ServerTimeout), null);
                             }
                             catch (System.Exception e)
                             {

@@ -118,7 +118,7 @@ namespace Midavex.Impl.Internal
 
             if(isEnabled == false)
             {
-                callback(new NZResult(4001, "GameServer not enabled"), new Dictionary<string, object>());
+                callback(new NZResult(NZResult.NZResultCode.ClientException, "GameServer not enabled"), new Dictionary<string, object>());
                 return;
             }
 
@@ -143,7 +143,7 @@ namespace Midavex.Impl.Internal
                         next = ()=>{
                             if(Environment.TickCount - startTick >= 5*1000)
                             {
-                                callback(new NZResult(2001, "GameServer::Timeout"), new Dictionary<string, object>());
+                                callback(new NZResult(NZResult.NZResultCode.ServerTimeout, "GameServer::Timeout"), new Dictionary<string, object>());
                                 return;
                             }
 

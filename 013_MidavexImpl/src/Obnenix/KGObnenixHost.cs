@@ -199,7 +199,7 @@ namespace Midavex.Impl.Obnenix
                 catch (Exception ex)
                 {
                     KGDebug.Exception(ex);
-                    int code = 4001;
+                    int code = NZResult.NZResultCode.ClientException;
                     callback(new NZResult(code), idpProfile);
                     return;
                 }
@@ -260,7 +260,7 @@ namespace Midavex.Impl.Obnenix
                 {
                     KGDebug.Exception(ex);
 
-                    int code = 4001;
+                    int code = NZResult.NZResultCode.ClientException;
                     callback(new NZResult(code), idpProfile);
                     return;
                 }

@@ -47,7 +47,7 @@ namespace Midavex.Impl.Obnenix
                 catch (Exception e)
                 {
                     KGDebug.Exception(e);
-                    result = new NZResult(4001, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
                 if (callback != null)
                     callback(result, obnenixEventList);
@@ -78,7 +78,7 @@ namespace Midavex.Impl.Obnenix
                 catch (Exception e)
                 {
                     KGDebug.Exception(e);
-                    result = new NZResult(4001, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
                 if (callback != null)
                     callback(result, count);
@@ -115,7 +115,7 @@ namespace Midavex.Impl.Obnenix
                 catch (Exception e)
                 {
                     KGDebug.Exception(e);
-                    result = new NZResult(4001, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
                 if (callback != null)
                     callback(result, totalCount, registeredCount);
@@ -171,7 +171,7 @@ namespace Midavex.Impl.Obnenix
                 catch (Exception e)
                 {
                     KGDebug.Exception(e);
-                    result = new NZResult(4001, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
                 if (callback != null)
                     callback(result, players);
@@ -244,7 +244,7 @@ namespace Midavex.Impl.Obnenix
                 catch (Exception e)
                 {
                     KGDebug.Exception(e);
-                    result = new NZResult(4001, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
                 if (callback != null)
                     callback(result, players, undiscoveredFriendsProfiles);

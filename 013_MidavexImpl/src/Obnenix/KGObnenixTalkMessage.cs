@@ -11,14 +11,14 @@ namespace Midavex.Impl.Obnenix
     {
         public static void ShowAllowMessageSettingView(Action<NZResult> callback)
         {
-            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
+            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
 
             callback(new NZResult(KGResultCode.Success));
         }
 
         public static void SendInviteMessage(Dictionary<string, object> obnenixProfile, string templateId, Dictionary<string, string> argumentDic, Action<NZResult> callback)
         {
-            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
+            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
             KGDebug.Debug("Impl.Obnenix.KGObnenixTalkMessage.SendInviteMessage(" + templateId + ")");
 
             NZSessionRequest request = NZSessionRequest.SendInviteMessageRequest(obnenixProfile, templateId, argumentDic);
@@ -29,7 +29,7 @@ namespace Midavex.Impl.Obnenix
 
         public static void SendGameMessage(Dictionary<string, object> obnenixProfile, string templateId, Dictionary<string, string> argumentDic, Action<NZResult> callback)
         {
-            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
+            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
             KGDebug.Debug("Impl.Obnenix.KGObnenixTalkMessage.SendGameMessage(" + templateId + ")");
 
             NZSessionRequest request = NZSessionRequest.SendGameMessageRequest(obnenixProfile, templateId, argumentDic);
@@ -40,7 +40,7 @@ namespace Midavex.Impl.Obnenix
 
         public static void SendGameMessage(Dictionary<string, object> obnenixProfile, string templateId, string image, Dictionary<string, string> argumentDic, Action<NZResult> callback)
         {
-            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
+            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
             KGDebug.Debug("Impl.Obnenix.KGObnenixTalkMessage.SendGameMessage(" + templateId + ", " + image + ")");
 
             KGObnenixTalk.UploadGameImage(image, delegate (NZResult uploadGameImageResult, string imageUrl) {
@@ -62,7 +62,7 @@ namespace Midavex.Impl.Obnenix
 
         public static void SendGroupChatMessage(Dictionary<string, object> groupChat, string templateId, Dictionary<string, string> argumentDic, Action<NZResult> callback)
         {
-            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
+            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
             KGDebug.Debug("Impl.Obnenix.KGObnenixTalkMessage.SendGroupChatMessage(" + templateId + ")");
 
             NZSessionRequest request = NZSessionRequest.SendGroupChatMessageRequest(groupChat, templateId, argumentDic);
@@ -73,7 +73,7 @@ namespace Midavex.Impl.Obnenix
 
         public static void SendNewInviteMessage(Dictionary<string, object> obnenixProfile, string templateId, Dictionary<string, string> argumentDic, Action<NZResult> callback)
         {
-            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
+            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
             KGDebug.Debug("Impl.Obnenix.KGObnenixTalkMessage.SendNewInviteMessage(" + templateId + ")");
 
             NZSessionRequest request = NZSessionRequest.SendNewInviteMessageRequest(obnenixProfile, templateId, argumentDic);
@@ -84,7 +84,7 @@ namespace Midavex.Impl.Obnenix
 
         public static void SendNewGameMessage(Dictionary<string, object> obnenixProfile, string templateId, Dictionary<string, string> argumentDic, Action<NZResult> callback)
         {
-            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
+            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
             KGDebug.Debug("Impl.Obnenix.KGObnenixTalkMessage.SendNewGameMessage(" + templateId + ")");
 
             NZSessionRequest request = NZSessionRequest.SendNewGameMessageRequest(obnenixProfile, templateId, argumentDic);
@@ -95,7 +95,7 @@ namespace Midavex.Impl.Obnenix
 
         public static void SendNewGroupChatMessage(Dictionary<string, object> groupChat, string templateId, Dictionary<string, string> argumentDic, Action<NZResult> callback)
         {
-            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
+            if (NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
             KGDebug.Debug("Impl.Obnenix.KGObnenixTalkMessage.SendNewGroupChatMessage(" + templateId + ")");
 
             NZSessionRequest request = NZSessionRequest.SendNewGroupChatMessageRequest(groupChat, templateId, argumentDic);

@@ -12,22 +12,22 @@ namespace Midavex.Impl.Obnenix {
 		public static void PostFeed(string feedId, string title, string description, string imageUrl, Dictionary<string, string> execParams, string webUrl, Dictionary<string, string> extras, Action<NZResult, string> callback) {
             NZResult nzResult = null;
 
-            if(NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), null, callback))
+            if(NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, callback))
                 return;
 
-            nzResult = new NZResult(4000);
+            nzResult = new NZResult(NZResult.NZResultCode.InvalidParameter);
             if(NZCore.instance.AssertCallback(!string.IsNullOrEmpty(title), nzResult, null, callback))
                 return;
 
-            nzResult = new NZResult(4000);
+            nzResult = new NZResult(NZResult.NZResultCode.InvalidParameter);
             if(NZCore.instance.AssertCallback(!string.IsNullOrEmpty(description), nzResult, null, callback))
                 return;
 
-            nzResult = new NZResult(4000);
+            nzResult = new NZResult(NZResult.NZResultCode.InvalidParameter);
             if(NZCore.instance.AssertCallback(!string.IsNullOrEmpty(imageUrl), nzResult, null, callback))
                 return;
 
-            nzResult = new NZResult(4000);
+            nzResult = new NZResult(NZResult.NZResultCode.InvalidParameter);
             if(NZCore.instance.AssertCallback(!string.IsNullOrEmpty(webUrl) || execParams != null, nzResult, null, callback))
                 return;
 
@@ -62,7 +62,7 @@ namespace Midavex.Impl.Obnenix {
         
         [ResponseId("imageUrl")]
         public static void UploadFeedImage(KGObnenixTalkFeedImageType imageType, string image, Action<NZResult, string> callback) {
-            if(NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), null, callback))
+            if(NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, callback))
                 return;
 			KGDebug.Debug("Impl.Obnenix.KGObnenixTalkProfileHome.UploadFeedImage()");
 			string url = KGObnenixHost.GameAPI + "playgame/v2/kage/upload?image_type=" + imageType.ToString();
@@ -98,14 +98,14 @@ namespace Midavex.Impl.Obnenix {
         public static void PostBadge(string badgeId, string title, string subTitle, Dictionary<string, string> badgeImages, Dictionary<string, string> execParams, string webUrl, Dictionary<string, string> extras, Action<NZResult> callback) {
             NZResult nzResult;
 
-            if(NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), callback))
+            if(NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback))
                 return;
 
-            nzResult = new NZResult(4000);
+            nzResult = new NZResult(NZResult.NZResultCode.InvalidParameter);
             if(NZCore.instance.AssertCallback(!string.IsNullOrEmpty(title), nzResult, callback))
                 return;
 
-            nzResult = new NZResult(4000);
+            nzResult = new NZResult(NZResult.NZResultCode.InvalidParameter);
             if(NZCore.instance.AssertCallback(badgeImages != null, nzResult, callback))
                 return;
 
@@ -143,7 +143,7 @@ namespace Midavex.Impl.Obnenix {
 		}
 
 		public static void UpdateBadge(string badgeId, string title, string subTitle, Dictionary<string, string> badgeImages, Dictionary<string, string> execParams, string webUrl, Dictionary<string, string> extras, Action<NZResult> callback) {
-            if(NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), callback))
+            if(NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback))
                 return;
 
             KGDebug.Debug("Impl.Obnenix.KGObnenixTalkProfileHome.UpdateBadge()");
