@@ -54,18 +54,18 @@ namespace Midavex.Impl
                                     {
                                         Dictionary<string, object> converted = (Dictionary<string, object>) scoreDic;
 
-                                        Dictionary<string, object> rikingInfoDic = new Dictionary<string, object>();
-                                        rikingInfoDic[keyPlayerId] = Convert.ToString(converted["playerId"]);
-                                        rikingInfoDic[keyScore] = Convert.ToInt64(converted["score"]);
+                                        Dictionary<string, object> rankingInfoDic = new Dictionary<string, object>();
+                                        rankingInfoDic[keyPlayerId] = Convert.ToString(converted["playerId"]);
+                                        rankingInfoDic[keyScore] = Convert.ToInt64(converted["score"]);
                                         if (converted.ContainsKey("property"))
-                                            rikingInfoDic[keyRankingProperties] = (Dictionary<string, object>) converted["property"];
+                                            rankingInfoDic[keyRankingProperties] = (Dictionary<string, object>) converted["property"];
                                         if (Convert.ToInt64(converted["score"]) == 0) {
-                                            rikingInfoDic[keyRank] = 0;
+                                            rankingInfoDic[keyRank] = 0;
                                         }else{
-                                            rikingInfoDic[keyRank] = 1;
+                                            rankingInfoDic[keyRank] = 1;
                                         }
 
-                                        rankingInfos.Add(new KGRankingInfo(rikingInfoDic));
+                                        rankingInfos.Add(new KGRankingInfo(rankingInfoDic));
                                     }
                                     string sortingType = Convert.ToString(content["sortingType"]);
                                     if (rankingInfos.Count > 0)
@@ -201,18 +201,18 @@ namespace Midavex.Impl
                                     {
                                         Dictionary<string, object> converted = (Dictionary<string, object>) scoreDic;
 
-                                        Dictionary<string, object> rikingInfoDic = new Dictionary<string, object>();
-                                        rikingInfoDic[keyPlayerId] = Convert.ToString(converted["playerId"]);
-                                        rikingInfoDic[keyScore] = Convert.ToInt64(converted["score"]);
+                                        Dictionary<string, object> rankingInfoDic = new Dictionary<string, object>();
+                                        rankingInfoDic[keyPlayerId] = Convert.ToString(converted["playerId"]);
+                                        rankingInfoDic[keyScore] = Convert.ToInt64(converted["score"]);
                                         if (converted.ContainsKey("property"))
-                                            rikingInfoDic[keyRankingProperties] = (Dictionary<string, object>) converted["property"];
+                                            rankingInfoDic[keyRankingProperties] = (Dictionary<string, object>) converted["property"];
                                         if (Convert.ToInt64(converted["score"]) == 0) {
-                                            rikingInfoDic[keyRank] = 0;
+                                            rankingInfoDic[keyRank] = 0;
                                         }else{
-                                            rikingInfoDic[keyRank] = 1;
+                                            rankingInfoDic[keyRank] = 1;
                                         }
 
-                                        rankingInfos.Add(new KGRankingInfo(rikingInfoDic));
+                                        rankingInfos.Add(new KGRankingInfo(rankingInfoDic));
                                     }
                                     string sortingType = Convert.ToString(content["sortingType"]);
                                     if (rankingInfos.Count > 0)

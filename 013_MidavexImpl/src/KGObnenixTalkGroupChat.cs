@@ -14,7 +14,7 @@ namespace Midavex.Impl
         private static readonly string keyTitle = "title";
         private static readonly string keyThumbnailImageUrl = "thumbnailImageUrl";
         private static readonly string keyMemberCount = "memberCount";
-        private static readonly string keyMemberThunbnailImageUrls = "memberThumbnailImageUrls";
+        private static readonly string keyMemberThumbnailImageUrls = "memberThumbnailImageUrls";
         private static readonly string keyChatType = "chatType";
 		
         public long chatId { get { return this.GetValueOrDefault(keyChatId, (long)0); } }
@@ -27,7 +27,7 @@ namespace Midavex.Impl
         internal KGObnenixTalkGroupChat(Dictionary<string, object> dic) : base(dic)
         {
             memberThumbnailImageUrls = new List<string>();
-            object[] urls = dic.ContainsKey(keyMemberThunbnailImageUrls) ? dic[keyMemberThunbnailImageUrls] as object[] : null;
+            object[] urls = dic.ContainsKey(keyMemberThumbnailImageUrls) ? dic[keyMemberThumbnailImageUrls] as object[] : null;
             if (urls != null)
                 foreach (object url in urls)
                     memberThumbnailImageUrls.Add(Convert.ToString(url));
@@ -82,7 +82,7 @@ namespace Midavex.Impl
                                 dic[keyThumbnailImageUrl] = "";
                             dic[keyMemberCount] = Convert.ToInt32(aitem["member_count"]);
                             if(aitem.ContainsKey("display_member_images"))
-                                dic[keyMemberThunbnailImageUrls] =(object[])aitem["display_member_images"];
+                                dic[keyMemberThumbnailImageUrls] =(object[])aitem["display_member_images"];
                             dic[keyChatType] = GroupChatTypeFromString(Convert.ToString(aitem["chat_type"]));
                             
                             items.Add(new KGObnenixTalkGroupChat(dic));

@@ -38,14 +38,14 @@ namespace Midavex.Impl {
             if (listenerPair == null)
                 listenerPair = new Dictionary<Action<Dictionary<string, object>>, Action<string, Dictionary<string, object>>>();
 
-            Action<string, Dictionary<string, object>> interalListener = (string uri, Dictionary<string, object> message) => {
+            Action<string, Dictionary<string, object>> internalListener = (string uri, Dictionary<string, object> message) => {
                 listener(message);
             };
             Action<string, Dictionary<string, object>> previousListener;
             if (listenerPair.TryGetValue(listener, out previousListener))
                 NZCore.instance.sessionConnection.RemoveOnlinePushListener(previousListener);
-            listenerPair[listener] = interalListener;
-            NZCore.instance.sessionConnection.AddOnlinePushListener(interalListener);
+            listenerPair[listener] = internalListener;
+            NZCore.instance.sessionConnection.AddOnlinePushListener(internalListener);
 
         }
 

@@ -17,7 +17,7 @@ namespace Midavex.SDK.Obnenix
         private static readonly string keyTitle = "title";
         private static readonly string keyThumbnailImageUrl = "thumbnailImageUrl";
         private static readonly string keyMemberCount = "memberCount";
-        private static readonly string keyMemberThunbnailImageUrls = "memberThumbnailImageUrls";
+        private static readonly string keyMemberThumbnailImageUrls = "memberThumbnailImageUrls";
         private static readonly string keyChatType = "chatType";
 
         /// <summary>
@@ -128,8 +128,8 @@ namespace Midavex.SDK.Obnenix
         
         private void BuildSubitems(Dictionary<string, object> dic)
         {
-            if(dic.ContainsKey(keyMemberThunbnailImageUrls)) {
-                var jsonList = ((object[])dic[keyMemberThunbnailImageUrls]);
+            if(dic.ContainsKey(keyMemberThumbnailImageUrls)) {
+                var jsonList = ((object[])dic[keyMemberThumbnailImageUrls]);
                 memberThumbnailImageUrls = new List<string>();
                 foreach (var val0 in jsonList) {
                     memberThumbnailImageUrls.Add(((string)val0));

@@ -14,7 +14,7 @@ namespace Midavex.Impl.Obnenix
         static readonly string keyTitle = "title";
         static readonly string keyThumbnailImageUrl = "thumbnailImageUrl";
         static readonly string keyMemberCount = "memberCount";
-        static readonly string keyMemberThunbnailImageUrls = "memberThumbnailImageUrls";
+        static readonly string keyMemberThumbnailImageUrls = "memberThumbnailImageUrls";
         static readonly string keyChatType = "chatType";
 
         /// <summary>
