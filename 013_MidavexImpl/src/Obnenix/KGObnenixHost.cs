@@ -32,10 +32,9 @@ namespace Midavex.Impl.Obnenix
         public static void Request(string api, Dictionary<string, object> body, NZWWW.NZHttpMethod method, Action<NZResult, Dictionary<string, object>> callback)
         {
 
-            Dictionary<string, object> m = new System.Collections.Generic.Dictionary<string, object>();
-            m.Add("Authorization", "Bearer " + accessToken);
-            m.Add("Content-Type", "application/x-www-form-urlencoded;charset=utf-8");
-            Dictionary<string, object> headerDic = m;
+            Dictionary<string, object> headerDic = new System.Collections.Generic.Dictionary<string, object>();
+            headerDic.Add("Authorization", "Bearer " + accessToken);
+            headerDic.Add("Content-Type", "application/x-www-form-urlencoded;charset=utf-8");
             KGDebug.Verbose("ObnenixRequest : " + api);
             NZWWW.Request(api, method, headerDic, body, false, delegate (NZResult result, Dictionary<string, object> contents)
             {
@@ -78,9 +77,8 @@ namespace Midavex.Impl.Obnenix
             else
             {
                 string api = KGObnenixHost.KAPI + "v1/user/signup";
-                Dictionary<string, object> m = new Dictionary<string, object>();
-                m.Add("Authorization", "Bearer " + accessToken);
-                Dictionary<string, object> headerDic = m;
+                Dictionary<string, object> headerDic = new Dictionary<string, object>();
+                headerDic.Add("Authorization", "Bearer " + accessToken);
                 NZWWW.Request(api, NZWWW.NZHttpMethod.Post, headerDic, null, false, delegate (NZResult result, Dictionary<string, object> contents)
                 {
                     callback(result);
@@ -135,9 +133,8 @@ namespace Midavex.Impl.Obnenix
             else
             {
                 string api = KGObnenixHost.KAPI + "v1/user/me";
-                Dictionary<string, object> m = new Dictionary<string, object>();
-                m.Add("Authorization", "Bearer " + accessToken);
-                Dictionary<string, object> headerDic = m;
+                Dictionary<string, object> headerDic = new Dictionary<string, object>();
+                headerDic.Add("Authorization", "Bearer " + accessToken);
                 NZWWW.Request(api, NZWWW.NZHttpMethod.Post, headerDic, null, false, delegate (NZResult result, Dictionary<string, object> contents)
                 {
                     callback(result, contents);
@@ -153,17 +150,15 @@ namespace Midavex.Impl.Obnenix
             string refreshToken = account.refreshToken;
             KGDebug.Debug("appId : " + NZCore.instance.configuration.appId);
             KGDebug.Debug("playerId : " + sessionAuthData.playerId);
-            Dictionary<string, object> m = new Dictionary<string, object>();
-            m.Add("Content-Type", "application/json; charset=UTF-8");
-            m.Add("appId", NZCore.instance.configuration.appId);
-            m.Add("appSecret", NZCore.instance.configuration.appSecret);
-            m.Add("zat", sessionAuthData.zinnyAccessToken);
-            m.Add("playerId", sessionAuthData.playerId);
-            Dictionary<string, object> headerDic = m;
+            Dictionary<string, object> headerDic = new Dictionary<string, object>();
+            headerDic.Add("Content-Type", "application/json; charset=UTF-8");
+            headerDic.Add("appId", NZCore.instance.configuration.appId);
+            headerDic.Add("appSecret", NZCore.instance.configuration.appSecret);
+            headerDic.Add("zat", sessionAuthData.zinnyAccessToken);
+            headerDic.Add("playerId", sessionAuthData.playerId);
             KGDebug.Debug("set Header Dic : " + headerDic);
-            Dictionary<string, object> a = new Dictionary<string, object>();
-            a.Add("refreshToken", refreshToken);
-            Dictionary<string, object> body = a;
+            Dictionary<string, object> body = new Dictionary<string, object>();
+            body.Add("refreshToken", refreshToken);
 
             KGDebug.Debug("Refresh Token RequestBody : " + string.Join(", ", new List<string>(body.Keys).ToArray()));
 
@@ -215,15 +210,13 @@ namespace Midavex.Impl.Obnenix
 
             string appKey = KGSession.configuration.obnenixJavascriptKey;
 
-            Dictionary<string, object> a = new Dictionary<string, object>();
-            a.Add("Content-Type", "application/x-www-form-urlencoded;charset=utf-8");
-            Dictionary<string, object> headerDic = a;
+            Dictionary<string, object> headerDic = new Dictionary<string, object>();
+            headerDic.Add("Content-Type", "application/x-www-form-urlencoded;charset=utf-8");
 
-            Dictionary<string, object> b = new Dictionary<string, object>();
-            b.Add("grant_type", "refresh_token");
-            b.Add("client_id", appKey);
-            b.Add("refresh_token", refreshToken);
-            Dictionary<string, object> body = b;
+            Dictionary<string, object> body = new Dictionary<string, object>();
+            body.Add("grant_type", "refresh_token");
+            body.Add("client_id", appKey);
+            body.Add("refresh_token", refreshToken);
 
             KGDebug.Debug("Refresh Token RequestBody : " + string.Join(", ", new List<string>(body.Keys).ToArray()));
 
@@ -294,9 +287,8 @@ namespace Midavex.Impl.Obnenix
             else
             {
                 String api = KGObnenixHost.GameKAPI + "v1/user/logout";
-                Dictionary<string, object> a = new Dictionary<string, object>();
-                a.Add("Authorization", "Bearer " + accessToken);
-                Dictionary<string, object> headerDic = a;
+                Dictionary<string, object> headerDic = new Dictionary<string, object>();
+                headerDic.Add("Authorization", "Bearer " + accessToken);
                 NZWWW.Request(api, NZWWW.NZHttpMethod.Post, headerDic, null, false, delegate (NZResult result, Dictionary<string, object> contents)
                 {
                     KGDebug.Debug("RequestLogout Response : " + result);
@@ -309,9 +301,8 @@ namespace Midavex.Impl.Obnenix
 
         public static void RequestUpload(string api, string filePath, Action<NZResult, Dictionary<string, object>> callback)
         {
-            Dictionary<string, string> d = new Dictionary<string, string>();
-            d.Add("Authorization", "Bearer " + accessToken);
-            Dictionary<string, string> headerDic = d;
+            Dictionary<string, string> headerDic = new Dictionary<string, string>();
+            headerDic.Add("Authorization", "Bearer " + accessToken);
 
             NZWWW.RequestUpload(api, filePath, headerDic, delegate (int code, string json)
             {
@@ -324,7 +315,7 @@ namespace Midavex.Impl.Obnenix
                 catch (Exception ex)
                 {
                     KGDebug.Exception(ex);
-                    code = 4001;
+                    code = NZResult.NZResultCode.ClientException;
                 }
 
                 callback(new NZResult(code), dict);
@@ -334,9 +325,8 @@ namespace Midavex.Impl.Obnenix
 
         public static void RequestUpload(string api, string filePath, Action<NZResult, List<object>> callback)
         {
-            Dictionary<string, string> a = new Dictionary<string, string>();
-            a.Add("Authorization", "Bearer " + accessToken);
-            Dictionary<string, string> headerDic = a;
+            Dictionary<string, string> headerDic = new Dictionary<string, string>();
+            headerDic.Add("Authorization", "Bearer " + accessToken);
 
             NZWWW.RequestUpload(api, filePath, headerDic, delegate (int code, string json)
             {
@@ -349,7 +339,7 @@ namespace Midavex.Impl.Obnenix
                 catch (Exception ex)
                 {
                     KGDebug.Exception(ex);
-                    code = 4001;
+                    code = NZResult.NZResultCode.ClientException;
                 }
 
                 callback(new NZResult(code), list);
