@@ -33,7 +33,7 @@ namespace Midavex.Impl.Obnenix
                 }
                 catch(Exception e)
                 {
-                    result.code = 4001;
+                    result.code = NZResult.NZResultCode.ClientException;
                     result.description = e.Message;
                 }
 
@@ -63,7 +63,7 @@ namespace Midavex.Impl.Obnenix
                 }
                 catch(Exception e)
                 {
-                    result.code = 4001;
+                    result.code = NZResult.NZResultCode.ClientException;
                     result.description = e.Message;
                 }
 
@@ -104,7 +104,7 @@ namespace Midavex.Impl.Obnenix
                 }
                 catch (Exception e)
                 {
-                    result.code = 4001;
+                    result.code = NZResult.NZResultCode.ClientException;
                     result.description = e.Message;
                 }
 
@@ -144,7 +144,7 @@ namespace Midavex.Impl.Obnenix
                 }
                 catch (Exception e)
                 {
-                    result.code = 4001;
+                    result.code = NZResult.NZResultCode.ClientException;
                     result.description = e.Message;
                 }
 

@@ -32,7 +32,7 @@ namespace Midavex.Impl.Obnenix
                 {
                     KGDebug.Exception(ex);
 
-                    code = 4001;
+                    code = NZResult.NZResultCode.ClientException;
                 }
                 callback(new NZResult(code), response);
             });
@@ -53,7 +53,7 @@ namespace Midavex.Impl.Obnenix
                 {
                     KGDebug.Exception(ex);
 
-                    code = 4001;
+                    code = NZResult.NZResultCode.ClientException;
                 }
                 callback(new NZResult(code), response);
             });
@@ -77,7 +77,7 @@ namespace Midavex.Impl.Obnenix
                 {
                     KGDebug.Exception(ex);
 
-                    code = 4001;
+                    code = NZResult.NZResultCode.ClientException;
                 }
                 callback(new NZResult(code), response);
             });
@@ -119,7 +119,7 @@ namespace Midavex.Impl.Obnenix
                 {
                     KGDebug.Exception(ex);
 
-                    code = 4001;
+                    code = NZResult.NZResultCode.ClientException;
                 }
                 callback(new NZResult(code), response);
             });
@@ -206,7 +206,7 @@ namespace Midavex.Impl.Obnenix
                 {
                     KGDebug.Exception(ex);
 
-                    code = 4001;
+                    code = NZResult.NZResultCode.ClientException;
                 }
 
                 callback(new NZResult(code), newAccountInfo);
