@@ -6,7 +6,7 @@ using UnityEngine;
 namespace ExampleHost
 {
     /// <summary>
-    /// What the Unity Editor does for the setting tools (018): at start the [InitializeOnLoad] classes run against the
+    /// What the Unity Editor does for the setting tools (MidaVex.Setting): at start the [InitializeOnLoad] classes run against the
     /// project folder (which becomes the current folder, as in the Editor); script lines run menu items, switch the build
     /// target and build a player (the build callbacks run on the output), and answer the next dialogs.
     /// </summary>

@@ -8,7 +8,7 @@ using UnityEngine.UIElements;
 namespace ExampleHost
 {
     /// <summary>
-    /// The user in front of the Editor's windows (setting tools, 018): prints a window or the Inspector as its element
+    /// The user in front of the Editor's windows (setting tools, MidaVex.Setting): prints a window or the Inspector as its element
     /// tree shows it, clicks buttons, changes fields and chooses guide pages by the label shown, then lets the Editor
     /// run until the window settles (downloads arrive, windows open and close).
     /// A window is named by its class or title ("MidaVexWelcomeScreen", "Inspector"); without a name, the window last

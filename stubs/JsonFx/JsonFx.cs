@@ -1,5 +1,5 @@
 // Stand-in for JsonFx v1 (JsonFx.Json), which the older generation carries re-namespaced as
-// Midavex.Base.Pathfinding.Serialization.JsonFx; only its interfaces are in 006. Only the members the project calls:
+// Midavex.Base.Pathfinding.Serialization.JsonFx; only its interfaces are in Midavex.Base. Only the members the project calls:
 // JsonReader (ctor, static Deserialize<T>), JsonWriter (ctor, Write), JsonWriterSettings.PrettyPrint and
 // TypeCoercionUtility.CoerceType. Parsing and writing are handed to Newtonsoft.Json; the untyped results keep the types
 // JsonFx gives and the code relies on: objects as Dictionary<string,object>, integers as Int32 (Int64 when large),

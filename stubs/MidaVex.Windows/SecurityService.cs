@@ -1,6 +1,6 @@
 // Stand-in for the native Windows SDK's device protection and 2nd password service: the "engine UI" protocol that
-// 017's SecurityUIManager drives (Internal.register2ndPasswordOnEngine, Internal.isAllowedAccessOnEngine,
-// Internal.actionForEngineUI). Each answer is the next view as the data classes of 017 (Security/Data) describe it.
+// MidaVex.Security's SecurityUIManager drives (Internal.register2ndPasswordOnEngine, Internal.isAllowedAccessOnEngine,
+// Internal.actionForEngineUI). Each answer is the next view as the data classes of MidaVex.Security.Data describe it.
 // Verification codes are "sent" by writing them to the log; keypad images are blank placeholder files.
 using System;
 using System.Collections.Generic;

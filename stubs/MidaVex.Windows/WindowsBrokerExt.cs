@@ -1,7 +1,7 @@
 // Stand-in for the native Windows SDK: the library MidaVexWin/MidaVex.dll and its managed wrapper
-// MidaVex.Windows.WindowsBrokerExt, which WindowsBroker (009) calls by reflection. It answers in the Tube reply format
+// MidaVex.Windows.WindowsBrokerExt, which WindowsBroker (MidaVex.Core.Unity.InterfaceBroker) calls by reflection. It answers in the Tube reply format
 // [uri, {txNo}, {code, message, content: {result}}] only what the project's own screens need: the theme, option values,
-// Protection.* and the engine-UI protocol of 017 (SecurityService), and the GPG payment path of 015 and Payment.*.
+// Protection.* and the engine-UI protocol of MidaVex.Security (SecurityService), and the GPG payment path of MidaVex.Payment and Payment.*.
 // Billing can't be had, so payments always end unpaid. Everything else answers NotSupported (5001).
 // Asynchronous answers go to the GameObject "SdkGameObject" through SendMessage("OnResponse", json), as the native side
 // does with UnitySendMessage.

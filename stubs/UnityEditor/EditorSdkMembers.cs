@@ -1,4 +1,4 @@
-// Stand-in for UnityEditor.EditorApplication's play-mode members that the editor SDK (010/011) calls:
+// Stand-in for UnityEditor.EditorApplication's play-mode members that the editor SDK (MidaVex.Editor) calls:
 // isPlaying and playModeStateChanged. Setting isPlaying to false leaves play mode as the Editor does:
 // ExitingPlayMode, then EnteredEditMode, to every listener (the host itself keeps running).
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity Editor members the setting tools (018) call: editor callbacks and paths, menu items, prefs,
+// Stand-in for the Unity Editor members the setting tools (MidaVex.Setting) call: editor callbacks and paths, menu items, prefs,
 // session state, dialogs, selection, build targets and player settings, and the build callback interfaces.
 // Prefs are kept in <project>/Library/EditorPrefs.json; dialogs print and take their answer from EditorStandIn.
 using System;

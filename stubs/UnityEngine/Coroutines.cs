@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MonoBehaviour.StopCoroutine(string) and StopAllCoroutines, which the older generation (007, 002) calls.
+// Stand-in for UnityEngine.MonoBehaviour.StopCoroutine(string) and StopAllCoroutines, which the older generation (Midavex.Base.Unity, Midavex.Impl.Unity) calls.
 using System.Linq;
 
 namespace UnityEngine

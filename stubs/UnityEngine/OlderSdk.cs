@@ -1,4 +1,4 @@
-// Stand-in for the members of the Unity engine that the older public SDK (003) names: the DisallowMultipleComponent
+// Stand-in for the members of the Unity engine that the older public SDK (Midavex.SDK) names: the DisallowMultipleComponent
 // attribute (not enforced), Object.FindObjectsOfType(Type) over the live scene, and Random.value.
 using System;
 using System.Linq;

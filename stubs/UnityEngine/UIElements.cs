@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UIElements (the Editor's UI toolkit): a real element tree with class lists, inline style
-// values, value-change callbacks and the controls the setting tools (018) build. Nothing is drawn.
+// values, value-change callbacks and the controls the setting tools (MidaVex.Setting) build. Nothing is drawn.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 /*
  * Enums and codes the older implementation names. KGObnenixTalkGroupChatType and KGObnenixTalkFeedImageType are Impl's own
- * copies of the public SDK's (016), so that Impl never references the SDK. Enums read from the server are matched by name.
+ * copies of the public SDK's (Midavex.SDK.Obnenix), so that Impl never references the SDK. Enums read from the server are matched by name.
  */
 namespace Midavex.Impl
 {
