@@ -35,6 +35,10 @@ namespace Midavex.SDK.Tests
 
         static SdkTestHost()
         {
+            // Each session request checks websocket-sharp's IsAlive, which blocks a pool thread until the pong is read, and the
+            // read needs a pool thread too: with the default pool (one thread a core) the requests of the timer tests stall for seconds.
+            ThreadPool.GetMinThreads(out var workers, out var ports);
+            ThreadPool.SetMinThreads(Math.Max(workers, 32), ports);
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "midavex-sdk-tests-" + Guid.NewGuid().ToString("N"))).FullName;
             File.WriteAllText(Path.Combine(folder, "data.json"), Data);
             Server = StandInServer.Start(0, Path.Combine(folder, "data.json"));
