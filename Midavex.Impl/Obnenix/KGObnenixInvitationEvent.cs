@@ -108,7 +108,6 @@ namespace Midavex.Impl.Obnenix
         }
 
         private static Dictionary<string, object> responseDic = new Dictionary<string, object>();
-        private static List<KGObnenixInvitationEvent> detailEvents = new List<KGObnenixInvitationEvent>();
 
         private static void LoadDetailInvitationEvents( List<Dictionary<string, object>> events, Action<NZResult, List<KGObnenixInvitationEvent>> callback)
         {
