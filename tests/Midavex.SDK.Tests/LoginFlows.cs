@@ -93,10 +93,13 @@ namespace Midavex.SDK.Tests
         }
 
         /// <summary>The access-token screen of the Obnenix login: signs in on the login page and pastes its auth info.</summary>
-        protected static void PasteObnenixAuthInfo(string user)
+        protected static void PasteObnenixAuthInfo(string user) =>
+            PasteAuthInfo(SignIn(SdkTestHost.Server.Url + "/kg-obnenix/login?appKey=test-js-key", user, user + "-pw"));
+
+        /// <summary>Pastes the text into the access-token screen once it is shown and confirms.</summary>
+        protected static void PasteAuthInfo(string authInfo)
         {
             Assert.True(Frames(() => GameObject.Find("KGIdpAccessTokenInputUI(Clone)") != null), "no access-token screen");
-            var authInfo = SignIn(SdkTestHost.Server.Url + "/kg-obnenix/login?appKey=test-js-key", user, user + "-pw");
             var layer = GameObject.Find("KGIdpAccessTokenInputUI(Clone)").transform.Find("Layer");
             layer.Find("AccessTokenInputField").GetComponent<InputField>().text = authInfo;
             layer.Find("ConfirmButton").GetComponent<Button>().onClick.Invoke();

@@ -24,10 +24,7 @@ namespace Midavex.SDK.Tests
         {
             KGResult badPaste = null;
             KGSessionForCustomUI.Login(KGIdpCode.Obnenix, r => badPaste = r);
-            Assert.True(Frames(() => GameObject.Find("KGIdpAccessTokenInputUI(Clone)") != null));
-            GameObject.Find("KGIdpAccessTokenInputUI(Clone)").transform.Find("Layer").Find("AccessTokenInputField")
-                .GetComponent<UnityEngine.UI.InputField>().text = "no auth info";
-            Press("KGIdpAccessTokenInputUI", "ConfirmButton");
+            PasteAuthInfo("no auth info");
             Assert.Equal(4001, Wait(() => badPaste).code);                 // a paste that is no auth info answers a client error
 
             var answers = new List<KGResult>();
