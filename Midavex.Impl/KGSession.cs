@@ -140,7 +140,7 @@ namespace Midavex.Impl
 
         public static void RequestUnregister(Action<NZResult> callback)
         {
-            NZCore.instance.Logout(callback);
+            NZCore.instance.Unregister(callback);
         }
 
         private static bool initialized { get; set; }

@@ -173,6 +173,18 @@ namespace Midavex.SDK.Tests
             Assert.Equal(200, Wait(() => cancelled).code);
             Assert.Equal(200, GuestLogin().code);
             Assert.Equal(playerId, KGLocalPlayer.currentPlayer.playerId);
+
+            Impl.NZResult requested = null;                               // the request without a screen unregisters too
+            Impl.KGSession.RequestUnregister(r => requested = r);
+            try
+            {
+                Assert.Equal(200, Wait(() => requested).code);
+                Assert.NotEqual(0, Store.Players[playerId].RemoveRequestedAt);
+            }
+            finally
+            {
+                Store.Players[playerId].RemoveRequestedAt = 0;
+            }
         }
 
         [Fact]
