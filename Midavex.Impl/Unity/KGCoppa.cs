@@ -49,7 +49,7 @@ namespace Midavex.Impl.Unity
                     }
 
                     if ( callback != null )
-                        callback( NZResult.Success( "" ) );
+                        callback( isUp ? NZResult.Success( "" ) : new NZResult( NZResult.NZResultCode.UnderAgePlayer ) );
                 };
 
             } );

@@ -90,6 +90,19 @@ namespace Midavex.SDK.Tests
                 Assert.True(SdkTestHost.Frames(() => answered));
                 SdkTestHost.Frames(() => false, 10);
                 Assert.Null(GameObject.Find("KGMessageBoxWithOneButtonUI(Clone)"));
+
+                result = null;                                                     // a year too young: the start ends with 7203
+                KGSession.Start((r, authorized) => result = r);
+                Assert.True(SdkTestHost.Frames(() => Shows("OK")));
+                StandInGUI.Press("OK");
+                Assert.True(SdkTestHost.Frames(() => GameObject.Find("KGCoppaUI(Clone)") != null));
+                ui = GameObject.Find("KGCoppaUI(Clone)").GetComponent<Impl.Unity.KGCoppa.KGCoppaUI>();
+                (ui.yearValue, ui.monthValue, ui.dayValue) = (DateTime.Now.Year - 12, DateTime.Now.Month, DateTime.Now.Day);
+                Press("KGCoppaUI(Clone)", "ConfirmButton");
+                Assert.True(SdkTestHost.Frames(() => result != null));
+                Assert.Equal(7203, result.code);
+                Assert.True(SdkTestHost.Frames(() => GameObject.Find("KGMessageBoxWithOneButtonUI(Clone)") != null));
+                GameObject.Destroy(GameObject.Find("KGMessageBoxWithOneButtonUI(Clone)"));
             }
             finally
             {
