@@ -77,7 +77,14 @@ namespace Midavex.Base.Unity
                 }
 
                 KGDebug.Enter("KGAsyncManager::StartWorkItem");
-                a.Invoke();
+                try
+                {
+                    a.Invoke();
+                }
+                catch (System.Exception e)
+                {
+                    KGDebug.Exception(e);
+                }
                 KGDebug.Leave("KGAsyncManager::StartWorkItem");
 
                 if (Application.platform == RuntimePlatform.Android)
@@ -114,7 +121,14 @@ namespace Midavex.Base.Unity
                     }
 
                     KGDebug.Enter("KGAsyncManager::StartWorkItem");
-                    a.Invoke();
+                    try
+                    {
+                        a.Invoke();
+                    }
+                    catch (System.Exception e)
+                    {
+                        KGDebug.Exception(e);
+                    }
                     KGDebug.Leave("KGAsyncManager::StartWorkItem");
 
                     if (Application.platform == RuntimePlatform.Android)

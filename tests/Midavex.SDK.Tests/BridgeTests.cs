@@ -115,6 +115,15 @@ namespace Midavex.SDK.Tests
         }
 
         [Fact]
+        public void WorkerThreads_AnActionThatThrows_IsLogged_AndTheProcessGoesOn()
+        {
+            var ran = false;
+            Midavex.Base.Unity.KGAsyncManager.instance.RunAsync(() => throw new InvalidOperationException("work failed"));
+            Midavex.Base.Unity.KGAsyncManager.instance.RunAsync(() => { System.Threading.Thread.Sleep(100); ran = true; });
+            Assert.True(SdkTestHost.Frames(() => ran));
+        }
+
+        [Fact]
         public void Futures_AreProducedWhenTheAnswerArrives()
         {
             var future = InterfaceBroker.Request("Zinny://Internal.changeAppId", () => null);
