@@ -32,6 +32,7 @@ namespace Midavex.Impl.Internal
 
         static Dictionary<int, NZSessionConnection> webSocketInstances = new Dictionary<int, NZSessionConnection>();
         static int socketId = 0;
+        static int gameSocketId = 0;
         static bool certificateCallbackAdded;
 
         private Action<NZResult> openCallback;
@@ -81,7 +82,7 @@ namespace Midavex.Impl.Internal
                 Debug.Verbose("NativeWebSocket::ConnectAsync : begin");
                 native_ws = new NativeWebSocket(serverAddress);
                 native_ws.SetOnOpen(NativeSocket_OnOpen);
-                native_ws.SetOnMessage(NativeSocket_OnMessage);
+                native_ws.SetOnMessage(isGameSession ? (Action<IntPtr>)NativeGameSocket_OnMessage : NativeSocket_OnMessage);
                 native_ws.SetOnError(NativeSocket_OnError);
                 native_ws.SetOnClose(NativeSocket_OnClose);
 
@@ -133,10 +134,10 @@ namespace Midavex.Impl.Internal
 
         public void Close()
         {
+            ResetTransactions();
+
             if (NZSystemInternal.IsUnityEditor())
             {
-                ResetTransactions();
-
                 if (ws != null)
                 {
                     Debug.Debug("WebSocket::CloseSession : ");
@@ -243,7 +244,7 @@ namespace Midavex.Impl.Internal
             Debug.Verbose("[UnityWebSocket] Web socket on open.");
             webSocketInstances[id].onOpen();
 
-            socketId = id;
+            if (webSocketInstances[id].isGameSession) gameSocketId = id; else socketId = id;
         }
 
         void onMessage(string msg)
@@ -360,6 +361,16 @@ namespace Midavex.Impl.Internal
             webSocketInstances[socketId].onMessage(msg);
         }
 
+        [MonoPInvokeCallback(typeof(Action<IntPtr>))]
+        public static void NativeGameSocket_OnMessage(IntPtr ptr)
+        {
+            Debug.Verbose("[UnityWebSocket] Game web socket on message.");
+            String msg = Marshal.PtrToStringAuto(ptr);
+            Debug.Debug("NZSessionConnection::OnMessage : " + msg);
+
+            webSocketInstances[gameSocketId].onMessage(msg);
+        }
+
         private void onError()
         {
             lock (this)
@@ -403,7 +414,9 @@ namespace Midavex.Impl.Internal
         {
             Debug.Verbose("[UnityWebSocket] Web socket on close.");
             CloseError error = CloseError.Get(code);
-            webSocketInstances[id].onClose();
+            NZSessionConnection connection = webSocketInstances[id];
+            if (connection.native_ws != null && connection.native_ws.Id == id) connection.native_ws = null;
+            connection.onClose();
         }
 
         public void SendPing()
@@ -442,6 +455,12 @@ namespace Midavex.Impl.Internal
                 string requestString = transaction.request.RequestString();
                 Debug.Debug("NZSessionConnection::Send(" + requestString + ")");
 
+                if (callback != null)
+                {
+                    /* 트랜잭셕 타임아웃 처리 */
+                    transaction.StartTimeoutTimer(this.OnTimeout);
+                }
+
                 if (Application.platform != RuntimePlatform.WindowsEditor
                     && Application.platform != RuntimePlatform.LinuxEditor
                     && Application.platform != RuntimePlatform.OSXEditor)
@@ -450,12 +469,6 @@ namespace Midavex.Impl.Internal
                 }
                 else
                 {
-                    if (callback != null)
-                    {
-                        /* 트랜잭셕 타임아웃 처리 */
-                        transaction.StartTimeoutTimer(this.OnTimeout);
-                    }
-
                     ws.Send(requestString);
                 }
             }
