@@ -24,14 +24,15 @@ namespace Midavex.Impl.Unity
 
 		/// <summary>
 		/// Shows the notices (and an update prompt) of the infodesk before auto-login, and again when a refresh brings new ones;
-		/// at start, when the infodesk asks for an age check, the COPPA popup follows the notices, and a player under the age ends the start with 7203 (UnderAgePlayer).
+		/// at start, when the infodesk asks for an age check, the COPPA popup follows the notices once, and a player under the age ends the start with 7203 (UnderAgePlayer).
 		/// </summary>
 		public static void Start(Action<NZResult, bool> callback)
 		{
+			bool ageCheckDue = true;
 			Impl.KGSession.SetNoticeCallback((notices, updateStatus, marketUrl, next) => ShowNotices(notices, updateStatus, () =>
 			{
 				int limitAge = NZInfodesk.currentInfodesk.userAgeCheck;
-				if (limitAge > 0) KGCoppa.ShowCoppaPopup(limitAge, coppaResult => { if (coppaResult.isSuccess) next(); else callback(coppaResult, false); });
+				if (limitAge > 0 && ageCheckDue) KGCoppa.ShowCoppaPopup(limitAge, coppaResult => { ageCheckDue = false; if (coppaResult.isSuccess) next(); else callback(coppaResult, false); });
 				else next();
 			}));
 			Impl.KGSession.SetRefreshInfodeskListener((notices, updateStatus, marketUrl, next) => ShowNotices(notices, updateStatus, next));
