@@ -364,11 +364,7 @@ namespace Midavex.Impl.Internal
         [MonoPInvokeCallback(typeof(Action<IntPtr>))]
         public static void NativeGameSocket_OnMessage(IntPtr ptr)
         {
-            Debug.Verbose("[UnityWebSocket] Game web socket on message.");
-            String msg = Marshal.PtrToStringAuto(ptr);
-            Debug.Debug("NZSessionConnection::OnMessage : " + msg);
-
-            webSocketInstances[gameSocketId].onMessage(msg);
+            webSocketInstances[gameSocketId].onMessage(Marshal.PtrToStringAuto(ptr));
         }
 
         private void onError()
