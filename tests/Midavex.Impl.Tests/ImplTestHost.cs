@@ -40,6 +40,10 @@ namespace Midavex.Impl.Tests
 
         static ImplTestHost()
         {
+            // As in the SDK tests: websocket-sharp's blocking IsAlive ping holds pool threads, and the 300 ms session timeout
+            // leaves no room for a starved pool.
+            ThreadPool.GetMinThreads(out var workers, out var ports);
+            ThreadPool.SetMinThreads(Math.Max(workers, 32), ports);
             StandInHost.ProjectFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "midavex-impl-tests-" + Guid.NewGuid().ToString("N"))).FullName;
             KGDebug.Setup(false);
             KGPlatform.SharedData = JsonConvert.SerializeObject(new

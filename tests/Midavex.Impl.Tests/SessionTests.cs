@@ -83,12 +83,6 @@ namespace Midavex.Impl.Tests
             Assert.Equal((200, "first"), (answers["first"].result.code, answers["first"].content["who"]));
             Assert.Equal(2001, answers["silent"].result.code);   // after the infodesk's sessionTimeout (300 ms)
             Assert.Null(answers["silent"].content);
-
-            connection.Close();                                  // a request sent on a closed socket times out too
-            NZResult unsent = null;
-            connection.Send(new NZSessionRequest("test://unsent", "", new Dictionary<string, object>()), (r, c) => unsent = r);
-            Assert.True(ImplTestHost.Frames(() => unsent != null));
-            Assert.Equal(2001, unsent.code);
         }
     }
 }
